@@ -1,0 +1,813 @@
+namespace PlayerPages {
+    using System;
+    using System.Windows;
+    using System.ComponentModel;
+    using System.Collections.Generic;
+    using System.Windows.Controls;
+    using System.Collections.ObjectModel;
+    using System.Collections;
+    using System.Windows.Data;
+    using System.Collections.Concurrent;
+    using System.Windows.Media.Animation;
+    using System.Windows.Threading;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using libmpv.Player;
+    using libmpv.Host;
+    using libmpv.Collections;
+    using libmpv.Extensions;
+    using belreren.M3U.Models;
+    using belreren.Helpers;
+    using belreren.Classes;
+    using belreren.M3U.Xtream.Entities;
+    using belreren.MainWindow;
+
+    public sealed partial class PlayerPage : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
+        private IMpvPlayer mpvPlayer;
+        private Duration fadeDuration = new System.Windows.Duration(TimeSpan.FromMilliseconds(300d));
+        private DispatcherTimer idleTimer;
+        private DispatcherTimer progressTimer;
+        private DispatcherTimer clockTimer;
+        private DispatcherTimer controlsTimer;
+        private DateTime lastPointerTime;
+        private Point lastPointerPosition;
+        private DispatcherTimer seekTimer;
+        private DispatcherTimer notificationTimer;
+        private CancellationTokenSource liveLoadCancel;
+        private CancellationTokenSource vodLoadCancel;
+        private CancellationTokenSource seriesLoadCancel;
+        private MagEpgItem currentEpgItem;
+        private String placeholderText = ResourceStringLoader.LookupString(1152005177);
+        private int retryCount = 1;
+        private IList<belreren.M3U.Models.M3UEntry> liveEntries;
+        private IList<belreren.M3U.Models.M3UEntry> vodEntries;
+        private IList<belreren.M3U.Models.M3UEntry> seriesEntries;
+        private ManualObservableCollection<belreren.M3U.Models.M3UEntry> liveItems;
+        private ManualObservableCollection<belreren.M3U.Models.M3UEntry> vodItems;
+        private ManualObservableCollection<belreren.M3U.Models.M3UEntry> seriesItems;
+        private Storyboard openStoryboard;
+        private Storyboard closeStoryboard;
+        private int activeTab;
+        private bool isInitialized;
+        private readonly String userAgent = ResourceStringLoader.LookupString(1152006484);
+        private readonly bool forceUserAgent;
+        private readonly Object liveLock = new Object();
+        private readonly Object filterLock = new Object();
+        private readonly Object seriesLock = new Object();
+        private PortalType portalType;
+        private readonly IRelayCommand searchClearCommand;
+        private NavigationState navigationState;
+        private MagUserInfo accountInfo;
+        private M3UEntry selectedEntry;
+        private Boolean isPlaylistBusy;
+        private Boolean isVodBusy;
+        private Boolean isLiveBusy;
+        private Boolean isSeriesBusy;
+        private Boolean isFilterBusy;
+        private ListCollectionView liveView;
+        private ListCollectionView vodView;
+        private ListCollectionView seriesView;
+        private String filter;
+        private Boolean fullscreenState;
+        private Boolean playlistVisible;
+        private Boolean isPlayingState;
+        private System.Windows.Visibility mediaVisibility = System.Windows.Visibility.Collapsed;
+        private Boolean isMutedState;
+        private Double positionSeconds;
+        private Double durationValue = 100;
+        private String positionLabel = ResourceStringLoader.LookupString(1152005163);
+        private String durationLabel = ResourceStringLoader.LookupString(1152005163);
+        private Double volumeLevel = belreren.MainWindow.ConfigMng.Instance.Volume;
+        private Double playerFontSize = 13.667;
+        private Double digitalClockSize = 26.667;
+        private String notificationText = String.Empty;
+        private MagEpgItem epgNotificationItem;
+        private ObservableCollection<MagEpgItem> epgItems;
+        private Boolean isBuffering;
+        private Boolean isFilterVisible;
+        private PropertyChangedEventHandler propertyChangedHandler;
+        
+        internal PlayerPage PageRoot;
+        
+        internal System.Windows.Controls.Grid RootGrid;
+        
+        internal libmpv.Host.VideoView Video;
+        
+        internal System.Windows.Controls.ContextMenu PlayerContextMenu;
+        
+        internal System.Windows.Controls.MenuItem PlayMenuItem;
+        
+        internal System.Windows.Controls.MenuItem FullscreenMenuItem;
+        
+        internal System.Windows.Controls.MenuItem MuteMenuItem;
+        
+        internal System.Windows.Controls.MenuItem RecordMenuItem;
+        
+        internal System.Windows.Controls.MenuItem FavoriteMenuItem;
+        
+        internal System.Windows.Controls.MenuItem CopyUrlMenuItem;
+        
+        internal System.Windows.Controls.MenuItem PreviousMenuItem;
+        
+        internal System.Windows.Controls.MenuItem NextMenuItem;
+        
+        internal System.Windows.Controls.MenuItem ReloadMenuItem;
+        
+        internal System.Windows.Controls.Grid OverlayGrid;
+        
+        internal System.Windows.Controls.Grid ControlsGrid;
+        
+        internal System.Windows.Controls.Image PosterImage;
+        
+        internal System.Windows.Controls.TextBlock TitleText;
+        
+        internal System.Windows.Controls.Button CloseButton;
+        
+        internal System.Windows.Controls.Border ProgressBorder;
+        
+        internal System.Windows.Shapes.Path CloseIcon;
+        
+        internal System.Windows.Controls.Grid HeaderGrid;
+        
+        internal System.Windows.Controls.Button SearchButton;
+        
+        internal System.Windows.Controls.TextBlock HeaderText;
+        
+        internal System.Windows.Controls.TextBlock ChannelNameText;
+        
+        internal System.Windows.Controls.Button PortalSwitchButton;
+        
+        internal System.Windows.Shapes.Path SortIcon;
+        
+        internal System.Windows.Controls.TabItem LiveTab;
+        
+        internal System.Windows.Controls.Button LiveMoreButton;
+        
+        internal System.Windows.Controls.DataGrid LiveGrid;
+        
+        internal System.Windows.Controls.DataGridTemplateColumn LiveColumn;
+        
+        internal System.Windows.Controls.TabItem VodTab;
+        
+        internal System.Windows.Controls.Button VodMoreButton;
+        
+        internal System.Windows.Controls.DataGrid VodGrid;
+        
+        internal System.Windows.Controls.DataGridTemplateColumn VodColumn;
+        
+        internal System.Windows.Controls.TabItem SeriesTab;
+        
+        internal System.Windows.Controls.Button SeriesMoreButton;
+        
+        internal System.Windows.Controls.DataGrid SeriesGrid;
+        
+        internal System.Windows.Controls.DataGridTemplateColumn SeriesColumn;
+        
+        internal libthemes.Controls.Loaders.LoadingIndicator LoadingIndicator;
+        
+        internal System.Windows.Controls.TextBlock NameText;
+        
+        internal System.Windows.Controls.Grid BottomGrid;
+        
+        internal System.Windows.Controls.Slider PositionSlider;
+        
+        internal System.Windows.Controls.Slider VolumeSlider;
+        
+        internal System.Windows.Controls.Button ShuffleButton;
+        
+        internal System.Windows.Controls.StackPanel TabPanel;
+        
+        internal System.Windows.Controls.Button PlayButton;
+        
+        internal System.Windows.Controls.Button PauseButton;
+        
+        internal System.Windows.Controls.Button StopButton;
+        
+        internal System.Windows.Controls.Button NextButton;
+        
+        internal System.Windows.Controls.Button PreviousButton;
+        
+        internal System.Windows.Shapes.Path PauseIcon;
+        
+        internal System.Windows.Controls.Button FullscreenButton;
+        
+        internal System.Windows.Shapes.Path FullscreenIcon;
+        
+        internal System.Windows.Controls.Button VolumeButton;
+        
+        internal System.Windows.Controls.Primitives.Popup VolumePopup;
+        
+        internal System.Windows.Controls.Slider BrightnessSlider;
+        
+        internal System.Windows.Controls.Slider ContrastSlider;
+        
+        internal System.Windows.Controls.Slider SaturationSlider;
+        
+        internal System.Windows.Controls.Slider HueSlider;
+        
+        internal System.Windows.Controls.Button GuideButton;
+        
+        internal System.Windows.Controls.Button ScheduleButton;
+        
+        internal System.Windows.Controls.Grid InfoGrid;
+        
+        internal belreren.Controls.Clock.DigitalClock DigitalClock;
+        
+        internal belreren.Controls.Notification.PlayerNotifications Notifications;
+        
+        internal belreren.Controls.Notification.KeyboardControl KeyboardControl;
+        
+        internal belreren.Controls.Epg.GuideChannelView GuideChannelView;
+        
+        internal belreren.Controls.Epg.GuideView GuideView;
+        
+        internal belreren.Controls.Schedule.RecordingSchedule RecordingSchedule;
+        
+        internal InfoOverlay StatusOverlay;
+        
+        internal libthemes.Controls.Loaders.LoadingIndicator BufferIndicator;
+        
+        internal System.Windows.Controls.Grid BufferGrid;
+        
+        private bool isSeeking;
+
+        /// <summary>
+        /// InitializeComponent must run first, because every branch below touches named elements
+        /// such as VodTab and LiveMoreButton. When the account is null the page runs without a
+        /// header, a portal switch, extra tabs or a close button, and the playlist data is never
+        /// read. When the account is not null, the playlist data must not be null either.
+        /// </summary>
+        public PlayerPage(Account e, PlaylistData s) {
+            this.InitializeComponent();
+            PlayerFont = ConfigMng.Instance.PlayerFontSize;
+            DigitalClockFontSize = ConfigMng.Instance.DigitalClockFontSize;
+            SetIsPlaylistBusy(ConfigMng.Instance.IsLogo);
+            openStoryboard = GetResource<Storyboard>(ResourceStringLoader.LookupString(1152001370));
+            closeStoryboard = GetResource<Storyboard>(ResourceStringLoader.LookupString(1152001231));
+            if (e != null) {
+                var shareUserAgent = e.UserAgent.TrimFast();
+
+                // Only a non-empty user agent replaces the default and brings in the account's
+                // ForceUserAgent flag. An empty one keeps the default agent and leaves forcing
+                // off.
+                if (shareUserAgent.Any()) {
+                    forceUserAgent = e.ForceUserAgent;
+                    // The readonly userAgent field can only be set here, in the constructor.
+                    userAgent = shareUserAgent.Replace(ResourceStringLoader.LookupString(1151995155), ResourceStringLoader.LookupString(1151995162))
+                        .Replace(ResourceStringLoader.LookupString(1151995138), ResourceStringLoader.LookupString(1151995162));
+                }
+                else {
+                    forceUserAgent = false;
+                }
+                SetAccountInfo(s.AccountInfo);
+                SetPortalType(s.EntryType);
+                
+                
+                var v = GetAccountInfo();
+                // The account's expiry is rewritten in place, from Unix seconds to a display
+                // string. This happens only when the value is all digits and greater than zero, so
+                // "0" and non-numeric text are left as they are. The object changed is the one
+                // taken from the playlist data, so other holders of it see the new text.
+                if (v != null && v.exp_date.IsDigit())
+                {
+                    var unix = v.exp_date.ParseLong();
+
+                    if (unix > 0)
+                    {
+                        v.exp_date = unix.UnixTimeStampToString();
+                    }
+                }
+                
+                switch (GetPortalType()) {
+                    case PortalType.M3u:
+                    case PortalType.M3u8:
+                        // Each source loads only when its list is non-empty. An empty or null list
+                        // hides that tab's "more" button, and for movies and series the tab
+                        // itself. The live tab is never hidden here.
+                        if (s.Entry != null && s.Entry.Count > 0) {
+                            LoadLiveSource(s.Entry);
+                        }
+                        else {
+                            LiveMoreButton.Visibility = System.Windows.Visibility.Collapsed;
+                        }
+                        if (s.VodCategories != null && s.VodCategories.Count > 0) {
+                            LoadVodSource(s.VodCategories);
+                        }
+                        else {
+                            VodTab.Visibility = System.Windows.Visibility.Collapsed;
+                            VodMoreButton.Visibility = System.Windows.Visibility.Collapsed;
+                        }
+                        if (s.SeriesCategories != null && s.SeriesCategories.Count > 0) {
+                            LoadSeriesSource(s.SeriesCategories);
+                        }
+                        else {
+                            SeriesTab.Visibility = System.Windows.Visibility.Collapsed;
+                            SeriesMoreButton.Visibility = System.Windows.Visibility.Collapsed;
+                        }
+                        PortalSwitchButton.Visibility = this.GetPortalType() == PortalType.UserPass ? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible;
+                        break;
+                    default:
+                        // Other portal types wrap the playlist entries directly, with no
+                        // background loader. The list is therefore ready at once, and the busy
+                        // flag is cleared straight away.
+                        liveItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>(s.Entry);
+                        LiveSourceCollectionView = new ListCollectionView(liveItems);
+                        VodTab.Visibility = System.Windows.Visibility.Collapsed;
+                        SeriesTab.Visibility = System.Windows.Visibility.Collapsed;
+                        LiveMoreButton.Visibility = System.Windows.Visibility.Collapsed;
+                        VodMoreButton.Visibility = System.Windows.Visibility.Collapsed;
+                        SeriesMoreButton.Visibility = System.Windows.Visibility.Collapsed;
+                        CloseButton.Visibility = System.Windows.Visibility.Collapsed;
+                        PortalSwitchButton.Visibility = System.Windows.Visibility.Hidden;
+                        SetIsPlaylistBusy(false);
+                        break;
+                }
+                ChannelNameText.Text = e.Name;
+            }
+            else {
+                HeaderText.Visibility = System.Windows.Visibility.Collapsed;
+                ChannelNameText.Visibility = System.Windows.Visibility.Collapsed;
+                PortalSwitchButton.Visibility = System.Windows.Visibility.Collapsed;
+                LiveMoreButton.Visibility = System.Windows.Visibility.Collapsed;
+                VodTab.Visibility = System.Windows.Visibility.Collapsed;
+                SeriesTab.Visibility = System.Windows.Visibility.Collapsed;
+                SeriesMoreButton.Visibility = System.Windows.Visibility.Collapsed;
+                CloseButton.Visibility = System.Windows.Visibility.Collapsed;
+                VodMoreButton.Visibility = System.Windows.Visibility.Collapsed;
+                SetIsPlaylistBusy(false);
+                forceUserAgent = false;
+            }
+
+            // The active tab index starts at 2 whatever tabs were hidden above.
+            activeTab = 2;
+            searchClearCommand = new RelayCommand(ClearFilter);
+            // Navigation, favourite and reload actions stay disabled until an entry is selected.
+            PreviousMenuItem.IsEnabled = false;
+            FavoriteMenuItem.IsEnabled = false;
+            NextMenuItem.IsEnabled = false;
+            ReloadMenuItem.IsEnabled = false;
+
+            // These checks guarantee that every collection and its view is non-null once the
+            // constructor ends. The FilterText setter and the data bindings dereference the views
+            // without checking, so at least the ones they reach must exist even for hidden tabs.
+            if (liveItems == null) {
+                liveItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>();
+                LiveSourceCollectionView = new ListCollectionView(liveItems);
+            }
+
+            if (vodItems == null) {
+                vodItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>();
+                VodSourceCollectionView = new ListCollectionView(vodItems);
+            }
+
+            if (seriesItems == null) {
+                seriesItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>();
+                SeriesSourceCollectionView = new ListCollectionView(seriesItems);
+            }
+            // The saved volume is a double and is truncated by the cast, so 37.9 becomes 37.
+            mpvPlayer = new MpvPlayer {
+                Loop = false,
+                Volume = (Int32) ConfigMng.Instance.Volume,
+                AutoPlay = true,
+                KeepOpen = libmpv.Player.Keepopen.KeepOpen.Yes
+            };
+            
+            // All timers are created disabled, so nothing ticks until code elsewhere starts them.
+            progressTimer = new DispatcherTimer(DispatcherPriority.Background) {
+                Interval = TimeSpan.FromMilliseconds(500), IsEnabled = false
+            };
+            progressTimer.Tick += OnMediaOpened;
+            
+            notificationTimer = new DispatcherTimer(DispatcherPriority.Background) {
+                Interval = TimeSpan.FromSeconds(2), IsEnabled = false
+            };
+            notificationTimer.Tick += OnNotificationTimerTick;
+            
+            clockTimer = new DispatcherTimer(DispatcherPriority.Background) {
+                Interval = TimeSpan.FromSeconds(1), IsEnabled = false
+            };
+            clockTimer.Tick += OnMediaStopped;
+        }
+
+        private PortalType GetPortalType() {
+            return portalType;
+        }
+
+        private void SetPortalType(PortalType e) {
+            portalType = e;
+        }
+
+        public IRelayCommand SearchBoxClearCommand => searchClearCommand;
+
+        private NavigationState GetNavigationState() {
+            return navigationState;
+        }
+
+        private void SetNavigationState(NavigationState e) {
+            navigationState = e;
+        }
+        
+        private MagUserInfo GetAccountInfo() {
+            return accountInfo;
+        }
+
+        private void SetAccountInfo(MagUserInfo e) {
+            accountInfo = e;
+        }
+
+        private M3UEntry GetSelectedEntry() {
+            return selectedEntry;
+        }
+
+        private void SetSelectedEntry(M3UEntry e) {
+            selectedEntry = e;
+        }
+
+        private Boolean GetIsPlaylistBusy() {
+            return isPlaylistBusy;
+        }
+
+        private void SetIsPlaylistBusy(Boolean e) {
+            isPlaylistBusy = e;
+        }
+
+        private Boolean GetIsVodBusy() {
+            return isVodBusy;
+        }
+
+        private void SetIsVodBusy(Boolean e) {
+            isVodBusy = e;
+        }
+
+        /// <summary>
+        /// The live, series and filter busy flags are guarded by their own locks because background
+        /// loaders read and write them. The playlist and movie flags have no lock and are plain
+        /// field access.
+        /// </summary>
+        private Boolean GetIsLiveBusy() {
+            lock (liveLock) {
+                return isLiveBusy;
+            }
+        }
+
+        private void SetIsLiveBusy(Boolean e) {
+            lock (liveLock) {
+                isLiveBusy = e;
+            }
+        }
+
+        private Boolean GetIsSeriesBusy() {
+            lock (seriesLock) {
+                return isSeriesBusy;
+            }
+        }
+
+        private void SetIsSeriesBusy(Boolean e) {
+            lock (seriesLock) {
+                isSeriesBusy = e;
+            }
+        }
+
+        private Boolean GetIsFilterBusy() {
+            lock (filterLock) {
+                return isFilterBusy;
+            }
+        }
+
+        private void SetIsFilterBusy(Boolean e) {
+            lock (filterLock) {
+                isFilterBusy = e;
+            }
+        }
+
+        /// <summary>
+        /// Each collection view setter casts to ListCollectionView. Assigning any other
+        /// ICollectionView throws InvalidCastException.
+        /// </summary>
+        public ICollectionView LiveSourceCollectionView {
+            get {
+                return liveView;
+            }
+            set {
+                liveView = (ListCollectionView) value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005148));
+            }
+        }
+
+        public ICollectionView VodSourceCollectionView {
+            get {
+                return vodView;
+            }
+            set {
+                vodView = (ListCollectionView) value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005245));
+            }
+        }
+
+        public ICollectionView SeriesSourceCollectionView {
+            get {
+                return seriesView;
+            }
+            set {
+                seriesView = (ListCollectionView) value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005215));
+            }
+        }
+
+        public String FilterText {
+            get {
+                return filter;
+            }
+            // A filter change applies only to the tab that is selected now. The other tabs keep
+            // whatever filter they had before. Any selection that is neither live nor movies
+            // counts as series. A null or empty text removes the selected tab's filter instead of
+            // setting a predicate.
+            set {
+                filter = value;
+                var isLive = LiveTab.IsSelected;
+                if (filter.IsNullOrEmpty()) {
+                    if (isLive) {
+                        LiveSourceCollectionView.Filter = null;
+                    }
+                    else if (VodTab.IsSelected) {
+                        VodSourceCollectionView.Filter = null;
+                    }
+                    else {
+                        SeriesSourceCollectionView.Filter = null;
+                    }
+                }
+                else if (isLive) {
+                    LiveSourceCollectionView.Filter = FilterLiveEntry;
+                }
+                else if (VodTab.IsSelected) {
+                    VodSourceCollectionView.Filter = FilterVodEntry;
+                }
+                else {
+                    SeriesSourceCollectionView.Filter = FilterSeriesEntry;
+                }
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005310));
+            }
+        }
+
+        public Boolean ToggleFullscreenState {
+            get {
+                return fullscreenState;
+            }
+            set {
+                fullscreenState = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005293));
+            }
+        }
+
+        public Boolean TogglePlaylist {
+            get {
+                return playlistVisible;
+            }
+            set {
+                playlistVisible = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005249));
+            }
+        }
+
+        public Boolean ToggleIsPlaying {
+            get {
+                return isPlayingState;
+            }
+            set {
+                isPlayingState = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005372));
+            }
+        }
+
+        public System.Windows.Visibility MediaLoadedVisibility {
+            get {
+                return mediaVisibility;
+            }
+            set {
+                mediaVisibility = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005334));
+            }
+        }
+
+        public Boolean ToggleIsMuted {
+            get {
+                return isMutedState;
+            }
+            set {
+                isMutedState = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005322));
+            }
+        }
+
+        public Double PositionPlayer {
+            get {
+                return positionSeconds;
+            }
+            set {
+                positionSeconds = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005414));
+            }
+        }
+
+        public Double DurationPlayer {
+            get {
+                return durationValue;
+            }
+            set {
+                durationValue = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005393));
+            }
+        }
+
+        public String PositionTime {
+            get {
+                return positionLabel;
+            }
+            set {
+                positionLabel = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005388));
+            }
+        }
+
+        public String DurationTime {
+            get {
+                return durationLabel;
+            }
+            set {
+                durationLabel = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005497));
+            }
+        }
+
+        /// <summary>
+        /// Volume is clamped to 0..100 before it reaches the player, so 150 becomes 100 and -5
+        /// becomes 0. Every set, including a clamped one, shows an on-screen volume message and
+        /// writes the value back to the config.
+        /// </summary>
+        public Double VolumePlayer {
+            get {
+                return volumeLevel;
+            }
+            set {
+                volumeLevel = value;
+                if (volumeLevel < 0) {
+                    volumeLevel = 0;
+                }
+                else if (volumeLevel > 100) {
+                    volumeLevel = 100;
+                }
+                // The player takes an integer, so a slider value of 42.7 plays at 42 while 42.7 is
+                // kept and saved.
+                mpvPlayer.Volume = (Int32) volumeLevel;
+                NotificationMessage = String.Format(ResourceStringLoader.LookupString(1152005462), (Int32) volumeLevel);
+                ConfigMng.Instance.Volume = volumeLevel;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005443));
+            }
+        }
+
+        public Double PlayerFont {
+            get {
+                return playerFontSize;
+            }
+            set {
+                playerFontSize = value;
+                // Sizes below 8 are treated as invalid and reset to 12.667, which is different
+                // from the 13.667 initial field value. A stored size of 5 is therefore loaded as
+                // 12.667 and saved back.
+                if (playerFontSize < 8) {
+                    playerFontSize = 12.667;
+                }
+                ConfigMng.Instance.PlayerFontSize = playerFontSize;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005552));
+            }
+        }
+
+        public Double DigitalClockFontSize {
+            get {
+                return digitalClockSize;
+            }
+            set {
+                digitalClockSize = value;
+                // Clock sizes below 8 fall back to 26.667, matching the initial field value.
+                if (digitalClockSize < 8) {
+                    digitalClockSize = 26.667;
+                }
+                ConfigMng.Instance.DigitalClockFontSize = digitalClockSize;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152004718));
+            }
+        }
+
+        public String NotificationMessage {
+            get {
+                return notificationText;
+            }
+            set {
+                notificationText = value;
+                // The text is stored at once but shown through the UI dispatcher, because
+                // background loaders and timers may set it off the UI thread.
+                DispatcherHelper.CheckBeginInvokeOnUI(ShowNotificationMessage);
+            }
+        }
+
+        public MagEpgItem EpgNotification {
+            get {
+                return epgNotificationItem;
+            }
+            set {
+                // The popup context is built before the on-screen-display check. When the display
+                // is turned off in config, it is dropped and nothing is shown.
+                var context = new EpgPopupContext();
+                context.Item = value;
+                context.Owner = this;
+                if (!ConfigMng.Instance.IsOsd) {
+                    return;
+                }
+                DispatcherHelper.CheckBeginInvokeOnUI(context.Show);
+            }
+        }
+
+        public ObservableCollection<MagEpgItem> EpgListItems {
+            get {
+                return epgItems;
+            }
+            set {
+                epgItems = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005551));
+            }
+        }
+
+        public Boolean IsBuffering {
+            get {
+                return isBuffering;
+            }
+            set {
+                isBuffering = value;
+                OnPropertyChanged(ResourceStringLoader.LookupString(1152005532));
+            }
+        }
+
+        /// <summary>
+        /// This clears any existing live items and returns before the new ones are loaded. The
+        /// loader fills the collection from a thread-pool task. The view object is created only the
+        /// first time, so existing bindings keep the same view.
+        /// </summary>
+        public void LoadLiveSource(IList e) {
+            var loader = new LiveSourceLoader();
+            loader.Owner = this;
+            loader.Source = e;
+            if (liveItems == null) {
+                liveItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>();
+                LiveSourceCollectionView = new ListCollectionView(liveItems);
+            }
+            else {
+                liveItems.Clear();
+            }
+            Task.Run(new Func<Task>(loader.RunAsync));
+        }
+
+        /// <summary>
+        /// This follows the same pattern for movies: the old items are cleared and the loader runs
+        /// on the thread pool without being awaited.
+        /// </summary>
+        public void LoadVodSource(IList e) {
+            var loader = new VodSourceLoader();
+            loader.Owner = this;
+            loader.Source = e;
+            if (vodItems == null) {
+                vodItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>();
+                VodSourceCollectionView = new ListCollectionView(vodItems);
+            }
+            else {
+                vodItems.Clear();
+            }
+            Task.Run(new Func<Task>(loader.RunAsync));
+        }
+
+        /// <summary>
+        /// This follows the same pattern for series: the old items are cleared and the loader runs
+        /// on the thread pool without being awaited.
+        /// </summary>
+        public void LoadSeriesSource(IList e) {
+            var loader = new SeriesSourceLoader();
+            loader.Owner = this;
+            loader.Source = e;
+            if (seriesItems == null) {
+                seriesItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>();
+                SeriesSourceCollectionView = new ListCollectionView(seriesItems);
+            }
+            else {
+                seriesItems.Clear();
+            }
+            Task.Run(new Func<Task>(loader.RunAsync));
+        }
+
+        /// <summary>
+        /// FindResource throws when the key is missing, and the cast throws when the resource is of
+        /// another type. Both storyboards looked up in the constructor must therefore exist in the
+        /// page resources.
+        /// </summary>
+        private T GetResource<T>(String e) {
+            return (T) this.FindResource(e);
+        }
+    }
+}

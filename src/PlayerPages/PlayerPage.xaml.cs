@@ -1,0 +1,428 @@
+using System.Windows.Controls;
+using System.Windows;
+using System;
+using System.Linq;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Input;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using System.Threading;
+using belreren;
+using belreren.M3U;
+using libmpv.Extensions;
+using belreren.Helpers;
+using belreren.Scheduling;
+using belreren.M3U.Models;
+using belreren.M3U.Parsing;
+using belreren.Pages.Other;
+
+namespace PlayerPages
+{
+	public sealed partial class PlayerPage : Page, INotifyPropertyChanged
+	{
+		#region Event Handlers
+
+		private void StopPlaybackAndClearSchedules(object o, RoutedEventArgs e)
+		{
+			RecordMenuItem.IsChecked = false;
+
+			LoadingIndicator.IsActive = false;
+			NameText.Visibility = Visibility.Collapsed;
+
+			// Recording is only stopped while playback is active.
+			if (mpvPlayer.IsPlaying && mpvPlayer.IsRecording)
+			{
+				mpvPlayer.StopRecording();
+
+				NotificationMessage = Notification.StopTimer;
+
+				try
+				{
+					// A failed brush lookup leaves the icon unchanged.
+					FullscreenIcon.Fill = GetResource<Brush>(ResourceKeys.NegativeKey);
+				}
+				catch { }
+			}
+
+			notificationTimer.Stop();
+
+
+			if (SchedulerService.HasScheduledTasks())
+			{
+				SchedulerService.ClearSchedules();
+			}
+		}
+
+
+		private void TogglePopupOpen(object o, RoutedEventArgs e)
+		{
+			VolumePopup.IsOpen = !VolumePopup.IsOpen;
+		}
+
+		private void OnContrastChanged(object o, RoutedPropertyChangedEventArgs<double> e)
+		{
+			// The slider value is truncated for the player, so 12.7 becomes 12, while the config
+			// keeps the unrounded value.
+			mpvPlayer.Contrast = (long)e.NewValue;
+			MainWindow.ConfigMng.Instance.Contrast = e.NewValue;
+		}
+
+
+		private void OnBrightnessChanged(object o, RoutedPropertyChangedEventArgs<double> e)
+		{
+			mpvPlayer.Brightness = (long)e.NewValue;
+			MainWindow.ConfigMng.Instance.Brightness = e.NewValue;
+		}
+
+		private void OnSaturationChanged(object o, RoutedPropertyChangedEventArgs<double> e)
+		{
+			mpvPlayer.Saturation = (long)e.NewValue;
+			MainWindow.ConfigMng.Instance.Saturation = e.NewValue;
+		}
+
+		private void OnHueChanged(object o, RoutedPropertyChangedEventArgs<double> e)
+		{
+			mpvPlayer.Hue = (long)e.NewValue;
+			MainWindow.ConfigMng.Instance.Hue = e.NewValue;
+		}
+
+
+
+		private void ResetContrast(object o, RoutedEventArgs e)
+		{
+			mpvPlayer.Contrast = 0;
+
+			BrightnessSlider.Value = 0;
+
+			MainWindow.ConfigMng.Instance.Contrast = 0;
+		}
+
+		private void ResetBrightness(object o, RoutedEventArgs e)
+		{
+			mpvPlayer.Brightness = 0;
+
+			ContrastSlider.Value = 0;
+
+			MainWindow.ConfigMng.Instance.Brightness = 0;
+		}
+
+		private void ResetSaturation(object o, RoutedEventArgs e)
+		{
+			mpvPlayer.Saturation = 0;
+
+			SaturationSlider.Value = 0;
+
+			MainWindow.ConfigMng.Instance.Saturation = 0;
+		}
+
+		private void ResetHue(object o, RoutedEventArgs e)
+		{
+			mpvPlayer.Hue = 0;
+
+			HueSlider.Value = 0;
+
+			MainWindow.ConfigMng.Instance.Hue = 0;
+		}
+
+
+		private void TogglePlaylistOnClick(object o, MouseButtonEventArgs e)
+		{
+			// A click only opens the panel; it never closes it.
+			if (HeaderGrid.Visibility != Visibility.Visible)
+				SlidePlaylistPanel();
+		}
+
+		private void SlidePlaylistPanel()
+		{
+			if (HeaderGrid.Visibility != Visibility.Visible)
+			{
+				Storyboard showPlaylist = openStoryboard.Clone();
+				showPlaylist.Begin(ProgressBorder);
+				showPlaylist.Completed += OnControlsHidden;
+
+				var value = -40.0D;
+
+				var shiftPlaylistLeft = new ThicknessAnimation(
+					new Thickness(
+						0.0D,
+						0.0D,
+						value,
+						0.0D),
+					fadeDuration);
+
+				ProgressBorder.BeginAnimation(MarginProperty, shiftPlaylistLeft);
+
+				// The header is made visible before its fade-in starts.
+				HeaderGrid.Visibility = Visibility.Visible;
+
+				GetResource<Storyboard>(ResourceKeys.PlaylistFadeIn).Begin(HeaderGrid);
+
+				var shiftPlaylist = new ThicknessAnimation(
+					new Thickness(
+						0.0D,
+						0.0D,
+						0.0D,
+						0.0D),
+					fadeDuration);
+
+				HeaderGrid.BeginAnimation(MarginProperty, shiftPlaylist);
+
+				Cursor = Cursors.Arrow;
+
+				NotificationMessage = Notification.HidePlaylist;
+
+				TogglePlaylist = true;
+			}
+			else
+			{
+				HidePlaylistPanel(null, new RoutedEventArgs());
+			}
+		}
+
+
+
+		private void TogglePlaylistPanel(object o, RoutedEventArgs e)
+		{
+			SlidePlaylistPanel();
+		}
+
+		private void ToggleDigitalClock(object o, RoutedEventArgs e)
+		{
+			var conf = MainWindow.ConfigMng.Instance;
+
+			conf.IsDigitalClock = !conf.IsDigitalClock;
+
+			if (conf.IsDigitalClock)
+			{
+				// With recording checked, the indicator and name move 40 pixels lower than their
+				// clock-off positions of 55 and 120.
+				if (RecordMenuItem.IsChecked)
+				{
+					LoadingIndicator.Margin = new Thickness(0.0D, 95.0D, 30.0D, 0.0D);
+					NameText.Margin = new Thickness(0.0D, 160.0D, 30.0D, 0.0D);
+
+				}
+
+				// The clock is set to the current time before the timer starts so it never shows
+				// old values.
+				var dt = DateTime.Now;
+
+				DigitalClock.Hours = dt.Hour;
+				DigitalClock.Minutes = dt.Minute;
+				DigitalClock.Seconds = dt.Second;
+
+				controlsTimer.Start();
+
+				var showClock = GetResource<Storyboard>(ResourceKeys.ClockFadeIn);
+
+				showClock.Clone().Begin(DigitalClock);
+			}
+			else
+			{
+				controlsTimer.Stop();
+
+				var hideClock = GetResource<Storyboard>(ResourceKeys.ClockFadeOut);
+
+				hideClock.Clone().Begin(DigitalClock);
+
+				// Turning the clock off always restores the 55 and 120 offsets, whatever the
+				// recording state.
+				LoadingIndicator.Margin = new Thickness(0.0D, 55.0D, 30.0D, 0.0D);
+				NameText.Margin = new Thickness(0.0D, 120.0D, 30.0D, 0.0D);
+			}
+		}
+
+		private void HidePlaylistPanel(object o, RoutedEventArgs e)
+		{
+			try
+			{
+				Storyboard hidePlaylist = openStoryboard.Clone();
+				hidePlaylist.Completed += OnPlaylistHidden;
+				hidePlaylist.Begin(HeaderGrid);
+
+				// The expression equals minus PlaylistWidth, so the panel slides off the right
+				// edge by its full width; a width of 300 gives a right margin of -300.
+				var value = MainWindow.ConfigMng.Instance.PlaylistWidth - MainWindow.ConfigMng.Instance.PlaylistWidth * 2.0D;
+
+				var shiftPlaylistRight = new ThicknessAnimation(
+					new Thickness(
+						0.0D,
+						0.0D,
+						value,
+						0.0D),
+					fadeDuration);
+
+				HeaderGrid.BeginAnimation(MarginProperty, shiftPlaylistRight);
+
+				NotificationMessage = Notification.ShowPlaylist;
+
+				PageRoot.Focus();
+			}
+			catch { }
+		}
+
+		private void OnWindowSizeChanged(object o, SizeChangedEventArgs e)
+		{
+			var width = e.NewSize.Width;
+
+			// Below 770 pixels the right margin is a tenth of the width, so 700 gives 70.
+			TabPanel.Margin = width < 770.0D ? new Thickness(0.0D, 0.0D, width / 10.0D, 10.0D) : new Thickness(0.0D, 0.0D, 0.0D, 10.0D);
+			// Controls drop out as the window narrows: Previous below 640, Shuffle below 580,
+			// Fullscreen below 555, the volume slider below 480, Volume below 475, Guide below
+			// 395, and Schedule last, below 305.
+			PreviousButton.Visibility = width < 640.0D ? Visibility.Collapsed : Visibility.Visible;
+			FullscreenButton.Visibility = width < 555.0D ? Visibility.Collapsed : Visibility.Visible;
+			VolumeButton.Visibility = width < 475.0D ? Visibility.Collapsed : Visibility.Visible;
+			GuideButton.Visibility = width < 395.0D ? Visibility.Collapsed : Visibility.Visible;
+			ScheduleButton.Visibility = width < 305.0D ? Visibility.Collapsed : Visibility.Visible;
+			ShuffleButton.Visibility = width < 580.0D ? Visibility.Collapsed : Visibility.Visible;
+			VolumeSlider.Visibility = width < 480.0D ? Visibility.Collapsed : Visibility.Visible;
+		}
+
+		~PlayerPage()
+		{
+			if (!isInitialized)
+				ShutdownPlayer();
+		}
+
+		private void BeginWindowDrag(object o, MouseButtonEventArgs e)
+		{
+			if (o is Grid grid)
+			{
+				// This flag marks a drag in progress; it is set on press and cleared on release.
+				isFilterVisible = true;
+				grid.CaptureMouse();
+			}
+		}
+
+		private void EndWindowDrag(object o, MouseButtonEventArgs e)
+		{
+			if (o is Grid grid)
+			{
+				isFilterVisible = false;
+				grid.ReleaseMouseCapture();
+			}
+		}
+
+		/// <summary>
+		/// The window's size follows the cursor position measured from the window's origin, plus 5
+		/// pixels; a cursor at (800, 450) gives an 805 by 455 window.
+		/// </summary>
+		private void ResizeWindowOnDrag(object o, MouseEventArgs e)
+		{
+			if (isFilterVisible && o is Grid grid)
+			{
+				var position = e.GetPosition(MainWindow.Instance);
+				var width = position.X;
+				var height = position.Y;
+
+				// Capture is taken again on every move so move events keep reaching the grid while
+				// the pointer is outside it.
+				grid.CaptureMouse();
+
+				width += 5.0D;
+				// This only passes when the cursor is right of the window's left edge; otherwise
+				// the width stays as it is.
+				if (width > 5.0D)
+					MainWindow.Instance.Width = width;
+
+				height += 5.0D;
+				if (height > 5.0D)
+					MainWindow.Instance.Height = height;
+			}
+		}
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		protected void OnPropertyChanged(string propertyName)
+		{
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+		private bool MatchesPrimarySearch(object item)
+		{
+			return StringExtensions.FastIndexOfIgnoreCase(((M3UEntry)item).Title, filter) != -1;
+		}
+
+		private bool MatchesSecondarySearch(object item)
+		{
+			return StringExtensions.FastIndexOfIgnoreCase(((M3UEntry)item).Title, filter) != -1;
+		}
+
+		private bool MatchesTertiarySearch(object item)
+		{
+			return StringExtensions.FastIndexOfIgnoreCase(((M3UEntry)item).Title, filter) != -1;
+		}
+		#endregion
+		#region Logic
+
+		private void RefreshSearchStatus()
+		{
+			// With no text, notifications are hidden at once and no property change is raised.
+			if (StringExtensions.IsNullOrEmpty(notificationText))
+			{
+				Notifications.Opacity = 0.0D;
+				return;
+			}
+
+			if (GetIsVodBusy())
+			{
+				GetResource<Storyboard>(ResourceKeys.ConfirmFadeIn).Begin(Notifications);
+			}
+			else
+			{
+				GetResource<Storyboard>(ResourceKeys.DenyFadeIn).Begin(Notifications);
+			}
+
+			OnPropertyChanged(Notification.LogoImageStatusChange);
+		}
+
+		private void OpenFileByExtension(string playlist, int row)
+		{
+			// The extension is upper-cased to match the playlist constants; the image check below
+			// compares without case instead.
+			var extension = playlist.SafeExtension().FastToUpper();
+
+			if (extension == belreren.M3U.Resources.Strings.Extensions_Json || extension == belreren.M3U.Resources.Strings.Extensions_Playlist)
+			{
+				// The same token goes to Task.Run and to Read, so a cancel stops the read whether
+				// or not it has begun.
+				vodLoadCancel = new CancellationTokenSource();
+				var wait = new PleaseWait();
+				wait.CancelClick += PleaseWaitCancelClick;
+				PushPage(wait);
+
+				liveItems.Clear();
+				Task.Run(async () =>
+				{
+					await EpgPlaylistGuide.Read(playlist, row, liveItems, vodLoadCancel.Token);
+				}, vodLoadCancel.Token);
+			}
+			else if (FileFilters.SubtitleExtensions.Contains(extension))
+			{
+				// Subtitles are ignored when no media is loaded; a dropped file replaces the
+				// current subtitle.
+				if (mpvPlayer.IsMediaLoaded)
+				{
+					mpvPlayer.RemoveSubtitle();
+					mpvPlayer.AddSubtitle(playlist);
+
+					NotificationMessage = Notification.SubtitleFile + playlist.SafeFileName();
+				}
+			}
+			else if (AsyncEnumerableExtensions.AnyEnumerable(FileFilters.ImageExtensions, (p) => string.Equals(playlist.SafeExtension(), p, StringComparison.CurrentCultureIgnoreCase)))
+			{
+				var logoFile = playlist.SafeFileName();
+				var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
+
+				// The logo notice is sent to the UI thread.
+				DispatcherHelper.CheckBeginInvokeOnUI(() =>
+				{
+					Notifications.Show(string.Format(belreren.M3U.Resources.Strings.ChannelLogo, logoFile), 8, logoSize);
+				});
+			}
+		}
+		#endregion
+	}
+}

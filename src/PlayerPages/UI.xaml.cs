@@ -1,0 +1,763 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using libmpv.Extensions;
+using libmpv.VistaDialog;
+using belreren;
+using belreren.Controls.Subtitles;
+using belreren.Helpers;
+using belreren.M3U;
+using belreren.M3U.Models;
+using belreren.Pages.Other;
+using belreren.Scheduling;
+
+namespace PlayerPages
+{
+    public sealed partial class PlayerPage : Page, INotifyPropertyChanged
+    {
+        /// <summary>
+        /// Steps back one row in whichever of the three tabs is selected. It does nothing at the
+        /// first row (CurrentPosition 0) or on an empty grid, and never wraps to the end. When e is
+        /// false the row is only selected and scrolled into view, not played.
+        /// </summary>
+        private void SelectPreviousEntry(bool e)
+        {
+            M3UEntry s;
+            if (LiveTab.IsSelected)
+            {
+                if (LiveGrid.Items.Count > 0 && LiveSourceCollectionView.CurrentPosition > 0)
+                {
+                    LiveSourceCollectionView.MoveCurrentToPrevious();
+                    s = LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    if (s != null)
+                    {
+                        LiveGrid.ScrollIntoView(s);
+                        if (e)
+                            PlayEntryAsync(s);
+                    }
+                }
+            }
+            else if (VodTab.IsSelected)
+            {
+                if (VodGrid.Items.Count > 0 && VodSourceCollectionView.CurrentPosition > 0)
+                {
+                    VodSourceCollectionView.MoveCurrentToPrevious();
+                    s = VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if (s != null)
+                    {
+                        VodGrid.ScrollIntoView(s);
+                        if (e)
+                            PlayEntryAsync(s);
+                    }
+                }
+            }
+            else if (SeriesTab.IsSelected)
+            {
+                if (SeriesGrid.Items.Count > 0 && SeriesSourceCollectionView.CurrentPosition > 0)
+                {
+                    SeriesSourceCollectionView.MoveCurrentToPrevious();
+                    s = SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    if (s != null)
+                    {
+                        SeriesGrid.ScrollIntoView(s);
+                        if (e)
+                            PlayEntryAsync(s);
+                    }
+                }
+            }
+        }
+        private void OnSelectNextClicked(object e, RoutedEventArgs s) => PlayNextEntry(true);
+        private void OnSelectPreviousClicked(object e, RoutedEventArgs s) => SelectPreviousEntry(true);
+        private void OnStopClicked(object e, RoutedEventArgs s)
+        {
+            SetNavigationState(NavigationState.None);
+            SetSelectedEntry(null);
+            if (mpvPlayer is not null)
+            {
+                // Recording is stopped and its schedules are cleared while media is still loaded,
+                // before ResetPlaybackState stops the player below.
+                if (mpvPlayer.IsMediaLoaded && mpvPlayer.IsRecording)
+                    StopPlaybackAndClearSchedules(null, new RoutedEventArgs());
+                if (clockTimer.IsEnabled)
+                {
+                    clockTimer.Stop();
+                    mpvPlayer.ShowText(StringExtensions.Empty, ResourceHelper.LOffline);
+                }
+                // Checked before ResetPlaybackState, which clears the playing state.
+                if (mpvPlayer.IsPlaying)
+                {
+                    MainWindow.Log.Write(ResourceHelper.LStopping);
+                    NotificationMessage = ResourceHelper.LNotificationStopping;
+                }
+                progressTimer.Stop();
+                ResetPlaybackState();
+                TitleText.Text = StringExtensions.Empty;
+            }
+            ToggleIsPlaying = false;
+            PosterImage.Visibility = Visibility.Hidden;
+            GuideView.LogoImage.Visibility = Visibility.Hidden;
+            PosterImage.Source = null;
+            GuideView.LogoImage.Source = null;
+            GuideChannelView.LogoChannelView.Source = null;
+            GuideChannelView.LogoChannelView.Visibility = Visibility.Hidden;
+            SetSelectedEntry(null);
+            EpgListItems?.Clear();
+        }
+
+        private void OnReloadClicked(object e, RoutedEventArgs s) => ToggleFullscreen();
+
+        private void OnToggleOverlayClicked(object e, RoutedEventArgs s)
+        {
+            // SwitchState's result is used as a number: 0 shows the info grid and reports the full
+            // mode, and any other value hides it.
+            activeTab = (int)MainWindow.SwitchState(MainWindow.ScreenMode.Full);
+            InfoGrid.Visibility = activeTab == 0 ? Visibility.Visible : Visibility.Collapsed;
+            string m = activeTab == 0 ? ResourceHelper.LFull : ResourceHelper.LWindow;
+            NotificationMessage = ResourceHelper.LChange + m;
+        }
+
+        private void OnVideoSurfaceClicked(object e, MouseButtonEventArgs s) => ShutdownPlayer();
+
+        private void OnExitClicked(object e, RoutedEventArgs s) => ShutdownPlayer();
+
+        private void OnShowControlsClicked(object e, RoutedEventArgs s) => GetResource<Storyboard>(ResourceHelper.LJSb).Begin(KeyboardControl);
+
+        private void OnToggleControlsClicked(object e, RoutedEventArgs s)
+        {
+            // A hidden panel gets the LSSb storyboard. A visible one gets the same LJSb storyboard
+            // that OnShowControlsClicked plays.
+            if (KeyboardControl.Visibility != Visibility.Visible)
+                GetResource<Storyboard>(ResourceHelper.LSSb).Begin(KeyboardControl);
+            else if (KeyboardControl.Visibility == Visibility.Visible)
+                OnShowControlsClicked(e, new RoutedEventArgs());
+        }
+        private void OnRemoveLiveEntryClicked(object e, RoutedEventArgs s)
+        {
+            // CurrentItem is null when the view has no current row, and then nothing is removed.
+            var m = LiveSourceCollectionView.CurrentItem as M3UEntry;
+            if (m is not null)
+                liveItems.Remove(m);
+        }
+
+        private void OnClearLiveListClicked(object e, RoutedEventArgs s) => liveItems.Clear();
+
+        private void OnRemoveVodEntryClicked(object e, RoutedEventArgs s)
+        {
+            var m = VodSourceCollectionView.CurrentItem as M3UEntry;
+            if (m is not null)
+                vodItems.Remove(m);
+        }
+
+        private void OnClearVodListClicked(object e, RoutedEventArgs s) => vodItems.Clear();
+
+        private void OnRemoveSeriesEntryClicked(object e, RoutedEventArgs s)
+        {
+            var m = SeriesSourceCollectionView.CurrentItem as M3UEntry;
+            if (m is not null)
+                seriesItems.Remove(m);
+        }
+
+        private void OnClearSeriesListClicked(object e, RoutedEventArgs s) => seriesItems.Clear();
+
+        private void OnOpenMediaClicked(object e, RoutedEventArgs s)
+        {
+            var context = new FileLoadContext { Page = this };
+            var fd = new VistaOpenFileDialog { Multiselect = false };
+            fd.Title = ResourceHelper.MVL;
+            fd.RestoreDirectory = true;
+            fd.Filter = FileFilters.OpenFilter;
+            var fd1 = fd;
+            if (fd1.ShowDialog(MainWindow.Instance).Value)
+            {
+                context.Value = fd1.FileName;
+                // The extension is upper-cased so it can be matched against the constant cases
+                // below.
+                context.Expected = context.Value.SafeExtension().FastToUpper();
+                var loader = new FileLoader { Owner = context };
+                string ext = loader.Owner.Expected;
+                // Playlists load in the background. Any other extension except the four image
+                // types is played only if it is in FileFilters.MediaExtensions, and otherwise
+                // ignored.
+                switch (ext)
+                {
+                    case ResourceHelper.LM3u:
+                    case ResourceHelper.LM3uE:
+                        {
+                            liveItems.Clear();
+                            // A fresh cancellation source is made for each load. The wait page is
+                            // subscribed and pushed before the task starts, so Cancel works from
+                            // the first moment.
+                            vodLoadCancel = new();
+                            loader.WaitDialog = new PleaseWait();
+                            loader.WaitDialog.CancelClick += loader.OnCancelClick;
+                            PushPage(loader.WaitDialog);
+                            Task.Run(loader.LoadFileAsync, vodLoadCancel.Token);
+                            break;
+                        }
+                    case not (".JPEG" or ".JPG" or ".JFIF" or ".PNG"):
+                        {
+                            if (FileFilters.MediaExtensions.AnyEnumerable(context.Matches))
+                            {
+                                // The opened file replaces the whole live list as a single entry,
+                                // with the configured logo size.
+                                double size = MainWindow.ConfigMng.Instance.LogoSize;
+                                string n = context.Value.SafeFileName();
+                                liveItems.Clear();
+                                liveItems.Add(new(0, n, context.Value, null, size, null, null, null, 0, UrlTypeEnum.Live));
+                                PlayEntryAsync(new(0, n, context.Value, null, size, null, null, null, 0, UrlTypeEnum.Live));
+                            }
+                            break;
+                        }
+                    default:
+                        {
+                            if (mpvPlayer.IsMediaLoaded)
+                            {
+                                mpvPlayer.RemoveSubtitle();
+                                mpvPlayer.AddSubtitle(context.Value);
+                                NotificationMessage = ResourceHelper.LSubLoaded + context.Value.SafeFileName();
+                            }
+                            break;
+                        }
+                }
+            }
+        }
+
+        private void OnPasteSourceClicked(object e, RoutedEventArgs s)
+        {
+            var context = new LoadChannelsContext { Owner = this };
+            if (Clipboard.ContainsText(TextDataFormat.Text))
+            {
+                context.Url = Clipboard.GetText(TextDataFormat.Text);
+                // The text is used only if it contains one of the two link prefixes. Any other
+                // clipboard text is ignored.
+                context.SourceKind = context.Url.IndexOfAnyArray([ResourceHelper.LHttpL, ResourceHelper.LFileL]);
+                if (context.SourceKind is not -1)
+                {
+                    // A link that contains the LM3uUL marker anywhere, ignoring case, is loaded as
+                    // a playlist even if its extension says otherwise.
+                    context.Name = context.Url.FastIndexOfIgnoreCase(ResourceHelper.LM3uUL) is not -1 ? ResourceHelper.LM3u : context.Url.SafeExtension();
+                    switch (context.Name.FastToUpper())
+                    {
+                        case ResourceHelper.LM3u:
+                            {
+                                liveItems.Clear();
+                                vodLoadCancel = new();
+                                context.WaitPage = new PleaseWait();
+                                context.WaitPage.CancelClick += context.OnCancelClick;
+                                PushPage(context.WaitPage);
+                                Task.Run(context.LoadAsync, vodLoadCancel.Token);
+                                break;
+                            }
+                        case not (".JPEG" or ".JPG" or ".JFIF" or ".PNG"):
+                            {
+                                context.ChannelName = context.Url.SafeFileName();
+                                context.Score = MainWindow.ConfigMng.Instance.LogoSize;
+                                DispatcherHelper.CheckBeginInvokeOnUI(context.AddLiveEntry);
+                                PlayEntryAsync(new(0, context.ChannelName, context.Url, null, context.Score, null, null, null, 0, UrlTypeEnum.Clipboard));
+                                break;
+                            }
+                        default:
+                            {
+                                if (mpvPlayer.IsMediaLoaded)
+                                {
+                                    var waitState = new ClipboardWaitState
+                                    {
+                                        Controller = context,
+                                        PleaseWait = new PleaseWait { CancelButton = { Visibility = Visibility.Hidden } }
+                                    };
+                                    PushPage(waitState.PleaseWait);
+                                    Task.Run(waitState.ResolveSubtitle);
+                                }
+                                break;
+                            }
+                    }
+                }
+            }
+            // Runs on every path, including an empty or rejected clipboard, so keyboard focus
+            // returns to the page.
+            PageRoot.Focus();
+        }
+
+        private void OnCopyUrlClicked(object e, RoutedEventArgs s)
+        {
+            if (mpvPlayer.CurrentUrl.Any())
+            {
+                Clipboard.SetData(DataFormats.Text, mpvPlayer.CurrentUrl);
+                NotificationMessage = ResourceHelper.LCopylink;
+            }
+        }
+
+        private void OnAspectRatioMenuClicked(object e, RoutedEventArgs s)
+        {
+            if (e is MenuItem mi)
+            {
+                placeholderText = mi.Header.ToString();
+                // An item with an empty header stands for the automatic ratio, so the player is
+                // always given a value.
+                if (placeholderText.IsNullOrEmpty())
+                    placeholderText = ResourceHelper.LAuto;
+                mpvPlayer.AspectRatio = placeholderText;
+                UpdateAspectRatioChecks(placeholderText);
+                NotificationMessage = ResourceHelper.LAspectRatio + placeholderText + ResourceHelper.LPasMpv;
+                MainWindow.Log.Write(ResourceHelper.LAspectR + placeholderText + ResourceHelper.LPasMpv);
+            }
+        }
+
+        private void OnCycleAspectRatioClicked(object e, RoutedEventArgs s)
+        {
+            // Only items 0 to Count-3 take part in cycling. For example, with 8 items the checked
+            // item 4 moves to 5, item 5 wraps to 0, and items 6 and 7 are never picked this way.
+            // When no item is checked, cycling also starts at item 0.
+            int index = FullscreenMenuItem.Items.IndexOfEnumerable<object>(m => m is MenuItem i && i.IsChecked);
+            if (index is not -1 && index < FullscreenMenuItem.Items.Count - 3)
+            {
+                (FullscreenMenuItem.Items[index] as MenuItem).IsChecked = false;
+                if (FullscreenMenuItem.Items[index + 1] is MenuItem mi)
+                {
+                    placeholderText = mi.Header.ToString();
+                    if (placeholderText.IsNullOrEmpty())
+                        placeholderText = ResourceHelper.LAuto;
+                    mpvPlayer.AspectRatio = placeholderText;
+                    mi.IsChecked = true;
+                    NotificationMessage = ResourceHelper.LAspectRatio + placeholderText + ResourceHelper.LPasMpv;
+                    MainWindow.Log.Write(ResourceHelper.LAspectR + placeholderText + ResourceHelper.LPasMpv);
+                }
+            }
+            else if (FullscreenMenuItem.Items[0] is MenuItem m)
+            {
+                placeholderText = m.Header.ToString();
+                if (placeholderText.IsNullOrEmpty())
+                    placeholderText = ResourceHelper.LAuto;
+                mpvPlayer.AspectRatio = placeholderText;
+                UpdateAspectRatioChecks(placeholderText);
+                NotificationMessage = ResourceHelper.LAspectRatio + placeholderText + ResourceHelper.LPasMpv;
+                MainWindow.Log.Write(ResourceHelper.LAspectR + placeholderText + ResourceHelper.LPasMpv);
+            }
+        }
+
+        private void OnClockAlignmentClicked(object e, RoutedEventArgs s)
+        {
+            if (e is MenuItem mi)
+            {
+                // The Uid holds the corner: 0 top right, 1 bottom right, 2 top left, 3 bottom
+                // left. Clocks at the bottom sit 110 from the edge instead of 50. Any other index
+                // leaves the position as it is but is still saved.
+                int index = mi.Uid.ParseInt();
+                switch (index)
+                {
+                    case 0:
+                        {
+                            DigitalClock.HorizontalAlignment = HorizontalAlignment.Right;
+                            DigitalClock.VerticalAlignment = VerticalAlignment.Top;
+                            DigitalClock.Margin = new(0, 50, 50, 0);
+                            break;
+                        }
+                    case 1:
+                        {
+                            DigitalClock.HorizontalAlignment = HorizontalAlignment.Right;
+                            DigitalClock.VerticalAlignment = VerticalAlignment.Bottom;
+                            DigitalClock.Margin = new(0, 0, 50, 110);
+                            break;
+                        }
+                    case 2:
+                        {
+                            DigitalClock.HorizontalAlignment = HorizontalAlignment.Left;
+                            DigitalClock.VerticalAlignment = VerticalAlignment.Top;
+                            DigitalClock.Margin = new(50, 50, 0, 0);
+                            break;
+                        }
+                    case 3:
+                        {
+                            DigitalClock.HorizontalAlignment = HorizontalAlignment.Left;
+                            DigitalClock.VerticalAlignment = VerticalAlignment.Bottom;
+                            DigitalClock.Margin = new(50, 0, 0, 110);
+                            break;
+                        }
+                }
+                // The previous alignment is read before the config is overwritten at the end, so
+                // its menu check can be cleared. The bound of 4 keeps both indexes inside the four
+                // menu items.
+                int value = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
+                if (DigitalClock.ContextMenu is not null && value < 4 && index < 4)
+                {
+                    (DigitalClock.ContextMenu.Items[value] as MenuItem).IsChecked = false;
+                    (DigitalClock.ContextMenu.Items[index] as MenuItem).IsChecked = true;
+                }
+                MainWindow.ConfigMng.Instance.DigitalClockAlignment = index;
+            }
+        }
+
+        private void UpdateAspectRatioChecks(string e)
+        {
+            for (int i = 0; i < FullscreenMenuItem.Items.Count; i++)
+            {
+                if (FullscreenMenuItem.Items[i] is MenuItem mi)
+                {
+                    string h = mi.Header.ToString();
+                    // Matched by exact header text, so at most the items with this header stay
+                    // checked.
+                    mi.IsChecked = h == e;
+                }
+            }
+        }
+
+        private void ResetPlaybackState()
+        {
+            // Timers are null-checked because this can run before they are created.
+            if (clockTimer is not null && clockTimer.IsEnabled)
+            {
+                clockTimer.Stop();
+                mpvPlayer.ShowText(StringExtensions.Empty, ResourceHelper.LOffline);
+            }
+            ReloadMenuItem.IsEnabled = false;
+            IsBuffering = false;
+            EpgNotification = null;
+            PosterImage.Visibility = Visibility.Hidden;
+            PosterImage.Source = null;
+            if (progressTimer is not null && progressTimer.IsEnabled)
+            {
+                progressTimer.Stop();
+                MainWindow.Log.Write(ResourceHelper.LStopping);
+            }
+            mpvPlayer.Stop();
+            NameText.Visibility = Visibility.Hidden;
+            AutoPlayAsync();
+            ToggleIsPlaying = false;
+            PositionSlider.Value = 0;
+            // Puts the slider back to the default 0 to 100 range until the next media reports a
+            // duration.
+            PositionSlider.Maximum = 100;
+            MediaLoadedVisibility = Visibility.Collapsed;
+            MuteMenuItem.IsEnabled = false;
+            RecordMenuItem.IsChecked = false;
+            // A failed brush lookup is swallowed so the remaining reset steps still run.
+            try { FullscreenIcon.Fill = GetResource<Brush>("JPl_Dark"); } catch { }
+            DurationTime = PositionTime = ResourceHelper.LMediaTime;
+        }
+
+        private void ShutdownPlayer()
+        {
+            // All timers are stopped first, so none of them ticks while the page is being torn
+            // down. The config is saved before any teardown step that might throw.
+            isInitialized = true;
+            seriesLoadCancel?.Dispose();
+            seriesLoadCancel = null;
+            vodLoadCancel?.Dispose();
+            vodLoadCancel = null;
+            liveLoadCancel?.Dispose();
+            liveLoadCancel = null;
+            controlsTimer?.Stop();
+            idleTimer?.Stop();
+            progressTimer?.Stop();
+            seekTimer?.Stop();
+            clockTimer?.Stop();
+            SetNavigationState(NavigationState.None);
+            SetSelectedEntry(null);
+            MainWindow.ConfigMng.SaveConfig();
+            MainWindow.Log.Write(ResourceHelper.LDMO);
+            // Player teardown and handler removal each have their own catch. This way a failure in
+            // one still lets the other run, and the navigation steps after them always execute.
+            try
+            {
+                if (mpvPlayer is not null)
+                {
+                    IsBuffering = false;
+                    mpvPlayer.Stop();
+                    if (GetIsVodBusy())
+                    {
+                        mpvPlayer.MediaPaused -= OnPlaybackPaused;
+                        mpvPlayer.MediaResumed -= OnPlaybackResumed;
+                        mpvPlayer.MediaLoaded -= OnPlayerEndedAsync;
+                        mpvPlayer.MediaFinished -= OnPlaybackTickAsync;
+                        mpvPlayer.MediaError -= OnPlayerErrorAsync;
+                    }
+                }
+            }
+            catch { }
+            try
+            {
+                if (Video is not null)
+                {
+                    Video.VideoMouseWheel -= OnVideoMouseWheel;
+                    Video.VideoPreviewKeyDown -= OnKeyDownAsync;
+                }
+                LiveGrid.MouseDoubleClick -= OnLiveDoubleClick;
+                VodGrid.MouseDoubleClick -= OnVodDoubleClick;
+                SeriesGrid.MouseDoubleClick -= OnSeriesDoubleClick;
+                LiveGrid.PreviewKeyDown -= OnKeyDownAsync;
+                VodGrid.PreviewKeyDown -= OnKeyDownAsync;
+                SeriesGrid.PreviewKeyDown -= OnKeyDownAsync;
+                Drop -= OnFileDrop;
+                DragEnter -= OnDragEnter;
+                LiveGrid.Drop -= OnFileDrop;
+                LiveGrid.DragEnter -= OnDragEnter;
+                MainWindow.EnableScreenSaver();
+            }
+            catch { }
+            MainWindow.ShowContent();
+            MainWindow.SwitchState(MainWindow.ScreenMode.Browser);
+            MainWindow.RemovePage();
+            // Runs last, after the page has been removed and the browser mode restored.
+            ApplicationShutdown.Run();
+        }
+
+        private void OnPageMouseDown(object e, MouseButtonEventArgs s)
+        {
+            // Clicking anywhere on the page makes it its own focus scope and moves logical focus
+            // to it.
+            FocusManager.SetIsFocusScope(this, true);
+            FocusManager.SetFocusedElement(this, this);
+        }
+
+        private void OnKeyDownAsync(object e, KeyEventArgs s)
+        {
+            // Starts KeyDownStateMachine the way an async void method starts. State -1 means it
+            // has not run yet. Start runs it on this thread up to its first await, and the builder
+            // reports any unhandled exception to the current synchronization context.
+            KeyDownStateMachine stateMachine = default;
+            stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+            stateMachine.Page = this;
+            stateMachine.Sender = e;
+            stateMachine.KeyArgs = s;
+            stateMachine.State = -1;
+            stateMachine.Builder.Start(ref stateMachine);
+        }
+
+        private void OnInfoToggleClicked(object e, RoutedEventArgs s)
+        {
+            // Toggles the info overlay. It only turns on while media is loaded, and when the
+            // overlay is off and nothing is loaded the click does nothing.
+            if (mpvPlayer.IsMediaLoaded && !clockTimer.IsEnabled)
+            {
+                clockTimer.Start();
+                mpvPlayer.ShowInfo();
+            }
+            else if (clockTimer.IsEnabled)
+            {
+                clockTimer.Stop();
+                mpvPlayer.ShowText(StringExtensions.Empty, ResourceHelper.LOffline);
+            }
+        }
+
+        private void OnSnapshotClicked(object e, RoutedEventArgs s)
+        {
+            if (!GetIsLiveBusy() && mpvPlayer.IsPlaying)
+            {
+                // The busy flag stops overlapping snapshots, and the finally block releases it
+                // even when saving fails.
+                SetIsLiveBusy(true);
+                try
+                {
+                    // If no folder is configured, a default under the user's documents folder is
+                    // written into the config and kept.
+                    if (MainWindow.ConfigMng.Instance.SnapshotsLocation.IsNullOrEmpty())
+                        MainWindow.ConfigMng.Instance.SnapshotsLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ResourceHelper.LNt, ResourceHelper.LSbl);
+                    mpvPlayer.TakeSnapshot(PathExtensions.GetTimestampedFilePath(MainWindow.ConfigMng.Instance.SnapshotsLocation, ResourceHelper.LSnapshotPrefix, ResourceHelper.LSnapshotExt));
+                    NotificationMessage = ResourceHelper.LScreenSaved;
+                }
+                catch (Exception ex)
+                {
+                    // The format string receives the exception type as {0} and its message as {1}.
+                    NotificationMessage = string.Format(ResourceHelper.LScreenSaveFailed, ex.GetType(), ex.Message);
+                }
+                finally
+                {
+                    SetIsLiveBusy(false);
+                }
+            }
+        }
+
+        private void OnLoadSubtitleClicked(object e, RoutedEventArgs s)
+        {
+            if (mpvPlayer is not null && mpvPlayer.IsMediaLoaded)
+            {
+                var fd = new VistaOpenFileDialog { Multiselect = false };
+                fd.Title = ResourceHelper.LAS;
+                fd.RestoreDirectory = true;
+                fd.Filter = ResourceHelper.LSubF;
+                var fd1 = fd;
+                if (fd1.ShowDialog(MainWindow.Instance).Value)
+                {
+                    var fp = fd1.FileName;
+                    // The current subtitle is removed before the chosen file is added.
+                    mpvPlayer.RemoveSubtitle();
+                    mpvPlayer.AddSubtitle(fp);
+                    NotificationMessage = ResourceHelper.LSubLoaded + fp.SafeFileName();
+                }
+            }
+        }
+
+        private void OnSchedulerTick(object e, EventArgs s)
+        {
+            // Once no tasks remain, the timer is stopped and OnRecordingRequested runs once. Later
+            // ticks cannot happen until the timer is started again.
+            if (!SchedulerService.HasScheduledTasks())
+            {
+                notificationTimer.Stop();
+                DispatcherHelper.CheckInvokeOnUI(OnRecordingRequested);
+                return;
+            }
+            var action = SchedulerService.CheckSchedules();
+            switch (action)
+            {
+                case ScheduledAction.StartRecording:
+                    DispatcherHelper.CheckInvokeOnUI(StartRecording);
+                    break;
+                case ScheduledAction.StopRecording:
+                    DispatcherHelper.CheckInvokeOnUI(StopRecording);
+                    break;
+                // Any other result, including no action due, goes to OnScheduleEnded on every
+                // tick.
+                default:
+                    DispatcherHelper.CheckInvokeOnUI(OnScheduleEnded);
+                    break;
+            }
+        }
+
+        private void OnRepeatModeClicked(object e, RoutedEventArgs s)
+        {
+            try
+            {
+                // The mode cycles 0, 1, 2, 0. Any stored value other than 0 or 1 resets to 0. A
+                // failure after the config write leaves the new mode saved even if the icon or
+                // message did not update.
+                switch (MainWindow.ConfigMng.Instance.RepeatMode)
+                {
+                    case 0:
+                        SetNavigationState(NavigationState.Flow);
+                        MainWindow.ConfigMng.Instance.RepeatMode = 1;
+                        PauseIcon.Data = GetResource<Geometry>(ResourceHelper.LPd16);
+                        NotificationMessage = ResourceHelper.LFlowPlayMode;
+                        MainWindow.Log.Write(ResourceHelper.LAFlow);
+                        break;
+                    case 1:
+                        SetNavigationState(NavigationState.CurrentItem);
+                        MainWindow.ConfigMng.Instance.RepeatMode = 2;
+                        PauseIcon.Data = GetResource<Geometry>(ResourceHelper.LG);
+                        NotificationMessage = ResourceHelper.LSingleRepeatMode;
+                        MainWindow.Log.Write(ResourceHelper.LARc);
+                        break;
+                    default:
+                        SetNavigationState(NavigationState.None);
+                        MainWindow.ConfigMng.Instance.RepeatMode = 0;
+                        PauseIcon.Data = GetResource<Geometry>(ResourceHelper.LG16);
+                        NotificationMessage = ResourceHelper.LSequentialPlayMode;
+                        MainWindow.Log.Write(ResourceHelper.LARs);
+                        break;
+                }
+            }
+            catch { }
+        }
+
+        private void OnRecordToggleClicked(object e, RoutedEventArgs s)
+        {
+            // Acts only while playing. It opens the schedule panel when not recording and stops
+            // the recording when one is running.
+            if (mpvPlayer.IsPlaying && !mpvPlayer.IsRecording)
+                OnRecordStartClicked(null, new RoutedEventArgs());
+            else if (mpvPlayer.IsPlaying && mpvPlayer.IsRecording)
+                StopPlaybackAndClearSchedules(null, new RoutedEventArgs());
+        }
+
+        private void OnScheduleResetClicked(object e, RoutedEventArgs s)
+        {
+            GetResource<Storyboard>(ResourceHelper.LJSb).Clone().Begin(RecordingSchedule);
+            // With start unchecked, every schedule is dropped. With only end unchecked, the stop
+            // action is removed and the start is kept.
+            if (!RecordingSchedule.IsStart)
+            {
+                notificationTimer.Stop();
+                NameText.Visibility = Visibility.Hidden;
+                SchedulerService.ClearSchedules();
+            }
+            if (!RecordingSchedule.IsEnd)
+                SchedulerService.RemoveAction(ScheduledAction.StopRecording);
+        }
+
+        private void OnScheduleConfirmClicked(object e, RoutedEventArgs s)
+        {
+            GetResource<Storyboard>(ResourceHelper.LJSb).Clone().Begin(RecordingSchedule);
+            var sD = RecordingSchedule.StartDate;
+            var eD = RecordingSchedule.EndDate;
+            // A running notification timer means a schedule is pending. That schedule is replaced,
+            // not added to.
+            if (notificationTimer.IsEnabled)
+            {
+                notificationTimer.Stop();
+                NameText.Visibility = Visibility.Hidden;
+                SchedulerService.ClearSchedules();
+            }
+            var ct = DateTime.Now;
+            DateTime? endSchedule = null;
+            if (RecordingSchedule.IsEnd)
+            {
+                // Seconds are zeroed. An end time that is not in the future is ignored, so the
+                // recording then has no end.
+                var end = new DateTime(eD.Year, eD.Month, eD.Day, RecordingSchedule.EndHour, RecordingSchedule.EndMinute, 0);
+                if (end > ct)
+                    endSchedule = end;
+            }
+            if (RecordingSchedule.IsStart)
+            {
+                var arr = new DateTime(sD.Year, sD.Month, sD.Day, RecordingSchedule.StartHour, RecordingSchedule.StartMinute, 0);
+                // A start up to one minute late is still accepted. For example, 20:00 confirmed at
+                // 20:00:40 is scheduled, but at 20:01:00 it is not.
+                if (arr.AddMinutes(1) > ct)
+                {
+                    SchedulerService.ScheduleRecording(arr, endSchedule);
+                    NameText.Text = ResourceHelper.LScheduledTime + arr.ToString(CultureInfo.InvariantCulture);
+                    notificationTimer.Start();
+                    NameText.Visibility = Visibility.Visible;
+                }
+                else if (endSchedule.HasValue)
+                {
+                    SchedulerService.ScheduleRecording(ct, endSchedule);
+                    NameText.Visibility = Visibility.Visible;
+                    notificationTimer.Start();
+                }
+            }
+        }
+
+        private void OnRecordStartClicked(object e, RoutedEventArgs s)
+        {
+            if (mpvPlayer.IsPlaying && !mpvPlayer.IsRecording)
+            {
+                // A pending schedule, shown by the running timer, is kept when the panel is
+                // reopened. Otherwise the form and the scheduler are reset.
+                if (!notificationTimer.IsEnabled)
+                {
+                    RecordingSchedule.SetNewSchedule();
+                    SchedulerService.ClearSchedules();
+                }
+                GetResource<Storyboard>(ResourceHelper.LRSb).Clone().Begin(RecordingSchedule);
+            }
+        }
+
+        private void OnScheduleHideClicked(object e, RoutedEventArgs s)
+        {
+            if (mpvPlayer.IsMediaLoaded)
+                GetResource<Storyboard>(ResourceHelper.LRSb).Clone().Begin(StatusOverlay);
+        }
+
+        private void OnScheduleShowClicked(object e, RoutedEventArgs s) => GetResource<Storyboard>(ResourceHelper.LJSb).Clone().Begin(StatusOverlay);
+
+        private void OnSubtitleDownloaded(object e, DownloadedSubEventArgs s)
+        {
+            // An empty path, or no loaded media, leaves the current subtitle as it is.
+            if (mpvPlayer.IsMediaLoaded && s.FilePath.Any())
+            {
+                mpvPlayer.RemoveSubtitle();
+                mpvPlayer.AddSubtitle(s.FilePath);
+                NotificationMessage = ResourceHelper.LSubLoaded + s.FilePath.SafeFileName();
+            }
+        }
+    }
+}

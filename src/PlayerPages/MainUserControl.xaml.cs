@@ -13,37 +13,13 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shell;
 using System.Windows.Threading;
-using libthemes;
-using libthemes.Controls.Dialogs;
-using libthemes.Controls.Elements;
-using libthemes.Controls.Loaders;
-using libthemes.Properties;
-using libthemes.Shells;
 using libmpv.Extensions;
-using libmpv.Host;
-using libmpv.Host.Interop;
 using libmpv.Host.Types;
-using libmpv.Player;
-using belreren.Controls.Info;
-using belreren.Controls.Menus;
-using belreren.Controls.Playlist;
-using belreren.Controls.Player;
-using belreren.Controls.Popup;
-using belreren.Controls.Runtimes;
-using belreren.Controls.Schedule;
 using belreren.Helpers;
-using belreren.Localization;
-using belreren.M3U;
-using belreren.M3U.Models;
-using belreren.M3U.PlaylistHandler;
-using belreren.M3U.PlaylistHandler.Helpers;
 using belreren.M3U.Xtream.Entities;
-using belreren.MainWindow;
-using belreren.Pages.Other;
+using static belreren.MainWindow;
 using belreren.Scheduling;
-using belreren.ViewModels;
 using Binding = System.Windows.Data.Binding;
-using DataObject = libmpv.Extensions.DataObject;
 using MenuItem = System.Windows.Controls.MenuItem;
 
 namespace PlayerPages
@@ -167,7 +143,7 @@ namespace PlayerPages
         {
             TitleText.Text = StringExtensions.Empty;
             NotificationMessage = "PlaybackFailed";
-            Log.zf("PlaybackFailed");
+            Log.Write("PlaybackFailed");
             ResetPlaybackState();
         }
 
@@ -197,7 +173,7 @@ namespace PlayerPages
 
             NotificationMessage = "PlayingPlaylist" + mpvPlayer.MediaTitle;
             ReloadMenuItem.IsEnabled = true;
-            Log.zf("PlayingPlaylist" + mpvPlayer.MediaTitle + "WithUrl" +
+            Log.Write("PlayingPlaylist" + mpvPlayer.MediaTitle + "WithUrl" +
                     mpvPlayer.CurrentUrl + ".");
         }
 
@@ -304,13 +280,13 @@ namespace PlayerPages
 
         private void OnRecordingRequested()
         {
-            Log.zf("Recording has stopped!");
+            Log.Write("Recording has stopped!");
             StopPlaybackAndClearSchedules(null, new RoutedEventArgs());
         }
 
         private void StartRecording()
         {
-            Log.zf("Recording in progress...");
+            Log.Write("Recording in progress...");
 
             // An unset location falls back to belreren\Record under the user's documents
             // folder, and that value is stored in the config.
@@ -368,7 +344,7 @@ namespace PlayerPages
         private void StopRecording()
         {
             StopPlaybackAndClearSchedules(null, new RoutedEventArgs());
-            Log.zf("Recording has stopped!");
+            Log.Write("Recording has stopped!");
         }
 
         private void OnScheduleEnded()
@@ -380,7 +356,7 @@ namespace PlayerPages
                 notificationTimer.Stop();
                 SchedulerService.ClearSchedules();
                 StopPlaybackAndClearSchedules(null, new RoutedEventArgs());
-                Log.zf("Recording has stopped!");
+                Log.Write("Recording has stopped!");
             }
         }
 

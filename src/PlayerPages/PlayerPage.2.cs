@@ -61,7 +61,7 @@ namespace PlayerPages
                 }
                 // Each device item is built against mpvHostDevice so the active device can be
                 // shown checked.
-                audioDevices.ForEachEnumerable(entry => AddAudioDeviceMenuItem(entry, mpvHostDevice));
+                audioDevices.ForEachEnumerable(new DeviceContext { SelectedName = mpvHostDevice, Owner = this }.AddAudioDevice);
                 CopyUrlMenuItem.IsEnabled = true;
             }
             var playlistWidth = MainWindow.ConfigMng.Instance.PlaylistWidth;
@@ -79,7 +79,7 @@ namespace PlayerPages
                 switch(MainWindow.ConfigMng.Instance.RepeatMode)
                 {
                     case 0:
-                        SetNavigationState(NavigationState.All);
+                        SetNavigationState(NavigationState.None);
                         PauseIcon.Data = GetResource<Geometry>(ResourceStringLoader.LookupString(1152004465));
                         break;
                     case 1:
@@ -178,10 +178,10 @@ namespace PlayerPages
             LiveGrid.MouseDoubleClick += OnLiveDoubleClick;
             VodGrid.MouseDoubleClick += OnVodDoubleClick;
             SeriesGrid.MouseDoubleClick += OnSeriesDoubleClick;
-            LiveGrid.PreviewKeyDown += OnPreviewKeyDown;
-            VodGrid.PreviewKeyDown += OnPreviewKeyDown;
-            SeriesGrid.PreviewKeyDown += OnPreviewKeyDown;
-            Video.VideoPreviewKeyDown += OnPreviewKeyDown;
+            LiveGrid.PreviewKeyDown += OnKeyDownAsync;
+            VodGrid.PreviewKeyDown += OnKeyDownAsync;
+            SeriesGrid.PreviewKeyDown += OnKeyDownAsync;
+            Video.VideoPreviewKeyDown += OnKeyDownAsync;
             Video.VideoDragDrop += Player_VideoDragDrop;
             this.PreviewMouseWheel += OnPreviewMouseWheel;
             Video.VideoMouseWheel += OnVideoMouseWheel;
@@ -292,7 +292,7 @@ namespace PlayerPages
             {
                 // The second argument is a starting index, so dropped files are numbered after the
                 // existing live items, e.g. with 10 items the first dropped file gets 11.
-                paths.ForEachEnumerable((p, idx) => LoadPathCore(p, idx), liveItems.Count + 1);
+                paths.ForEachEnumerable((p, idx) => OpenFileByExtension(p, idx), liveItems.Count + 1);
             }
         }
         private void OnTabSelectionChanged(object sender, RoutedEventArgs e)
@@ -349,57 +349,57 @@ namespace PlayerPages
             // Clicking the item that is already checked does nothing, so the group is not
             // reapplied.
             if(menuItem == null || menuItem.IsChecked) return;
-            var group = (string)menuItem.Header;
-            AsyncEnumerableExtensions.ForEachEnumerable(PreviousMenuItem.Items, item => UpdateGroupMenuCheck(item, group));
+            var group = new GroupMenuContext { Page = this, TrackName = (string)menuItem.Header };
+            AsyncEnumerableExtensions.ForEachEnumerable(PreviousMenuItem.Items, group.SelectMenuItem);
             // Applying is queued on the dispatcher so the menu can close and redraw its checks
             // first.
-            DispatcherHelper.CheckBeginInvokeOnUI(() => ApplyGroup(group));
+            DispatcherHelper.CheckBeginInvokeOnUI(group.ApplyVideoTrack);
         }
         private void OnCategoryMenuClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem)sender;
             if(menuItem == null || menuItem.IsChecked) return;
-            var category = (string)menuItem.Header;
-            AsyncEnumerableExtensions.ForEachEnumerable(FavoriteMenuItem.Items, item => UpdateCategoryMenuCheck(item, category));
-            DispatcherHelper.CheckBeginInvokeOnUI(() => ApplyCategory(category));
+            var category = new CategoryMenuContext { Page = this, TrackName = (string)menuItem.Header };
+            AsyncEnumerableExtensions.ForEachEnumerable(FavoriteMenuItem.Items, category.SelectMenuItem);
+            DispatcherHelper.CheckBeginInvokeOnUI(category.ApplyAudioTrack);
         }
         private void OnAudioDeviceMenuClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem)sender;
             if(menuItem == null || menuItem.IsChecked) return;
-            var deviceId = menuItem.Uid;
-            AsyncEnumerableExtensions.ForEachEnumerable(CopyUrlMenuItem.Items, item => UpdateAudioDeviceMenuCheck(item, deviceId));
+            var device = new AudioDeviceContext { Owner = this, DeviceId = menuItem.Uid };
+            AsyncEnumerableExtensions.ForEachEnumerable(CopyUrlMenuItem.Items, device.UpdateMenuCheck);
             // The choice is saved before it is applied, so it is kept even if applying it fails.
-            MainWindow.ConfigMng.Instance.AudioDevice = deviceId;
-            DispatcherHelper.CheckBeginInvokeOnUI(() => ApplyAudioDevice(deviceId));
+            MainWindow.ConfigMng.Instance.AudioDevice = device.DeviceId;
+            DispatcherHelper.CheckBeginInvokeOnUI(device.ApplyAudioDevice);
         }
         private void OnSourceMenuClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem)sender;
             if(menuItem == null || menuItem.IsChecked) return;
-            var source = (string)menuItem.Header;
-            AsyncEnumerableExtensions.ForEachEnumerable(NextMenuItem.Items, item => UpdateSourceMenuCheck(item, source));
-            DispatcherHelper.CheckBeginInvokeOnUI(() => ApplySource(source));
+            var source = new SubtitleMenuContext { Page = this, TrackName = (string)menuItem.Header };
+            AsyncEnumerableExtensions.ForEachEnumerable(NextMenuItem.Items, source.SelectMenuItem);
+            DispatcherHelper.CheckBeginInvokeOnUI(source.ApplySubtitleTrack);
         }
         private void OnMediaOpened(object sender, EventArgs e)
         {
-            DispatcherHelper.CheckInvokeOnUI(UpdateMediaOpened);
+            DispatcherHelper.CheckInvokeOnUI(UpdatePlaybackState);
         }
         private void OnMediaStopped(object sender, EventArgs e)
         {
-            DispatcherHelper.CheckInvokeOnUI(UpdateMediaStopped);
+            DispatcherHelper.CheckInvokeOnUI(ShowMediaInfo);
         }
         private void OnPlaybackResumed(object sender, EventArgs e)
         {
             // Media events can arrive off the UI thread; the progress timer is started or stopped
             // straight away and the UI update is queued.
             progressTimer?.Start();
-            DispatcherHelper.CheckBeginInvokeOnUI(UpdatePlaybackResumed);
+            DispatcherHelper.CheckBeginInvokeOnUI(OnPlaybackResumed);
         }
         private void OnPlaybackPaused(object sender, EventArgs e)
         {
             progressTimer?.Stop();
-            DispatcherHelper.CheckBeginInvokeOnUI(UpdatePlaybackPaused);
+            DispatcherHelper.CheckBeginInvokeOnUI(OnPlaybackPaused);
         }
         private void ToggleFullscreen()
         {
@@ -483,7 +483,7 @@ namespace PlayerPages
                     if(entry != null)
                     {
                         if(StringExtensions.IsNullOrEmpty(entry.Url))
-                            OpenUrlAsync(entry.Id, entry.Title);
+                            OpenUrl(entry.Id, entry.Title);
                         else PlayEntryAsync(entry);
                     }
                 }
@@ -512,7 +512,7 @@ namespace PlayerPages
                             PlaySeriesAsync(entry.Id, entry.Id, entry.Title, retryCount);
                             retryCount++;
                         }
-                        else if(GetPortalType() == PortalType.Stalker &&
+                        else if(GetPortalType() == PortalType.Mac &&
                         (StringExtensions.IsNullOrEmpty(entry.Url) || retryCount < 4))
                         {
                             PlaySeriesAsync(entry.Id, entry.StreamType, entry.Title, retryCount);
@@ -540,7 +540,7 @@ namespace PlayerPages
                     Interval = new TimeSpan(0, 0, 0, 0, 500),
                     IsEnabled = false
                 };
-                idleTimer.Tick += OnIdleTimerTick;
+                idleTimer.Tick += OnSeekTimerTick;
             }
             else idleTimer.Stop();
             mpvPlayer.Pause();
@@ -599,7 +599,7 @@ namespace PlayerPages
                     _entryM3U.Index == GetSelectedEntry().Index && !mpvPlayer.IsPlaying)) 
                     {
                         if(StringExtensions.IsNullOrEmpty(_entryM3U.Url))
-                            OpenUrlAsync(_entryM3U.Id, _entryM3U.Title);
+                            OpenUrl(_entryM3U.Id, _entryM3U.Title);
                         else PlayEntryAsync(_entryM3U);
                     }
                 }
@@ -620,7 +620,7 @@ namespace PlayerPages
                                 PlaySeriesAsync(_entryM3U.Id, _entryM3U.Id, _entryM3U.Title, retryCount);
                                 retryCount++;
                             }
-                            else if(GetPortalType() == PortalType.Stalker &&
+                            else if(GetPortalType() == PortalType.Mac &&
                             (StringExtensions.IsNullOrEmpty(_entryM3U.Url) || retryCount < 4))
                             {
                                 PlaySeriesAsync(_entryM3U.Id, _entryM3U.StreamType, 

@@ -1,5 +1,4 @@
 using libmpv.Extensions;
-using belreren.Controls.OpenDialog;
 using belreren.Helpers;
 using belreren.M3U;
 using belreren.M3U.Models;
@@ -30,7 +29,7 @@ namespace PlayerPages {
             }
             switch (GetNavigationState())
             {
-                case NavigationState.Next:
+                case NavigationState.RepeatCurrent:
                     // Moving to the next item needs a selected entry. Without one, nothing is
                     // loaded.
                     if (GetSelectedEntry() == null)
@@ -39,7 +38,7 @@ namespace PlayerPages {
                     await Task.Delay(500);
                     await DispatcherHelper.RunAsyncOnUI(OnLoadingStarted);
                     break;
-                case NavigationState.Repeat:
+                case NavigationState.RepeatPlaylist:
                     await Task.Delay(500);
                     await DispatcherHelper.RunAsyncOnUI(OnPlaybackRestarting);
                     break;
@@ -72,9 +71,9 @@ namespace PlayerPages {
                     ResourceStringLoader.LookupString(1151993025) }) != -1))
             {
                 belreren.Controls.MessageBox.MsgBoxResult result = await PinDialog.Show(pin, this);
-                // Any result other than Yes aborts the open. Only an explicit No shows a
+                // Any result other than Ok aborts the open. Only an explicit No shows a
                 // notification; other results return silently.
-                if (result != belreren.Controls.MessageBox.MsgBoxResult.Yes)
+                if (result != belreren.Controls.MessageBox.MsgBoxResult.Ok)
                 {
                     if (result == belreren.Controls.MessageBox.MsgBoxResult.No)
                         NotificationMessage = ResourceStringLoader.LookupString(1152004254);
@@ -106,11 +105,13 @@ namespace PlayerPages {
             // The media reload finishes on the UI thread before the progress timer restarts.
             await DispatcherHelper.RunAsyncOnUI(OnMediaLoaded);
             progressTimer?.Start();
-            RefreshAsync();
+            AutoPlayAndLoadTracks();
         }
 
         private sealed partial class ClipboardWaitState
         {
+            public LoadChannelsContext Controller;
+            public PleaseWait PleaseWait;
             internal void ResolveSubtitle()
             {
                 // SourceKind 1 means Url already holds a local path. Any other kind is downloaded
@@ -148,6 +149,12 @@ namespace PlayerPages {
         {
             public MagEpgItem Item;
             public PlayerPage Page;
+            internal void Show()
+            {
+                // A null item clears the guide and hides it.
+                Page.GuideView.EpgSource = Item;
+                Page.GuideView.Visibility = Item != null ? Visibility.Visible : Visibility.Collapsed;
+            }
         }
         private sealed class XtreamCategoryContext
         {
@@ -164,7 +171,7 @@ namespace PlayerPages {
         private sealed class DeviceContext
         {
             public string SelectedName;
-            public LoadContext Owner;
+            public PlayerPage Owner;
             internal void AddAudioDevice(libmpv.Player.AudioDevice.AudioDeviceEntry device)
             {
                 // Devices without a name are skipped.
@@ -175,15 +182,15 @@ namespace PlayerPages {
                     // one.
                     if (SelectedName.EqualsFast(device.name))
                         item.IsChecked = true;
-                    item.Click += Owner.Owner.OnAudioDeviceMenuClick;
-                    Owner.Owner.CopyUrlMenuItem.Items.Add(item);
+                    item.Click += Owner.OnAudioDeviceMenuClick;
+                    Owner.CopyUrlMenuItem.Items.Add(item);
                 }
             }
         }
         private sealed class PlaylistRefreshContext2
         {
             public PlaylistData Playlist;
-            public MessageDialogResult Owner;
+            public LoadEntryContext Owner;
             internal async Task RefreshAsync()
             {
                 // The short delay yields before the list is touched.
@@ -194,7 +201,7 @@ namespace PlayerPages {
                     Owner.Owner.liveItems.ReplaceRange(Playlist.Entry, Owner.Owner.vodLoadCancel.Token);
                 }
                 // The wait view is dismissed whether or not any entries arrived.
-                Owner.WaitView.IsArcsActive = false;
+                Owner.WaitPage.IsArcsActive = false;
                 Owner.Owner.PopPage();
                 // The playlist panel is slid in only when the header is not visible.
                 if (Owner.Owner.HeaderGrid.Visibility != Visibility.Visible)
@@ -251,11 +258,16 @@ namespace PlayerPages {
                 loader.Genres = this;
                 loader.Progress = belreren.MainWindow.ConfigMng.Instance.LogoSize;
                 if (Page.GetPortalType() == PortalType.UserPass)
-                    await AsyncEnumerableExtensions.ForEachAsync<XtreamCategory>(Categories, new Func<XtreamCategory, int, Task>(loader.AddCategoryAsync), 1, default(CancellationToken));
+                    await AsyncEnumerableExtensions.ForEachAsync<XtreamCategory>(Categories, new Func<XtreamCategory, int, Task>(loader.ShowCategoryAsync), 1, default(CancellationToken));
                 else
-                    await AsyncEnumerableExtensions.ForEachAsync<MagGenre>(Categories, new Func<MagGenre, int, Task>(loader.AddCategoryAsync), 1, default(CancellationToken));
+                    await AsyncEnumerableExtensions.ForEachAsync<MagGenre>(Categories, new Func<MagGenre, int, Task>(loader.ShowGenreAsync), 1, default(CancellationToken));
                 // Send priority runs the completion ahead of other queued UI work.
                 DispatcherHelper.InvokeOnUI(OnCategoriesLoaded, DispatcherPriority.Send);
+            }
+            internal void OnCategoriesLoaded()
+            {
+                Page.liveEntries = Page.liveItems.Count > 0 ? new List<M3UEntry>(Page.liveItems) : new List<M3UEntry>();
+                Page.LiveMoreButton.IsEnabled = true;
             }
         }
         private sealed class MagCategoryContext
@@ -301,9 +313,9 @@ namespace PlayerPages {
                 PlaylistFetchContext fetchContext = new PlaylistFetchContext();
                 fetchContext.Owner = this;
                 if (Page.GetPortalType() == PortalType.UserPass)
-                    fetchContext.PlaylistData = await PortalServiceLocator.GetInstance().GetXtreamPlaylistAsync(Credentials, Page.vodLoadCancel.Token);
+                    fetchContext.PlaylistData = await ServiceLocator.GetXtreamClient().GetXtreamPlaylistAsync(Credentials, Page.vodLoadCancel.Token);
                 else
-                    fetchContext.PlaylistData = await ServiceLocator.GetInstance().GetMagPlaylistAsync(Credentials, Page.vodLoadCancel.Token);
+                    fetchContext.PlaylistData = await ServiceLocator.GetMagClient().GetMagPlaylistAsync(Credentials, Page.vodLoadCancel.Token);
                 // The refresh runs on the UI thread at Send priority, and its returned task is
                 // awaited, so the list is filled before the tokens are reset.
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(fetchContext.RefreshAsync, DispatcherPriority.Send);

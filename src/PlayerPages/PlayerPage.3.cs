@@ -12,12 +12,11 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using libmpv.Extensions;
 using belreren.Controls.MessageBox;
-using belreren.Controls.OpenDialog;
 using belreren.Helpers;
 using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
-using belreren.MainWindow;
+using static belreren.MainWindow;
 using belreren.Pages.Other;
 
 namespace PlayerPages
@@ -26,6 +25,22 @@ namespace PlayerPages
 	{
 		private partial struct LoadEntryStateMachine : IAsyncStateMachine
 		{
+			public int State;
+
+			public AsyncVoidMethodBuilder Builder;
+
+			public PlayerPage Owner;
+
+			public string UserInput;
+
+			public string SourceName;
+
+			private LoadEntryContext context;
+
+			private TaskAwaiter<MsgBoxResult> pinAwaiter;
+
+			private TaskAwaiter loadAwaiter;
+
 			/// <summary>
 			/// Resumes an async entry load: state 0 continues after the PIN dialog, state 1 after
 			/// the background load, and any other value starts fresh.
@@ -278,7 +293,12 @@ namespace PlayerPages
 
 			public MagGenre Genre;
 
-			public PlayerPage.MagGenreContext Context;
+			public PlayerPage.CategoryLoader2 Context;
+
+			internal void ShowGenre()
+			{
+				this.Context.Genres.Page.liveItems.Add(new M3UEntry(this.State, this.Genre.title, null, null, this.Context.Progress, this.Genre.id.ToString(), null, null, 0, UrlTypeEnum.Live));
+			}
 		}
 
 		private sealed class CategoryEntryAdder
@@ -287,11 +307,11 @@ namespace PlayerPages
 
 			public XtreamCategory Category;
 
-			public PlayerPage.SeriesCategoryContext Owner;
+			public PlayerPage.CategoryLoadContext Owner;
 
 			internal void AddSeriesEntry()
 			{
-				this.Owner.Parent.Owner.seriesItems.Add(new M3UEntry(this.Index, this.Category.category_name, null, null, this.Owner.Score, this.Category.category_id.ToString(), null, null, 0, UrlTypeEnum.Series));
+				this.Owner.Context.Owner.seriesItems.Add(new M3UEntry(this.Index, this.Category.category_name, null, null, this.Owner.Delay, this.Category.category_id.ToString(), null, null, 0, UrlTypeEnum.Series));
 			}
 		}
 
@@ -299,7 +319,7 @@ namespace PlayerPages
 		{
 			public List<M3UEntry> Entries;
 
-			public PlayerPage.LiveEntriesContext Owner;
+			public PlayerPage.FileOpenState Owner;
 
 			/// <summary>
 			/// Replaces live items with the loaded list under the page's current VOD token, then
@@ -307,9 +327,9 @@ namespace PlayerPages
 			/// </summary>
 			internal void ReplaceEntries()
 			{
-				this.Owner.Parent.Owner.liveItems.ReplaceRange(this.Entries, this.Owner.Parent.Owner.vodLoadCancel.Token);
-				this.Owner.Parent.Owner.VodTab.IsEnabled = false;
-				this.Owner.Parent.Owner.LiveMoreButton.Visibility = Visibility.Hidden;
+				this.Owner.Owner.Owner.liveItems.ReplaceRange(this.Entries, this.Owner.Owner.Owner.vodLoadCancel.Token);
+				this.Owner.Owner.Owner.VodTab.IsEnabled = false;
+				this.Owner.Owner.Owner.LiveMoreButton.Visibility = Visibility.Hidden;
 			}
 		}
 
@@ -317,7 +337,7 @@ namespace PlayerPages
 		{
 			public PlaylistData Data;
 
-			public PlayerPage.PlaylistWaitContext Owner;
+			public PlayerPage.PortalLoader Owner;
 
 			[AsyncStateMachine(typeof(PlayerPage.PlaylistRefreshContext.RefreshStateMachine))]
 			internal Task RefreshAsync()
@@ -386,11 +406,11 @@ namespace PlayerPages
 							// touching the series list.
 							refresh.Owner.Owner.retryCount = 1;
 						}
-						refresh.Owner.WaitPage.IsArcsActive = false;
+						refresh.Owner.WaitDialog.IsArcsActive = false;
 						refresh.Owner.Owner.PopPage();
 						if (refresh.Owner.Owner.HeaderGrid.Visibility != Visibility.Visible)
 						{
-							refresh.Owner.Owner.UpdateHeader();
+							refresh.Owner.Owner.SlidePlaylistPanel();
 						}
 					}
 					catch (Exception exception)
@@ -606,34 +626,6 @@ namespace PlayerPages
 					this.Builder.SetStateMachine(stateMachine);
 				}
 			}
-		}
-
-		[StructLayout(LayoutKind.Auto)]
-		private partial struct PlayEntryStateMachine : IAsyncStateMachine
-		{
-			public int State;
-
-			public AsyncVoidMethodBuilder Builder;
-
-			public PlayerPage Owner;
-
-			public M3UEntry Entry;
-
-			private TaskAwaiter voidAwaiter;
-
-			private PlayEntry playEntry;
-
-			private string streamUrl;
-
-			private TaskAwaiter<PlayEntry> playEntryAwaiter;
-
-			private TaskAwaiter<List<MagEpgItem>> epgAwaiter;
-
-			private System.Windows.Controls.Image logoImage;
-
-			private TaskAwaiter<ImageSource> imageAwaiter;
-
-			private TaskAwaiter<XtreamEpgListings> listingsAwaiter;
 		}
 	}
 }

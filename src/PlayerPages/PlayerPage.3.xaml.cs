@@ -1,16 +1,11 @@
 #pragma warning disable
-using libmpv;
 using libmpv.Extensions;
-using belreren.Files;
 using belreren.Helpers;
 using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
-using belreren.MainWindow;
+using static belreren.MainWindow;
 using belreren.Pages.Other;
-using belreren.UserSetting;
-using belreren.ViewModels;
-using belreren.Windows;
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -171,7 +166,7 @@ namespace PlayerPages
 						}
 						else
 						{
-							var result = await ServiceLocator.GetPortalClient().GetUserInfoAsync(mpvPlayer.CurrentUrl, default(CancellationToken));
+							var result = await ServiceLocator.GetPortalClient().GetUserInfoAsync(mpvPlayer.CurrentUrl, userAgent, default(CancellationToken));
 							if (result != null)
 							{
 								if (result.exp_date.IsDigit())
@@ -444,6 +439,11 @@ namespace PlayerPages
 			public XtreamCategory Category;
 
 			public CategoryLoader2 Context;
+
+			internal void ShowCategory()
+			{
+				Context.Genres.Page.liveItems.Add(new M3UEntry(State, Category.category_name, null, null, Context.Progress, Category.category_id.ToString(), null, null, 0, UrlTypeEnum.Live));
+			}
 		}
 
 		/// <summary>

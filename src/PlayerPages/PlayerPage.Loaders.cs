@@ -51,7 +51,7 @@ namespace PlayerPages
                     // The step that triggers the series load differs by portal type: exactly 2
                     // here, 2 or more... rather 3 or more for the other portal.
                     shouldLoadSeries = Progress == 2;
-                    context.Data = await PortalServiceLocator.GetXtreamClient().LoadCategoryPlaylistAsync(Title, Progress, Owner.vodLoadCancel.Token);
+                    context.Data = await ServiceLocator.GetXtreamClient().LoadCategoryPlaylistAsync(Title, Progress, Owner.vodLoadCancel.Token);
                 }
                 else
                 {
@@ -129,9 +129,9 @@ namespace PlayerPages
 
         private async void AutoPlayAndLoadTracks()
         {
-            // AutoPlayAsync is started without awaiting it, so the track menus are loaded without
-            // waiting for playback to begin.
-            AutoPlayAsync();
+            // ClearTrackMenusAsync is started without awaiting it; the clear and the load are
+            // queued in that order on the UI thread.
+            ClearTrackMenusAsync();
             await DispatcherHelper.RunAsyncOnUI(LoadTrackMenus);
         }
 

@@ -20,7 +20,7 @@ namespace PlayerPages {
     using belreren.Helpers;
     using belreren.Classes;
     using belreren.M3U.Xtream.Entities;
-    using belreren.MainWindow;
+    using static belreren.MainWindow;
 
     public sealed partial class PlayerPage : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
         private IMpvPlayer mpvPlayer;
@@ -87,148 +87,6 @@ namespace PlayerPages {
         private Boolean isFilterVisible;
         private PropertyChangedEventHandler propertyChangedHandler;
         
-        internal PlayerPage PageRoot;
-        
-        internal System.Windows.Controls.Grid RootGrid;
-        
-        internal libmpv.Host.VideoView Video;
-        
-        internal System.Windows.Controls.ContextMenu PlayerContextMenu;
-        
-        internal System.Windows.Controls.MenuItem PlayMenuItem;
-        
-        internal System.Windows.Controls.MenuItem FullscreenMenuItem;
-        
-        internal System.Windows.Controls.MenuItem MuteMenuItem;
-        
-        internal System.Windows.Controls.MenuItem RecordMenuItem;
-        
-        internal System.Windows.Controls.MenuItem FavoriteMenuItem;
-        
-        internal System.Windows.Controls.MenuItem CopyUrlMenuItem;
-        
-        internal System.Windows.Controls.MenuItem PreviousMenuItem;
-        
-        internal System.Windows.Controls.MenuItem NextMenuItem;
-        
-        internal System.Windows.Controls.MenuItem ReloadMenuItem;
-        
-        internal System.Windows.Controls.Grid OverlayGrid;
-        
-        internal System.Windows.Controls.Grid ControlsGrid;
-        
-        internal System.Windows.Controls.Image PosterImage;
-        
-        internal System.Windows.Controls.TextBlock TitleText;
-        
-        internal System.Windows.Controls.Button CloseButton;
-        
-        internal System.Windows.Controls.Border ProgressBorder;
-        
-        internal System.Windows.Shapes.Path CloseIcon;
-        
-        internal System.Windows.Controls.Grid HeaderGrid;
-        
-        internal System.Windows.Controls.Button SearchButton;
-        
-        internal System.Windows.Controls.TextBlock HeaderText;
-        
-        internal System.Windows.Controls.TextBlock ChannelNameText;
-        
-        internal System.Windows.Controls.Button PortalSwitchButton;
-        
-        internal System.Windows.Shapes.Path SortIcon;
-        
-        internal System.Windows.Controls.TabItem LiveTab;
-        
-        internal System.Windows.Controls.Button LiveMoreButton;
-        
-        internal System.Windows.Controls.DataGrid LiveGrid;
-        
-        internal System.Windows.Controls.DataGridTemplateColumn LiveColumn;
-        
-        internal System.Windows.Controls.TabItem VodTab;
-        
-        internal System.Windows.Controls.Button VodMoreButton;
-        
-        internal System.Windows.Controls.DataGrid VodGrid;
-        
-        internal System.Windows.Controls.DataGridTemplateColumn VodColumn;
-        
-        internal System.Windows.Controls.TabItem SeriesTab;
-        
-        internal System.Windows.Controls.Button SeriesMoreButton;
-        
-        internal System.Windows.Controls.DataGrid SeriesGrid;
-        
-        internal System.Windows.Controls.DataGridTemplateColumn SeriesColumn;
-        
-        internal libthemes.Controls.Loaders.LoadingIndicator LoadingIndicator;
-        
-        internal System.Windows.Controls.TextBlock NameText;
-        
-        internal System.Windows.Controls.Grid BottomGrid;
-        
-        internal System.Windows.Controls.Slider PositionSlider;
-        
-        internal System.Windows.Controls.Slider VolumeSlider;
-        
-        internal System.Windows.Controls.Button ShuffleButton;
-        
-        internal System.Windows.Controls.StackPanel TabPanel;
-        
-        internal System.Windows.Controls.Button PlayButton;
-        
-        internal System.Windows.Controls.Button PauseButton;
-        
-        internal System.Windows.Controls.Button StopButton;
-        
-        internal System.Windows.Controls.Button NextButton;
-        
-        internal System.Windows.Controls.Button PreviousButton;
-        
-        internal System.Windows.Shapes.Path PauseIcon;
-        
-        internal System.Windows.Controls.Button FullscreenButton;
-        
-        internal System.Windows.Shapes.Path FullscreenIcon;
-        
-        internal System.Windows.Controls.Button VolumeButton;
-        
-        internal System.Windows.Controls.Primitives.Popup VolumePopup;
-        
-        internal System.Windows.Controls.Slider BrightnessSlider;
-        
-        internal System.Windows.Controls.Slider ContrastSlider;
-        
-        internal System.Windows.Controls.Slider SaturationSlider;
-        
-        internal System.Windows.Controls.Slider HueSlider;
-        
-        internal System.Windows.Controls.Button GuideButton;
-        
-        internal System.Windows.Controls.Button ScheduleButton;
-        
-        internal System.Windows.Controls.Grid InfoGrid;
-        
-        internal belreren.Controls.Clock.DigitalClock DigitalClock;
-        
-        internal belreren.Controls.Notification.PlayerNotifications Notifications;
-        
-        internal belreren.Controls.Notification.KeyboardControl KeyboardControl;
-        
-        internal belreren.Controls.Epg.GuideChannelView GuideChannelView;
-        
-        internal belreren.Controls.Epg.GuideView GuideView;
-        
-        internal belreren.Controls.Schedule.RecordingSchedule RecordingSchedule;
-        
-        internal InfoOverlay StatusOverlay;
-        
-        internal libthemes.Controls.Loaders.LoadingIndicator BufferIndicator;
-        
-        internal System.Windows.Controls.Grid BufferGrid;
-        
         private bool isSeeking;
 
         /// <summary>
@@ -279,8 +137,8 @@ namespace PlayerPages {
                 }
                 
                 switch (GetPortalType()) {
-                    case PortalType.M3u:
-                    case PortalType.M3u8:
+                    case PortalType.Mac:
+                    case PortalType.UserPass:
                         // Each source loads only when its list is non-empty. An empty or null list
                         // hides that tab's "more" button, and for movies and series the tab
                         // itself. The live tab is never hidden here.
@@ -336,6 +194,7 @@ namespace PlayerPages {
                 VodMoreButton.Visibility = System.Windows.Visibility.Collapsed;
                 SetIsPlaylistBusy(false);
                 forceUserAgent = false;
+                SetPortalType(PortalType.None);
             }
 
             // The active tab index starts at 2 whatever tabs were hidden above.
@@ -381,7 +240,7 @@ namespace PlayerPages {
             notificationTimer = new DispatcherTimer(DispatcherPriority.Background) {
                 Interval = TimeSpan.FromSeconds(2), IsEnabled = false
             };
-            notificationTimer.Tick += OnNotificationTimerTick;
+            notificationTimer.Tick += OnSchedulerTick;
             
             clockTimer = new DispatcherTimer(DispatcherPriority.Background) {
                 Interval = TimeSpan.FromSeconds(1), IsEnabled = false
@@ -537,13 +396,13 @@ namespace PlayerPages {
                     }
                 }
                 else if (isLive) {
-                    LiveSourceCollectionView.Filter = FilterLiveEntry;
+                    LiveSourceCollectionView.Filter = MatchesPrimarySearch;
                 }
                 else if (VodTab.IsSelected) {
-                    VodSourceCollectionView.Filter = FilterVodEntry;
+                    VodSourceCollectionView.Filter = MatchesSecondarySearch;
                 }
                 else {
-                    SeriesSourceCollectionView.Filter = FilterSeriesEntry;
+                    SeriesSourceCollectionView.Filter = MatchesTertiarySearch;
                 }
                 OnPropertyChanged(ResourceStringLoader.LookupString(1152005310));
             }
@@ -705,7 +564,7 @@ namespace PlayerPages {
                 notificationText = value;
                 // The text is stored at once but shown through the UI dispatcher, because
                 // background loaders and timers may set it off the UI thread.
-                DispatcherHelper.CheckBeginInvokeOnUI(ShowNotificationMessage);
+                DispatcherHelper.CheckBeginInvokeOnUI(RefreshSearchStatus);
             }
         }
 
@@ -718,7 +577,7 @@ namespace PlayerPages {
                 // is turned off in config, it is dropped and nothing is shown.
                 var context = new EpgPopupContext();
                 context.Item = value;
-                context.Owner = this;
+                context.Page = this;
                 if (!ConfigMng.Instance.IsOsd) {
                     return;
                 }
@@ -753,8 +612,8 @@ namespace PlayerPages {
         /// </summary>
         public void LoadLiveSource(IList e) {
             var loader = new LiveSourceLoader();
-            loader.Owner = this;
-            loader.Source = e;
+            loader.Page = this;
+            loader.Categories = e;
             if (liveItems == null) {
                 liveItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>();
                 LiveSourceCollectionView = new ListCollectionView(liveItems);
@@ -762,7 +621,7 @@ namespace PlayerPages {
             else {
                 liveItems.Clear();
             }
-            Task.Run(new Func<Task>(loader.RunAsync));
+            Task.Run(new Func<Task>(loader.LoadCategoriesAsync));
         }
 
         /// <summary>
@@ -790,7 +649,7 @@ namespace PlayerPages {
         public void LoadSeriesSource(IList e) {
             var loader = new SeriesSourceLoader();
             loader.Owner = this;
-            loader.Source = e;
+            loader.Categories = e;
             if (seriesItems == null) {
                 seriesItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>();
                 SeriesSourceCollectionView = new ListCollectionView(seriesItems);
@@ -798,7 +657,7 @@ namespace PlayerPages {
             else {
                 seriesItems.Clear();
             }
-            Task.Run(new Func<Task>(loader.RunAsync));
+            Task.Run(new Func<Task>(loader.LoadCategoriesAsync));
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 namespace PlayerPages {
     using libmpv.Extensions;
+    using belreren.Helpers;
 
     public sealed partial class PlayerPage : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
         private async void PlayEntryAsync(belreren.M3U.Models.M3UEntry entry)
@@ -13,7 +14,7 @@ namespace PlayerPages {
             if (!GetIsVodBusy()) {
                 mpvPlayer.MediaPaused += new System.EventHandler(OnPlaybackPaused);
                 mpvPlayer.MediaResumed += new System.EventHandler(OnPlaybackResumed);
-                mpvPlayer.MediaLoaded += new System.EventHandler(OnPlayerEndedAsync);
+                mpvPlayer.MediaLoaded += new System.EventHandler(OnPlayerEnded);
                 mpvPlayer.MediaError += new System.EventHandler<libmpv.Player.MpvErrorEventArgs>(OnPlayerErrorAsync);
                 mpvPlayer.MediaFinished += new System.EventHandler(OnPlaybackTickAsync);
                 string headerFields = belreren.MainWindow.ConfigMng.Instance.HeaderFields.TrimFast(',', ' ');
@@ -49,7 +50,7 @@ namespace PlayerPages {
             GuideView.LogoImage.Source = null;
             GuideChannelView.LogoChannelView.Source = null;
             GuideChannelView.LogoChannelView.Visibility = System.Windows.Visibility.Collapsed;
-            SetNavigationState(NavigationState.RepeatOff);
+            SetNavigationState(NavigationState.None);
             SetSelectedEntry(null);
             StopPlaybackAndClearSchedules(null, new System.Windows.RoutedEventArgs());
             if (progressTimer != null && progressTimer.IsEnabled) {
@@ -82,9 +83,9 @@ namespace PlayerPages {
                     seriesLoadCancel = new System.Threading.CancellationTokenSource();
                     belreren.M3U.Models.PlayEntry playEntry = null;
                     string streamUrl = null;
-                    if (GetPortalType() != belreren.M3U.Models.PortalType.Undeclared) {
+                    if (GetPortalType() != belreren.M3U.Models.PortalType.Mac) {
                         if (GetPortalType() == belreren.M3U.Models.PortalType.UserPass && entry.UrlType != belreren.M3U.UrlTypeEnum.Clipboard) {
-                            var client = PortalClientProvider.GetClient();
+                            var client = belreren.M3U.ServiceLocator.GetXtreamClient();
                             string url = entry.Url;
                             belreren.M3U.UrlTypeEnum urlType = entry.UrlType;
                             string streamType = entry.StreamType;
@@ -101,48 +102,48 @@ namespace PlayerPages {
                             useTmpLink = entry.Url.IndexOfAnyArray(new[] { ".ts", ".m3u8", ".m3u" }) != -1;
                         }
                         if (useTmpLink) {
-                            playEntry = await PortalServices.GetProvider().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Live, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
+                            playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Live, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
                             if (playEntry == null) {
                                 if (seriesLoadCancel != null) {
                                     seriesLoadCancel.Dispose();
                                     seriesLoadCancel = null;
                                 }
                                 seriesLoadCancel = new System.Threading.CancellationTokenSource();
-                                await PortalServices.GetProvider().RefreshTokenAsync(seriesLoadCancel.Token);
-                                playEntry = await PortalServices.GetProvider().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Live, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
+                                await belreren.M3U.ServiceLocator.GetMagClient().RefreshTokenAsync(seriesLoadCancel.Token);
+                                playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Live, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
                             }
-                            streamUrl = playEntry != null ? playEntry.Link : GetResource(entry.Url);
+                            streamUrl = playEntry != null ? playEntry.Link : SkipFirstWord(entry.Url);
                         }
                         else {
-                            streamUrl = GetResource(entry.Url);
-                            var epg = await PortalServices.GetProvider().GetEpgAsync(entry.Id, seriesLoadCancel.Token);
+                            streamUrl = SkipFirstWord(entry.Url);
+                            var epg = await belreren.M3U.ServiceLocator.GetMagClient().GetEpgAsync(entry.Id, seriesLoadCancel.Token);
                             if (epg != null && epg.Count > 0) {
                                 playEntry = new belreren.M3U.Models.PlayEntry(streamUrl, epg);
                             }
                         }
                     }
                     else if (entry.UrlType == belreren.M3U.UrlTypeEnum.Vod && !entry.Url.IsHttp()) {
-                        playEntry = await PortalServices.GetProvider().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Vod, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
+                        playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Vod, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
                         if (playEntry == null) {
-                            await PortalServices.GetProvider().RefreshTokenAsync(seriesLoadCancel.Token);
-                            playEntry = await PortalServices.GetProvider().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Vod, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
+                            await belreren.M3U.ServiceLocator.GetMagClient().RefreshTokenAsync(seriesLoadCancel.Token);
+                            playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Vod, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
                         }
                         if (playEntry != null) {
                             streamUrl = playEntry.Link;
                         }
                     }
                     else if (entry.UrlType == belreren.M3U.UrlTypeEnum.Series && !entry.Url.IsHttp()) {
-                        playEntry = await PortalServices.GetProvider().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, seriesLoadCancel.Token);
+                        playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, seriesLoadCancel.Token);
                         if (playEntry == null) {
-                            await PortalServices.GetProvider().RefreshTokenAsync(seriesLoadCancel.Token);
-                            playEntry = await PortalServices.GetProvider().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, seriesLoadCancel.Token);
+                            await belreren.M3U.ServiceLocator.GetMagClient().RefreshTokenAsync(seriesLoadCancel.Token);
+                            playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, seriesLoadCancel.Token);
                         }
                         if (playEntry != null) {
                             streamUrl = playEntry.Link;
                         }
                     }
                     else {
-                        streamUrl = GetResource(entry.Url);
+                        streamUrl = SkipFirstWord(entry.Url);
                     }
                     currentEpgItem = null;
                     if (EpgListItems != null && EpgListItems.Count > 0) {
@@ -160,15 +161,15 @@ namespace PlayerPages {
                         try {
                             switch (belreren.MainWindow.ConfigMng.Instance.RepeatMode) {
                                 case 0:
-                                    SetNavigationState(NavigationState.RepeatOff);
+                                    SetNavigationState(NavigationState.None);
                                     PauseIcon.Data = GetResource<System.Windows.Media.Geometry>("RepeatOff");
                                     break;
                                 case 1:
-                                    SetNavigationState(NavigationState.RepeatOne);
+                                    SetNavigationState(NavigationState.RepeatPlaylist);
                                     PauseIcon.Data = GetResource<System.Windows.Media.Geometry>("RepeatOne");
                                     break;
                                 default:
-                                    SetNavigationState(NavigationState.RepeatAll);
+                                    SetNavigationState(NavigationState.RepeatCurrent);
                                     PauseIcon.Data = GetResource<System.Windows.Media.Geometry>("RepeatAll");
                                     break;
                             }
@@ -202,7 +203,7 @@ namespace PlayerPages {
                                 EpgListItems = new System.Collections.ObjectModel.ObservableCollection<belreren.M3U.Xtream.Entities.MagEpgItem>(playEntry.Epg);
                             }
                             else if (GetPortalType() == belreren.M3U.Models.PortalType.UserPass) {
-                                belreren.M3U.Xtream.Entities.XtreamEpgListings listings = await PortalClientProvider.GetClient().GetShortEpgAsync(entry.Url, seriesLoadCancel.Token);
+                                belreren.M3U.Xtream.Entities.XtreamEpgListings listings = await belreren.M3U.ServiceLocator.GetXtreamClient().GetShortEpgAsync(entry.Url, seriesLoadCancel.Token);
                                 if (listings != null) {
                                     EpgListItems = new System.Collections.ObjectModel.ObservableCollection<belreren.M3U.Xtream.Entities.MagEpgItem>();
                                     listings.epg_listings.ForEachEnumerable<belreren.M3U.Xtream.Entities.XtreamEpgItems>(AddEpgItem, seriesLoadCancel.Token);

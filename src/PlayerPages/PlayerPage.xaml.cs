@@ -14,7 +14,6 @@ using libmpv.Extensions;
 using belreren.Helpers;
 using belreren.Scheduling;
 using belreren.M3U.Models;
-using belreren.M3U.Parsing;
 using belreren.Pages.Other;
 
 namespace PlayerPages
@@ -397,6 +396,7 @@ namespace PlayerPages
 				Task.Run(async () =>
 				{
 					await EpgPlaylistGuide.Read(playlist, row, liveItems, vodLoadCancel.Token);
+					DispatcherHelper.InvokeOnUI(() => { wait.IsArcsActive = false; PopPage(); });
 				}, vodLoadCancel.Token);
 			}
 			else if (FileFilters.SubtitleExtensions.Contains(extension))

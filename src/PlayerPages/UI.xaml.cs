@@ -429,7 +429,7 @@ namespace PlayerPages
             }
             mpvPlayer.Stop();
             NameText.Visibility = Visibility.Hidden;
-            AutoPlayAsync();
+            ClearTrackMenusAsync();
             ToggleIsPlaying = false;
             PositionSlider.Value = 0;
             // Puts the slider back to the default 0 to 100 range until the next media reports a
@@ -443,7 +443,7 @@ namespace PlayerPages
             DurationTime = PositionTime = ResourceHelper.LMediaTime;
         }
 
-        private void ShutdownPlayer()
+        internal void ShutdownPlayer()
         {
             // All timers are stopped first, so none of them ticks while the page is being torn
             // down. The config is saved before any teardown step that might throw.
@@ -475,7 +475,7 @@ namespace PlayerPages
                     {
                         mpvPlayer.MediaPaused -= OnPlaybackPaused;
                         mpvPlayer.MediaResumed -= OnPlaybackResumed;
-                        mpvPlayer.MediaLoaded -= OnPlayerEndedAsync;
+                        mpvPlayer.MediaLoaded -= OnPlayerEnded;
                         mpvPlayer.MediaFinished -= OnPlaybackTickAsync;
                         mpvPlayer.MediaError -= OnPlayerErrorAsync;
                     }
@@ -519,16 +519,7 @@ namespace PlayerPages
 
         private void OnKeyDownAsync(object e, KeyEventArgs s)
         {
-            // Starts KeyDownStateMachine the way an async void method starts. State -1 means it
-            // has not run yet. Start runs it on this thread up to its first await, and the builder
-            // reports any unhandled exception to the current synchronization context.
-            KeyDownStateMachine stateMachine = default;
-            stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-            stateMachine.Page = this;
-            stateMachine.Sender = e;
-            stateMachine.KeyArgs = s;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
+            ProcessKeyDown(s, e);
         }
 
         private void OnInfoToggleClicked(object e, RoutedEventArgs s)
@@ -632,14 +623,14 @@ namespace PlayerPages
                 switch (MainWindow.ConfigMng.Instance.RepeatMode)
                 {
                     case 0:
-                        SetNavigationState(NavigationState.Flow);
+                        SetNavigationState(NavigationState.RepeatPlaylist);
                         MainWindow.ConfigMng.Instance.RepeatMode = 1;
                         PauseIcon.Data = GetResource<Geometry>(ResourceHelper.LPd16);
                         NotificationMessage = ResourceHelper.LFlowPlayMode;
                         MainWindow.Log.Write(ResourceHelper.LAFlow);
                         break;
                     case 1:
-                        SetNavigationState(NavigationState.CurrentItem);
+                        SetNavigationState(NavigationState.RepeatCurrent);
                         MainWindow.ConfigMng.Instance.RepeatMode = 2;
                         PauseIcon.Data = GetResource<Geometry>(ResourceHelper.LG);
                         NotificationMessage = ResourceHelper.LSingleRepeatMode;

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace belreren
+{
+    public partial class App : Application
+    {
+    }
+}

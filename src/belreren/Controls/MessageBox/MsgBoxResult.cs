@@ -1,0 +1,9 @@
+namespace belreren.Controls.MessageBox
+{
+    public enum MsgBoxResult
+    {
+        Ok,
+        No,
+        Cancel
+    }
+}

@@ -1,0 +1,19 @@
+namespace belreren.M3U.Xtream.Entities;
+
+/// <summary>
+/// One programme of an Xtream short EPG; title and description come base64-encoded.
+/// </summary>
+public class XtreamEpgItems
+{
+    public string title { get; set; }
+
+    public string description { get; set; }
+
+    public long start_timestamp { get; set; }
+
+    public long stop_timestamp { get; set; }
+
+    public string start { get; set; }
+
+    public string end { get; set; }
+}

@@ -215,8 +215,6 @@ namespace PlayerPages
                 foreach (var entry in entries)
                 {
                     token.ThrowIfCancellationRequested();
-                    if (entry.LogoUrl.IsNullOrEmpty())
-                        continue;
                     var logo = await RemoteImageLoader.LoadImageAsync(entry.LogoUrl, userAgent, token);
                     if (logo != null)
                         DispatcherHelper.CheckBeginInvokeOnUI(() => entry.Logo = logo);

@@ -28,8 +28,8 @@ namespace belreren.Config
                     using (var fileStream = File.OpenRead(SettingsPath))
                     {
                         var configItem = Json.JsonSerializer.DeserializeObject<ConfigItem>(fileStream);
-                        // A file holding no Location makes Any() throw here on null, which the
-                        // catch turns into the fallback path.
+                        // A file holding no Location leaves RoamingDir empty, so the documents
+                        // folder below is taken.
                         if (configItem != null && configItem.Location.Any())
                         {
                             RoamingDir = configItem.Location.Replace(Constants.PortPath, Constants.StandardPath);

@@ -1,11 +1,15 @@
+using System.ComponentModel;
+
 namespace belreren.M3U.Models;
 
 /// <summary>
 /// One row of a list: a channel, movie, episode, or a category/series/season that is opened
 /// (no Url) to load its own rows.
 /// </summary>
-public class M3UEntry
+public class M3UEntry : INotifyPropertyChanged
 {
+    private object logo;
+
     public M3UEntry(int index, string title, string url, string logoUrl, double logoSize, string id, string streamType, string description, int useHttpTmpLink, UrlTypeEnum urlType)
     {
         Index = index;
@@ -39,4 +43,19 @@ public class M3UEntry
     public int UseHttpTmpLink { get; }
 
     public UrlTypeEnum UrlType { get; }
+
+    /// <summary>
+    /// The logo image once the page has fetched LogoUrl (an ImageSource; object keeps this file free of WPF).
+    /// </summary>
+    public object Logo
+    {
+        get => logo;
+        set
+        {
+            logo = value;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Logo)));
+        }
+    }
+
+    public event PropertyChangedEventHandler PropertyChanged;
 }

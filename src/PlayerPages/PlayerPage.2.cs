@@ -283,6 +283,8 @@ namespace PlayerPages
             if(mpvPlayer != null && e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 var paths = e.Data.GetData(DataFormats.FileDrop) as string[];
+                // Handled, so a drop on the live grid does not bubble to the page and load twice.
+                e.Handled = true;
                 LoadDroppedFiles(paths);
             }
         }

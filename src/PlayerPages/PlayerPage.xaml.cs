@@ -137,8 +137,8 @@ namespace PlayerPages
 			if (HeaderGrid.Visibility != Visibility.Visible)
 			{
 				Storyboard showPlaylist = openStoryboard.Clone();
-				showPlaylist.Begin(ProgressBorder);
 				showPlaylist.Completed += OnControlsHidden;
+				showPlaylist.Begin(ProgressBorder);
 
 				var value = -40.0D;
 

@@ -183,8 +183,8 @@ namespace PlayerPages
                 context.Expected = context.Value.SafeExtension().FastToUpper();
                 var loader = new FileLoader { Owner = context };
                 string ext = loader.Owner.Expected;
-                // Playlists load in the background. Any other extension except the four image
-                // types is played only if it is in FileFilters.MediaExtensions, and otherwise
+                // Playlists load in the background and subtitles are added to the player. Any other
+                // extension is played only if it is in FileFilters.MediaExtensions, and otherwise
                 // ignored.
                 switch (ext)
                 {
@@ -202,7 +202,7 @@ namespace PlayerPages
                             Task.Run(loader.LoadFileAsync, vodLoadCancel.Token);
                             break;
                         }
-                    case not (".JPEG" or ".JPG" or ".JFIF" or ".PNG"):
+                    case not (".SRT" or ".ASS" or ".SSA" or ".SUB" or ".VTT" or ".SMI"):
                         {
                             if (FileFilters.MediaExtensions.AnyEnumerable(context.Matches))
                             {
@@ -256,7 +256,7 @@ namespace PlayerPages
                                 Task.Run(context.LoadAsync, vodLoadCancel.Token);
                                 break;
                             }
-                        case not (".JPEG" or ".JPG" or ".JFIF" or ".PNG"):
+                        case not (".SRT" or ".ASS" or ".SSA" or ".SUB" or ".VTT" or ".SMI"):
                             {
                                 context.ChannelName = context.Url.SafeFileName();
                                 context.Score = MainWindow.ConfigMng.Instance.LogoSize;

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
+using System.Windows.Threading;
 using belreren.Classes;
 using belreren.Config;
 using belreren.Events;
@@ -47,6 +48,7 @@ namespace belreren
         public MainWindow()
         {
             Instance = this;
+            Application.Current.DispatcherUnhandledException += OnDispatcherUnhandledException;
             InitializeComponent();
             Title = Constants.AppName;
             Width = ConfigMng.Instance.Width;
@@ -210,6 +212,18 @@ namespace belreren
                 opening = false;
                 Cursor = null;
             }
+        }
+
+        /// <summary>
+        /// A failed or cancelled portal load ends in the page's async handlers: it is logged (and a
+        /// failure shown) instead of closing the program.
+        /// </summary>
+        private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            Log.Write(e.Exception.ToString());
+            e.Handled = true;
+            if (!(e.Exception is OperationCanceledException))
+                MessageBox.Show(this, e.Exception.Message, Title, MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
         private async void OnShowPlayerClick(object sender, AccountEventArgs e) => await OpenPlayerAsync(e.Account);

@@ -41,6 +41,7 @@ namespace libmpv.Host
 
         protected override void OnPreviewKeyDown(KeyEventArgs e) { base.OnPreviewKeyDown(e); VideoPreviewKeyDown?.Invoke(this, e); }
 
-        protected override void OnDrop(DragEventArgs e) { base.OnDrop(e); VideoDragDrop?.Invoke(this, e); }
+        // The surface takes the drop itself, so it does not reach the page's own Drop handler too.
+        protected override void OnDrop(DragEventArgs e) { base.OnDrop(e); VideoDragDrop?.Invoke(this, e); e.Handled = true; }
     }
 }

@@ -33,7 +33,7 @@ namespace belreren.Controls.Notification
             Pair("P", "Borderless window"),
             Pair("Esc", "Leave fullscreen"),
             Pair("L", "Show or hide the playlist"),
-            Pair("Backspace", "Reload the current list"),
+            Pair("Backspace", "Back to the category list"),
             Pair("A", "Account info"),
             Pair("I", "Media info"),
             Pair("C", "Digital clock"),

@@ -24,8 +24,8 @@ public static class ImageFormatDetector
                 return second == 0x49 && third == 0x46;
             case 0x49: // TIFF little-endian ("II*")
                 return second == 0x49 && third == 0x2A;
-            case 0x4D: // TIFF big-endian ("MM*")
-                return second == 0x4D && third == 0x2A;
+            case 0x4D: // TIFF big-endian ("MM\0*")
+                return second == 0x4D && third == 0x00;
             default:
                 return false;
         }

@@ -270,8 +270,9 @@ namespace PlayerPages
         private void RemoveOverlay(UIElement f)
         {
             BufferGrid.Children.Remove(f);
-            // BufferGrid is collapsed after any removal, even when more overlays remain in it.
-            BufferGrid.Visibility = Visibility.Collapsed;
+            // BufferGrid is collapsed once no overlay remains in it.
+            if (BufferGrid.Children.Count == 0)
+                BufferGrid.Visibility = Visibility.Collapsed;
             PageRoot.Focus();
         }
         private void OnDragEnter(object sender, DragEventArgs e)

@@ -264,13 +264,15 @@ namespace PlayerPages
 						num = num3;
 					}
 					awaiter.GetResult();
-					// The overlay is popped only after the reload succeeds; if ReloadAsync throws,
-					// the exception goes to the void builder and the overlay stays on the stack.
+					// The overlay is popped after the reload; if ReloadAsync throws, it is popped
+					// in the catch and the exception still goes to the void builder.
 					this.waitPage.IsArcsActive = false;
 					owner.PopPage();
 				}
 				catch (Exception exception)
 				{
+					if (this.waitPage != null)
+						owner.PopPage();
 					this.State = -2;
 					this.waitPage = null;
 					this.Builder.SetException(exception);

@@ -162,7 +162,7 @@ namespace PlayerPages
                 return;
             }
 
-            if (loader.Message.IsNullOrEmpty())
+            if (!loader.Message.IsNullOrEmpty())
             {
                 NotificationMessage = "! RTMP : " + loader.Message;
             }

@@ -29,8 +29,8 @@ namespace PlayerPages
 			LoadingIndicator.IsActive = false;
 			NameText.Visibility = Visibility.Collapsed;
 
-			// Recording is only stopped while playback is active.
-			if (mpvPlayer.IsPlaying && mpvPlayer.IsRecording)
+			// Recording is stopped whenever it runs, playing or paused.
+			if (mpvPlayer.IsRecording)
 			{
 				mpvPlayer.StopRecording();
 

@@ -211,8 +211,8 @@ namespace PlayerPages
                                 double size = MainWindow.ConfigMng.Instance.LogoSize;
                                 string n = context.Value.SafeFileName();
                                 liveItems.Clear();
-                                liveItems.Add(new(0, n, context.Value, null, size, null, null, null, 0, UrlTypeEnum.Live));
-                                PlayEntryAsync(new(0, n, context.Value, null, size, null, null, null, 0, UrlTypeEnum.Live));
+                                liveItems.Add(new(0, n, context.Value, null, size, null, null, null, 0, UrlTypeEnum.Clipboard));
+                                PlayEntryAsync(new(0, n, context.Value, null, size, null, null, null, 0, UrlTypeEnum.Clipboard));
                             }
                             break;
                         }
@@ -459,6 +459,7 @@ namespace PlayerPages
             progressTimer?.Stop();
             seekTimer?.Stop();
             clockTimer?.Stop();
+            notificationTimer?.Stop();
             SetNavigationState(NavigationState.None);
             SetSelectedEntry(null);
             MainWindow.ConfigMng.SaveConfig();

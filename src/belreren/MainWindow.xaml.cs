@@ -71,14 +71,16 @@ namespace belreren
 
         /// <summary>
         /// Full is a borderless window, Fullscreen a borderless maximized one, Browser the normal window;
-        /// asking for the current mode again goes back to Browser. Returns the new mode.
+        /// any request made outside Browser goes back to Browser. Returns the new mode.
         /// </summary>
         public static ScreenMode SwitchState(ScreenMode mode)
         {
             var window = Instance;
-            if (mode == screenMode)
+            if (screenMode != ScreenMode.Browser)
                 mode = ScreenMode.Browser;
-            if (screenMode == ScreenMode.Browser && mode != ScreenMode.Browser)
+            else if (mode == ScreenMode.Browser)
+                return mode;
+            else
                 browserState = window.WindowState;
             screenMode = mode;
             window.WindowStyle = mode == ScreenMode.Browser ? WindowStyle.SingleBorderWindow : WindowStyle.None;

@@ -16,7 +16,8 @@ namespace PortalStub
 {
     public sealed class PortalServer : IDisposable
     {
-        private const int PageSize = 10;
+        // One item a page, so a list of two or more comes in pages that a client must all read.
+        private const int PageSize = 1;
         private readonly HttpListener listener = new();
         private readonly JsonNode data;
         private readonly ConcurrentDictionary<string, string> tokens = new();

@@ -11,7 +11,7 @@ namespace belreren.Tests
         [InlineData(0xFF, 0xD8, 0x00, false)]  // JPEG needs the third 0xFF
         [InlineData(0x47, 0x49, 0x46, true)]   // GIF
         [InlineData(0x49, 0x49, 0x2A, true)]   // TIFF little-endian
-        [InlineData(0x4D, 0x4D, 0x2A, true)]   // TIFF big-endian
+        [InlineData(0x4D, 0x4D, 0x00, true)]   // TIFF big-endian ("MM\0*")
         [InlineData(0x3C, 0x68, 0x74, false)]  // "<ht", an HTML error page
         public void RecognisesImageHeaders(byte first, byte second, byte third, bool expected)
         {

@@ -17,7 +17,9 @@ namespace belreren.Tests
 {
     public sealed class PortalFixture : IDisposable
     {
-        public PortalServer Server { get; } = PortalServer.Start(0, Path.Combine(AppContext.BaseDirectory, "portal-data.json"));
+        public static readonly string DataPath = Path.Combine(AppContext.BaseDirectory, "portal-data.json");
+
+        public PortalServer Server { get; } = PortalServer.Start(0, DataPath);
 
         public void Dispose() => Server.Stop();
     }
@@ -31,7 +33,7 @@ namespace belreren.Tests
 
         private Account Xtream(string password = "alice-pass") => new() { Address = server.BaseUrl, Username = "alice", Password = password };
 
-        private Account Mac(string mac = "00:1A:79:00:00:01") => new() { Address = server.BaseUrl + "/stalker_portal/c/", Mac = mac, SerialNumber = "SN1", StbModel = "MAG250" };
+        private Account Mac(string mac = "00:1A:79:00:00:01", string path = "/stalker_portal/c/") => new() { Address = server.BaseUrl + path, Mac = mac, SerialNumber = "SN1", StbModel = "MAG250" };
 
         private static List<M3UEntry> Rows(PlaylistData data) => data.Entry.Cast<M3UEntry>().ToList();
 
@@ -77,6 +79,12 @@ namespace belreren.Tests
             Assert.Equal("Morning Report", Encoding.UTF8.GetString(Convert.FromBase64String(epg[0].title)));
             var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             Assert.InRange(now, epg[0].start_timestamp, epg[0].stop_timestamp);
+
+            var stopped = PortalServer.Start(0, PortalFixture.DataPath);
+            stopped.Stop();
+            var offline = new belreren.M3U.Xtream.XtreamClient();
+            offline.Open(stopped.BaseUrl, "alice", "alice-pass", null);
+            Assert.Null(await offline.GetShortEpgAsync(live.Url, default));
         }
 
         [Fact]
@@ -101,7 +109,7 @@ namespace belreren.Tests
         [Fact]
         public async Task MacMoviesAndEpisodesPlayThroughCreateLink()
         {
-            await ServiceLocator.OpenAccountAsync(Mac(), default);
+            await ServiceLocator.OpenAccountAsync(Mac(path: "/c/"), default);
             var client = ServiceLocator.GetMagClient();
             var movie = Rows(await client.GetMagPlaylistAsync("11", default)).Single();
             var link = await client.GetPlayEntryAsync(UrlTypeEnum.Vod, movie.Url, "null", movie.Id, default);
@@ -124,6 +132,7 @@ namespace belreren.Tests
             var channel = Rows(await client.GetLivePlaylistAsync("1", default)).Single(c => c.UseHttpTmpLink == 1);
             server.ExpireTokens();
             Assert.Null(await client.GetPlayEntryAsync(UrlTypeEnum.Live, channel.Url, "null", channel.Id, default));
+            Assert.Null(await client.GetEpgAsync(channel.Id, default));
 
             await client.RefreshTokenAsync(default);
             var play = await client.GetPlayEntryAsync(UrlTypeEnum.Live, channel.Url, "null", channel.Id, default);

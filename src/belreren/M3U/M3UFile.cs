@@ -129,7 +129,7 @@ public class M3UFile : IM3UFile
         {
             return await client.GetUserInfoAsync(ct);
         }
-        catch (Exception e) when (e is not OperationCanceledException)
+        catch (Exception e) when (e is not OperationCanceledException || !ct.IsCancellationRequested)
         {
             return null;
         }

@@ -78,5 +78,11 @@ internal static class PortalHttp
     /// </summary>
     internal static Uri ToUri(string address) => new(address.Contains("://") ? address.Trim() : "http://" + address.Trim());
 
+    /// <summary>
+    /// An HTTP, JSON or time-out failure; a cancellation the caller asked for is none.
+    /// </summary>
+    internal static bool IsFailure(Exception e, CancellationToken ct) =>
+        e is HttpRequestException or JsonException or TaskCanceledException && !ct.IsCancellationRequested;
+
     internal static string Esc(string value) => Uri.EscapeDataString(value ?? string.Empty);
 }

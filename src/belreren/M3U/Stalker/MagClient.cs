@@ -152,14 +152,26 @@ public class MagClient
         return new PlayEntry(space == -1 ? link : link.Substring(space + 1).Trim(), type == UrlTypeEnum.Live ? await GetEpgAsync(id, ct) : null);
     }
 
-    public async Task<List<MagEpgItem>> GetEpgAsync(string channelId, CancellationToken ct) =>
-        (await CallAsync("type=itv&action=get_short_epg&size=10&ch_id=" + PortalHttp.Esc(channelId), ct)).Items().Select(e => new MagEpgItem
+    /// <summary>
+    /// The short EPG of a channel; null when the portal gives none (HTTP, JSON or time-out failure).
+    /// </summary>
+    public async Task<List<MagEpgItem>> GetEpgAsync(string channelId, CancellationToken ct)
+    {
+        try
         {
-            name = e.Str("name"),
-            descr = e.Str("descr"),
-            start_timestamp = e.Long("start_timestamp"),
-            stop_timestamp = e.Long("stop_timestamp"),
-            t_time = e.Str("t_time"),
-            t_time_to = e.Str("t_time_to")
-        }).ToList();
+            return (await CallAsync("type=itv&action=get_short_epg&size=10&ch_id=" + PortalHttp.Esc(channelId), ct)).Items().Select(e => new MagEpgItem
+            {
+                name = e.Str("name"),
+                descr = e.Str("descr"),
+                start_timestamp = e.Long("start_timestamp"),
+                stop_timestamp = e.Long("stop_timestamp"),
+                t_time = e.Str("t_time"),
+                t_time_to = e.Str("t_time_to")
+            }).ToList();
+        }
+        catch (Exception e) when (PortalHttp.IsFailure(e, ct))
+        {
+            return null;
+        }
+    }
 }

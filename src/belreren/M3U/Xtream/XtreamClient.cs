@@ -107,10 +107,19 @@ public class XtreamClient
 
     /// <summary>
     /// The short EPG of a live row; <paramref name="url"/> is its stream id (or a stream URL ending in it).
+    /// Null when the portal gives none (HTTP, JSON or time-out failure).
     /// </summary>
     public async Task<XtreamEpgListings> GetShortEpgAsync(string url, CancellationToken ct)
     {
-        var epg = await ApiAsync("&action=get_short_epg&limit=10&stream_id=" + PortalHttp.Esc(Path.GetFileNameWithoutExtension(url)), ct);
+        JsonElement epg;
+        try
+        {
+            epg = await ApiAsync("&action=get_short_epg&limit=10&stream_id=" + PortalHttp.Esc(Path.GetFileNameWithoutExtension(url)), ct);
+        }
+        catch (System.Exception e) when (PortalHttp.IsFailure(e, ct))
+        {
+            return null;
+        }
         return new XtreamEpgListings
         {
             epg_listings = epg.Get("epg_listings").Items().Select(e => new XtreamEpgItems

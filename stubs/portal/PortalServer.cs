@@ -209,7 +209,8 @@ namespace PortalStub
         {
             var cookie = request.Headers["Cookie"] ?? string.Empty;
             var mac = cookie.Split(';').Select(c => c.Trim()).Where(c => c.StartsWith("mac=")).Select(c => Uri.UnescapeDataString(c.Substring(4))).FirstOrDefault();
-            var account = List("macs").FirstOrDefault(m => string.Equals(S(m, "mac"), mac, StringComparison.OrdinalIgnoreCase));
+            // A MAC with a "path" is registered only at that endpoint, as on a portal of its own.
+            var account = List("macs").FirstOrDefault(m => string.Equals(S(m, "mac"), mac, StringComparison.OrdinalIgnoreCase) && (S(m, "path") ?? request.Url.AbsolutePath) == request.Url.AbsolutePath);
             var call = q["type"] + ":" + q["action"];
             if (call == "stb:handshake")
             {

@@ -109,7 +109,7 @@ namespace belreren.Tests
         [Fact]
         public async Task MacMoviesAndEpisodesPlayThroughCreateLink()
         {
-            await ServiceLocator.OpenAccountAsync(Mac(path: "/c/"), default);
+            await ServiceLocator.OpenAccountAsync(Mac("00:1A:79:00:00:02", "/c/"), default);
             var client = ServiceLocator.GetMagClient();
             var movie = Rows(await client.GetMagPlaylistAsync("11", default)).Single();
             var link = await client.GetPlayEntryAsync(UrlTypeEnum.Vod, movie.Url, "null", movie.Id, default);

@@ -193,10 +193,8 @@ namespace PlayerPages
             LiveGrid.AllowDrop = true;
             LiveGrid.Drop += OnFileDrop;
             LiveGrid.DragEnter += OnDragEnter;
-            // The brightness slider is given the stored contrast and the contrast slider the
-            // stored brightness.
-            BrightnessSlider.Value = MainWindow.ConfigMng.Instance.Contrast;
-            ContrastSlider.Value = MainWindow.ConfigMng.Instance.Brightness;
+            BrightnessSlider.Value = MainWindow.ConfigMng.Instance.Brightness;
+            ContrastSlider.Value = MainWindow.ConfigMng.Instance.Contrast;
             SaturationSlider.Value = MainWindow.ConfigMng.Instance.Saturation;
             HueSlider.Value = MainWindow.ConfigMng.Instance.Hue;
             // An empty fullscreen menu throws on Items[0]; the catch leaves every item unchecked.

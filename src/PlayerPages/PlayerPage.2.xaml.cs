@@ -200,9 +200,13 @@ namespace PlayerPages {
                     Owner.Owner.LiveColumn.Visibility = !Owner.Owner.GetIsPlaylistBusy() ? Visibility.Collapsed : Visibility.Visible;
                     Owner.Owner.liveItems.ReplaceRange(Playlist.Entry, Owner.Owner.vodLoadCancel.Token);
                 }
-                // The wait view is dismissed whether or not any entries arrived.
-                Owner.WaitPage.IsArcsActive = false;
-                Owner.Owner.PopPage();
+                // The wait view is dismissed whether or not any entries arrived, unless a cancel
+                // has already popped it.
+                if (Owner.WaitPage.IsArcsActive)
+                {
+                    Owner.WaitPage.IsArcsActive = false;
+                    Owner.Owner.PopPage();
+                }
                 // The playlist panel is slid in only when the header is not visible.
                 if (Owner.Owner.HeaderGrid.Visibility != Visibility.Visible)
                     Owner.Owner.SlidePlaylistPanel();
@@ -312,6 +316,7 @@ namespace PlayerPages {
             {
                 PlaylistFetchContext fetchContext = new PlaylistFetchContext();
                 fetchContext.Owner = this;
+                var vodCancel = Page.vodLoadCancel;
                 if (Page.GetPortalType() == PortalType.UserPass)
                     fetchContext.PlaylistData = await ServiceLocator.GetXtreamClient().GetXtreamPlaylistAsync(Credentials, Page.vodLoadCancel.Token);
                 else
@@ -320,8 +325,9 @@ namespace PlayerPages {
                 // awaited, so the list is filled before the tokens are reset.
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(fetchContext.RefreshAsync, DispatcherPriority.Send);
                 // The vod source only guards the first fetch and the list refresh, so it is
-                // cancelled and cleared here. A later OpenUrl then finds it null.
-                if (Page.vodLoadCancel != null && !Page.vodLoadCancel.IsCancellationRequested)
+                // cancelled and cleared here, unless a later open has replaced it. A later OpenUrl
+                // then finds it null.
+                if (Page.vodLoadCancel == vodCancel && Page.vodLoadCancel != null && !Page.vodLoadCancel.IsCancellationRequested)
                 {
                     Page.vodLoadCancel.Cancel();
                     Page.vodLoadCancel = null;

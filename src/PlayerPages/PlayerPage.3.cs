@@ -408,8 +408,12 @@ namespace PlayerPages
 							// touching the series list.
 							refresh.Owner.Owner.retryCount = 1;
 						}
-						refresh.Owner.WaitDialog.IsArcsActive = false;
-						refresh.Owner.Owner.PopPage();
+						// A cancel has already popped the wait dialog, so the page under it is left.
+						if (refresh.Owner.WaitDialog.IsArcsActive)
+						{
+							refresh.Owner.WaitDialog.IsArcsActive = false;
+							refresh.Owner.Owner.PopPage();
+						}
 						if (refresh.Owner.Owner.HeaderGrid.Visibility != Visibility.Visible)
 						{
 							refresh.Owner.Owner.SlidePlaylistPanel();
@@ -475,7 +479,7 @@ namespace PlayerPages
 
 			/// <summary>
 			/// Cancel marks the VOD token and closes the overlay on the UI thread; a load that ends
-			/// later also calls CompleteLoading, which pops the page again.
+			/// later calls CompleteLoading, which then finds the overlay closed.
 			/// </summary>
 			internal void OnCancelClick(object e, RoutedEventArgs s)
 			{
@@ -505,6 +509,9 @@ namespace PlayerPages
 
 			internal void CompleteLoading()
 			{
+				// A cancel has already popped the wait page, so the page under it is left.
+				if (!this.WaitPage.IsArcsActive)
+					return;
 				this.WaitPage.IsArcsActive = false;
 				this.Owner.PopPage();
 			}

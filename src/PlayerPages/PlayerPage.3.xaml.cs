@@ -527,6 +527,9 @@ namespace PlayerPages
 
 			internal void CloseWaitDialogAfterLoad()
 			{
+				// A cancel has already popped the wait dialog, so the page under it is left.
+				if (!WaitDialog.IsArcsActive)
+					return;
 				WaitDialog.IsArcsActive = false;
 				Owner.Owner.PopPage();
 			}

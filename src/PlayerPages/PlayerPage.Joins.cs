@@ -143,12 +143,14 @@ namespace PlayerPages
             {
                 PlaylistRefreshContext2 refresh = new PlaylistRefreshContext2();
                 refresh.Owner = this;
+                var vodCancel = Owner.vodLoadCancel;
                 if (Owner.GetPortalType() == PortalType.UserPass)
                     refresh.Playlist = await ServiceLocator.GetXtreamClient().GetLivePlaylistAsync(Input, Owner.vodLoadCancel.Token);
                 else
                     refresh.Playlist = await ServiceLocator.GetMagClient().GetLivePlaylistAsync(Input, Owner.vodLoadCancel.Token);
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(refresh.RefreshAsync, DispatcherPriority.Send);
-                if (Owner.vodLoadCancel != null && !Owner.vodLoadCancel.IsCancellationRequested)
+                // A source that a later open has put in its place is left to that load.
+                if (Owner.vodLoadCancel == vodCancel && Owner.vodLoadCancel != null && !Owner.vodLoadCancel.IsCancellationRequested)
                 {
                     Owner.vodLoadCancel.Cancel();
                     Owner.vodLoadCancel = null;
@@ -307,6 +309,7 @@ namespace PlayerPages
         {
             if (vodLoadCancel != null && !vodLoadCancel.IsCancellationRequested)
                 vodLoadCancel.Cancel();
+            ((PleaseWait)sender).IsArcsActive = false;
             PopPage();
         }
     }

@@ -45,11 +45,12 @@ namespace PlayerPages
             {
                 PlaylistRefreshContext context = new PlaylistRefreshContext();
                 context.Owner = this;
+                var vodCancel = Owner.vodLoadCancel;
                 bool shouldLoadSeries;
                 if (Owner.GetPortalType() == PortalType.UserPass)
                 {
                     // The step that triggers the series load differs by portal type: exactly 2
-                    // here, 2 or more... rather 3 or more for the other portal.
+                    // here, 3 or more for the other portal.
                     shouldLoadSeries = Progress == 2;
                     context.Data = await ServiceLocator.GetXtreamClient().LoadCategoryPlaylistAsync(Title, Progress, Owner.vodLoadCancel.Token);
                 }
@@ -64,8 +65,9 @@ namespace PlayerPages
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(context.RefreshAsync, DispatcherPriority.Send);
 
                 // The VOD load is done, so its source is cancelled and cleared. A later Cancel
-                // click then has nothing VOD-related left to stop.
-                if (Owner.vodLoadCancel != null && !Owner.vodLoadCancel.IsCancellationRequested)
+                // click then has nothing VOD-related left to stop. A source that a later open has
+                // put in its place is left to that load.
+                if (Owner.vodLoadCancel == vodCancel && Owner.vodLoadCancel != null && !Owner.vodLoadCancel.IsCancellationRequested)
                 {
                     Owner.vodLoadCancel.Cancel();
                     Owner.vodLoadCancel = null;
@@ -262,8 +264,12 @@ namespace PlayerPages
                     Owner.Page.vodItems.Clear();
                     Owner.Page.vodItems.ReplaceRange((IEnumerable<M3UEntry>)PlaylistData.Entry, Owner.Page.vodLoadCancel.Token);
                 }
-                Owner.Dialog.IsArcsActive = false;
-                Owner.Page.PopPage();
+                // A cancel has already popped the wait dialog, so the page under it is left.
+                if (Owner.Dialog.IsArcsActive)
+                {
+                    Owner.Dialog.IsArcsActive = false;
+                    Owner.Page.PopPage();
+                }
                 // The playlist panel slides in only while the header grid is not visible.
                 if (Owner.Page.HeaderGrid.Visibility != Visibility.Visible)
                 {
@@ -330,6 +336,9 @@ namespace PlayerPages
 
             internal void FinishLoad()
             {
+                // A cancel has already popped the wait dialog, so the page under it is left.
+                if (!WaitDialog.IsArcsActive)
+                    return;
                 WaitDialog.IsArcsActive = false;
                 Owner.Page.PopPage();
             }

@@ -154,8 +154,8 @@ namespace PlayerPages {
                             PlayMenuItem.IsEnabled = true;
                         }
                         mpvPlayer.Volume = (int)VolumePlayer;
-                        mpvPlayer.Contrast = (long)BrightnessSlider.Value;
-                        mpvPlayer.Brightness = (long)ContrastSlider.Value;
+                        mpvPlayer.Contrast = (long)ContrastSlider.Value;
+                        mpvPlayer.Brightness = (long)BrightnessSlider.Value;
                         mpvPlayer.Saturation = (long)SaturationSlider.Value;
                         mpvPlayer.Hue = (long)HueSlider.Value;
                         try {

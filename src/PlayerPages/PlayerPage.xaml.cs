@@ -92,7 +92,7 @@ namespace PlayerPages
 		{
 			mpvPlayer.Contrast = 0;
 
-			BrightnessSlider.Value = 0;
+			ContrastSlider.Value = 0;
 
 			MainWindow.ConfigMng.Instance.Contrast = 0;
 		}
@@ -101,7 +101,7 @@ namespace PlayerPages
 		{
 			mpvPlayer.Brightness = 0;
 
-			ContrastSlider.Value = 0;
+			BrightnessSlider.Value = 0;
 
 			MainWindow.ConfigMng.Instance.Brightness = 0;
 		}
@@ -396,7 +396,7 @@ namespace PlayerPages
 				Task.Run(async () =>
 				{
 					await EpgPlaylistGuide.Read(playlist, row, liveItems, vodLoadCancel.Token);
-					DispatcherHelper.InvokeOnUI(() => { wait.IsArcsActive = false; PopPage(); });
+					DispatcherHelper.InvokeOnUI(() => { if (wait.IsArcsActive) { wait.IsArcsActive = false; PopPage(); } });
 				}, vodLoadCancel.Token);
 			}
 			else if (FileFilters.SubtitleExtensions.Contains(extension))

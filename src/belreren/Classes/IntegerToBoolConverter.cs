@@ -22,9 +22,11 @@ namespace belreren.Classes
         /// <returns>The processed <see langword="bool"/>.</returns>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Null maps to false; a non-int boxed value throws InvalidCastException because of the
-            // direct unboxing cast.
-            return value != null && (int)value > 0;
+            // Null maps to false. With a parameter only the value equal to it is true, so of several
+            // radio-style bindings on one int property only the stored option is checked; without
+            // one any positive value is true. A non-int boxed value throws InvalidCastException
+            // because of the direct unboxing cast.
+            return value != null && (parameter == null ? (int)value > 0 : (int)value == System.Convert.ToInt32(parameter, culture));
         }
 
         /// <summary>

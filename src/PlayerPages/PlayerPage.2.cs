@@ -582,8 +582,8 @@ namespace PlayerPages
                     _entryM3U = LiveSourceCollectionView.CurrentItem as M3UEntry;
                     // The current entry starts again when nothing was selected, when a different
                     // entry is current, or when the same entry is current but stopped.
-                    if(_entryM3U != null && (GetSelectedEntry() == null || _entryM3U.Index != GetSelectedEntry().Index || 
-                    _entryM3U.Index == GetSelectedEntry().Index && !mpvPlayer.IsPlaying)) 
+                    if(_entryM3U != null && (GetSelectedEntry() == null || _entryM3U != GetSelectedEntry() || 
+                    _entryM3U == GetSelectedEntry() && !mpvPlayer.IsPlaying)) 
                     {
                         if(StringExtensions.IsNullOrEmpty(_entryM3U.Url))
                             LoadEntryAsync(_entryM3U.Id, _entryM3U.Title);
@@ -596,8 +596,8 @@ namespace PlayerPages
                 if(VodGrid.Items.Count > 0)
                 {
                     _entryM3U = VodSourceCollectionView.CurrentItem as M3UEntry;
-                    if(_entryM3U != null && (GetSelectedEntry() == null || _entryM3U.Index != GetSelectedEntry().Index || 
-                    _entryM3U.Index == GetSelectedEntry().Index && !mpvPlayer.IsPlaying)) 
+                    if(_entryM3U != null && (GetSelectedEntry() == null || _entryM3U != GetSelectedEntry() || 
+                    _entryM3U == GetSelectedEntry() && !mpvPlayer.IsPlaying)) 
                     {
                         if(StringExtensions.IsNullOrEmpty(_entryM3U.Url))
                             OpenUrl(_entryM3U.Id, _entryM3U.Title);
@@ -612,8 +612,8 @@ namespace PlayerPages
                     _entryM3U = SeriesSourceCollectionView.CurrentItem as M3UEntry;
                     if(_entryM3U != null)
                     {
-                        if(GetSelectedEntry() == null || _entryM3U.Index != GetSelectedEntry().Index ||
-                        _entryM3U.Index == GetSelectedEntry().Index && !mpvPlayer.IsPlaying)
+                        if(GetSelectedEntry() == null || _entryM3U != GetSelectedEntry() ||
+                        _entryM3U == GetSelectedEntry() && !mpvPlayer.IsPlaying)
                         {
                             if(GetPortalType() == PortalType.UserPass && retryCount < 3 && 
                             StringExtensions.IsNullOrEmpty(_entryM3U.Url))

@@ -404,9 +404,9 @@ namespace PlayerPages
 						}
 						else
 						{
-							// An empty or missing result resets retryCount to 1 instead of
-							// touching the series list.
-							refresh.Owner.Owner.retryCount = 1;
+							// An empty or missing result puts retryCount back to the level that
+							// was asked for, since the list shown is still that level's.
+							refresh.Owner.Owner.retryCount = refresh.Owner.Progress;
 						}
 						// A cancel has already popped the wait dialog, so the page under it is left.
 						if (refresh.Owner.WaitDialog.IsArcsActive)
@@ -520,7 +520,7 @@ namespace PlayerPages
 			{
 				// Numbers start at 1 and follow the current count, so each new entry is placed
 				// after the existing live items.
-				this.Owner.liveItems.Add(new M3UEntry(this.Owner.liveItems.Count + 1, this.ChannelName, this.Url, null, this.Score, null, null, null, 0, UrlTypeEnum.Live));
+				this.Owner.liveItems.Add(new M3UEntry(this.Owner.liveItems.Count + 1, this.ChannelName, this.Url, null, this.Score, null, null, null, 0, UrlTypeEnum.Clipboard));
 			}
 
 			[StructLayout(LayoutKind.Auto)]

@@ -257,6 +257,8 @@ namespace PlayerPages
 						ConfigMng.Instance.Saturation = 0.0;
 						mpvPlayer.Hue = 0L;
 						ConfigMng.Instance.Hue = 0.0;
+						// The sliders follow, so the next entry is not played with the old values.
+						ContrastSlider.Value = BrightnessSlider.Value = SaturationSlider.Value = HueSlider.Value = 0;
 						NotificationMessage = ResourceStringLoader.LookupString(1152005785);
 					}
 					e.Handled = true;
@@ -268,6 +270,7 @@ namespace PlayerPages
 						// The setting is copied from the player after the step, so it stores
 						// whatever value the player now holds.
 						ConfigMng.Instance.Contrast = mpvPlayer.Contrast;
+						ContrastSlider.Value = mpvPlayer.Contrast;
 						NotificationMessage = string.Format(ResourceStringLoader.LookupString(1152005883), ConfigMng.Instance.Contrast);
 					}
 					e.Handled = true;
@@ -277,6 +280,7 @@ namespace PlayerPages
 					{
 						mpvPlayer.Contrast--;
 						ConfigMng.Instance.Contrast = mpvPlayer.Contrast;
+						ContrastSlider.Value = mpvPlayer.Contrast;
 						NotificationMessage = string.Format(ResourceStringLoader.LookupString(1152005883), ConfigMng.Instance.Contrast);
 					}
 					e.Handled = true;
@@ -286,6 +290,7 @@ namespace PlayerPages
 					{
 						mpvPlayer.Brightness++;
 						ConfigMng.Instance.Brightness = mpvPlayer.Brightness;
+						BrightnessSlider.Value = mpvPlayer.Brightness;
 						NotificationMessage = string.Format(ResourceStringLoader.LookupString(1152005853), ConfigMng.Instance.Brightness);
 					}
 					e.Handled = true;
@@ -295,6 +300,7 @@ namespace PlayerPages
 					{
 						mpvPlayer.Brightness--;
 						ConfigMng.Instance.Brightness = mpvPlayer.Brightness;
+						BrightnessSlider.Value = mpvPlayer.Brightness;
 						NotificationMessage = string.Format(ResourceStringLoader.LookupString(1152005853), ConfigMng.Instance.Brightness);
 					}
 					e.Handled = true;
@@ -304,6 +310,7 @@ namespace PlayerPages
 					{
 						mpvPlayer.Saturation++;
 						ConfigMng.Instance.Saturation = mpvPlayer.Saturation;
+						SaturationSlider.Value = mpvPlayer.Saturation;
 						NotificationMessage = string.Format(ResourceStringLoader.LookupString(1152005949), ConfigMng.Instance.Saturation);
 					}
 					e.Handled = true;
@@ -313,6 +320,7 @@ namespace PlayerPages
 					{
 						mpvPlayer.Saturation--;
 						ConfigMng.Instance.Saturation = mpvPlayer.Saturation;
+						SaturationSlider.Value = mpvPlayer.Saturation;
 						NotificationMessage = string.Format(ResourceStringLoader.LookupString(1152005949), ConfigMng.Instance.Saturation);
 					}
 					e.Handled = true;

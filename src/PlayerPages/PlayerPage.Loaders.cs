@@ -21,9 +21,9 @@ namespace PlayerPages
         {
             internal void OnCancelClick(object sender, RoutedEventArgs e)
             {
-                // Cancelling resets retryCount to 1, the same value the empty-title path in
-                // PlaySeriesAsync leaves.
-                Owner.retryCount = 1;
+                // Cancelling puts retryCount back to the level that was asked for, since the list
+                // shown is still that level's.
+                Owner.retryCount = Progress;
                 if (Owner.vodLoadCancel != null && !Owner.vodLoadCancel.IsCancellationRequested)
                 {
                     Owner.vodLoadCancel.Cancel();

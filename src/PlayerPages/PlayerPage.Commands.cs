@@ -86,9 +86,9 @@ namespace PlayerPages
                 // before ResetPlaybackState stops the player below.
                 if (mpvPlayer.IsMediaLoaded && mpvPlayer.IsRecording)
                     StopPlaybackAndClearSchedules(null, new RoutedEventArgs());
-                if (clockTimer.IsEnabled)
+                if (infoTimer.IsEnabled)
                 {
-                    clockTimer.Stop();
+                    infoTimer.Stop();
                     mpvPlayer.ShowText(StringExtensions.Empty, ResourceHelper.LOffline);
                 }
                 // Checked before ResetPlaybackState, which clears the playing state.
@@ -112,32 +112,32 @@ namespace PlayerPages
             EpgListItems?.Clear();
         }
 
-        private void OnReloadClicked(object e, RoutedEventArgs s) => ToggleFullscreen();
+        private void OnFullscreenClicked(object e, RoutedEventArgs s) => ToggleFullscreen();
 
         private void OnToggleOverlayClicked(object e, RoutedEventArgs s)
         {
-            // SwitchState's result is used as a number: 0 shows the info grid and reports the full
-            // mode, and any other value hides it.
-            activeTab = (int)MainWindow.SwitchState(MainWindow.ScreenMode.Full);
-            InfoGrid.Visibility = activeTab == 0 ? Visibility.Visible : Visibility.Collapsed;
-            string m = activeTab == 0 ? ResourceHelper.LFull : ResourceHelper.LWindow;
-            NotificationMessage = ResourceHelper.LChange + m;
+            // The full mode that SwitchState returns shows the info grid and is reported; any other
+            // mode hides it.
+            screenMode = MainWindow.SwitchState(MainWindow.ScreenMode.Full);
+            InfoGrid.Visibility = screenMode == MainWindow.ScreenMode.Full ? Visibility.Visible : Visibility.Collapsed;
+            string m = screenMode == MainWindow.ScreenMode.Full ? ResourceHelper.LFull : ResourceHelper.LWindow;
+            NotificationMessage = ResourceHelper.LScreenMode + m;
         }
 
-        private void OnVideoSurfaceClicked(object e, MouseButtonEventArgs s) => ShutdownPlayer();
+        private void OnCloseIconClicked(object e, MouseButtonEventArgs s) => ShutdownPlayer();
 
         private void OnExitClicked(object e, RoutedEventArgs s) => ShutdownPlayer();
 
-        private void OnShowControlsClicked(object e, RoutedEventArgs s) => GetResource<Storyboard>(ResourceHelper.LJSb).Begin(KeyboardControl);
+        private void OnHideControlsClicked(object e, RoutedEventArgs s) => GetResource<Storyboard>(ResourceHelper.LHidePanel).Begin(KeyboardControl);
 
         private void OnToggleControlsClicked(object e, RoutedEventArgs s)
         {
-            // A hidden panel gets the LSSb storyboard. A visible one gets the same LJSb storyboard
-            // that OnShowControlsClicked plays.
+            // A hidden panel gets the LShowPanel storyboard. A visible one gets the LHidePanel
+            // storyboard that OnHideControlsClicked plays.
             if (KeyboardControl.Visibility != Visibility.Visible)
-                GetResource<Storyboard>(ResourceHelper.LSSb).Begin(KeyboardControl);
+                GetResource<Storyboard>(ResourceHelper.LShowPanel).Begin(KeyboardControl);
             else if (KeyboardControl.Visibility == Visibility.Visible)
-                OnShowControlsClicked(e, new RoutedEventArgs());
+                OnHideControlsClicked(e, new RoutedEventArgs());
         }
         private void OnRemoveLiveEntryClicked(object e, RoutedEventArgs s)
         {
@@ -171,7 +171,7 @@ namespace PlayerPages
         {
             var context = new FileLoadContext { Page = this };
             var fd = new VistaOpenFileDialog { Multiselect = false };
-            fd.Title = ResourceHelper.MVL;
+            fd.Title = ResourceHelper.LOpenMedia;
             fd.RestoreDirectory = true;
             fd.Filter = FileFilters.OpenFilter;
             var fd1 = fd;
@@ -189,17 +189,17 @@ namespace PlayerPages
                 switch (ext)
                 {
                     case ResourceHelper.LM3u:
-                    case ResourceHelper.LM3uE:
+                    case ResourceHelper.LM3u8:
                         {
                             liveItems.Clear();
                             // A fresh cancellation source is made for each load. The wait page is
                             // subscribed and pushed before the task starts, so Cancel works from
                             // the first moment.
-                            vodLoadCancel = new();
+                            listLoadCancel = new();
                             loader.WaitDialog = new PleaseWait();
                             loader.WaitDialog.CancelClick += loader.OnCancelClick;
                             PushPage(loader.WaitDialog);
-                            Task.Run(loader.LoadFileAsync, vodLoadCancel.Token);
+                            Task.Run(loader.LoadFileAsync, listLoadCancel.Token);
                             break;
                         }
                     case not (".SRT" or ".ASS" or ".SSA" or ".SUB" or ".VTT" or ".SMI"):
@@ -238,30 +238,30 @@ namespace PlayerPages
                 context.Url = Clipboard.GetText(TextDataFormat.Text);
                 // The text is used only if it contains one of the two link prefixes. Any other
                 // clipboard text is ignored.
-                context.SourceKind = context.Url.IndexOfAnyArray([ResourceHelper.LHttpL, ResourceHelper.LFileL]);
+                context.SourceKind = context.Url.IndexOfAnyArray([ResourceHelper.LHttp, ResourceHelper.LDrivePath]);
                 if (context.SourceKind is not -1)
                 {
-                    // A link that contains the LM3uUL marker anywhere, ignoring case, is loaded as
+                    // A link that contains the LM3uMarker text anywhere, ignoring case, is loaded as
                     // a playlist even if its extension says otherwise.
-                    context.Name = context.Url.FastIndexOfIgnoreCase(ResourceHelper.LM3uUL) is not -1 ? ResourceHelper.LM3u : context.Url.SafeExtension();
+                    context.Name = context.Url.FastIndexOfIgnoreCase(ResourceHelper.LM3uMarker) is not -1 ? ResourceHelper.LM3u : context.Url.SafeExtension();
                     switch (context.Name.FastToUpper())
                     {
                         case ResourceHelper.LM3u:
                             {
                                 liveItems.Clear();
-                                vodLoadCancel = new();
+                                listLoadCancel = new();
                                 context.WaitPage = new PleaseWait();
                                 context.WaitPage.CancelClick += context.OnCancelClick;
                                 PushPage(context.WaitPage);
-                                Task.Run(context.LoadAsync, vodLoadCancel.Token);
+                                Task.Run(context.LoadAsync, listLoadCancel.Token);
                                 break;
                             }
                         case not (".SRT" or ".ASS" or ".SSA" or ".SUB" or ".VTT" or ".SMI"):
                             {
                                 context.ChannelName = context.Url.SafeFileName();
-                                context.Score = MainWindow.ConfigMng.Instance.LogoSize;
+                                context.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
                                 DispatcherHelper.CheckBeginInvokeOnUI(context.AddLiveEntry);
-                                PlayEntryAsync(new(0, context.ChannelName, context.Url, null, context.Score, null, null, null, 0, UrlTypeEnum.Clipboard));
+                                PlayEntryAsync(new(0, context.ChannelName, context.Url, null, context.LogoSize, null, null, null, 0, UrlTypeEnum.Clipboard));
                                 break;
                             }
                         default:
@@ -291,7 +291,7 @@ namespace PlayerPages
             if (mpvPlayer.CurrentUrl.Any())
             {
                 Clipboard.SetData(DataFormats.Text, mpvPlayer.CurrentUrl);
-                NotificationMessage = ResourceHelper.LCopylink;
+                NotificationMessage = ResourceHelper.LLinkCopied;
             }
         }
 
@@ -299,15 +299,15 @@ namespace PlayerPages
         {
             if (e is MenuItem mi)
             {
-                placeholderText = mi.Header.ToString();
+                aspectRatio = mi.Header.ToString();
                 // An item with an empty header stands for the automatic ratio, so the player is
                 // always given a value.
-                if (placeholderText.IsNullOrEmpty())
-                    placeholderText = ResourceHelper.LAuto;
-                mpvPlayer.AspectRatio = placeholderText;
-                UpdateAspectRatioChecks(placeholderText);
-                NotificationMessage = ResourceHelper.LAspectRatio + placeholderText + ResourceHelper.LPasMpv;
-                MainWindow.Log.Write(ResourceHelper.LAspectR + placeholderText + ResourceHelper.LPasMpv);
+                if (aspectRatio.IsNullOrEmpty())
+                    aspectRatio = ResourceHelper.LAuto;
+                mpvPlayer.AspectRatio = aspectRatio;
+                UpdateAspectRatioChecks(aspectRatio);
+                NotificationMessage = ResourceHelper.LAspectRatio + aspectRatio + ResourceHelper.LPassedToMpv;
+                MainWindow.Log.Write(ResourceHelper.LAspectRatio + aspectRatio + ResourceHelper.LPassedToMpv);
             }
         }
 
@@ -316,30 +316,30 @@ namespace PlayerPages
             // Only items 0 to Count-3 take part in cycling. For example, with 8 items the checked
             // item 4 moves to 5, item 5 wraps to 0, and items 6 and 7 are never picked this way.
             // When no item is checked, cycling also starts at item 0.
-            int index = FullscreenMenuItem.Items.IndexOfEnumerable<object>(m => m is MenuItem i && i.IsChecked);
-            if (index is not -1 && index < FullscreenMenuItem.Items.Count - 3)
+            int index = AspectRatioMenuItem.Items.IndexOfEnumerable<object>(m => m is MenuItem i && i.IsChecked);
+            if (index is not -1 && index < AspectRatioMenuItem.Items.Count - 3)
             {
-                (FullscreenMenuItem.Items[index] as MenuItem).IsChecked = false;
-                if (FullscreenMenuItem.Items[index + 1] is MenuItem mi)
+                (AspectRatioMenuItem.Items[index] as MenuItem).IsChecked = false;
+                if (AspectRatioMenuItem.Items[index + 1] is MenuItem mi)
                 {
-                    placeholderText = mi.Header.ToString();
-                    if (placeholderText.IsNullOrEmpty())
-                        placeholderText = ResourceHelper.LAuto;
-                    mpvPlayer.AspectRatio = placeholderText;
+                    aspectRatio = mi.Header.ToString();
+                    if (aspectRatio.IsNullOrEmpty())
+                        aspectRatio = ResourceHelper.LAuto;
+                    mpvPlayer.AspectRatio = aspectRatio;
                     mi.IsChecked = true;
-                    NotificationMessage = ResourceHelper.LAspectRatio + placeholderText + ResourceHelper.LPasMpv;
-                    MainWindow.Log.Write(ResourceHelper.LAspectR + placeholderText + ResourceHelper.LPasMpv);
+                    NotificationMessage = ResourceHelper.LAspectRatio + aspectRatio + ResourceHelper.LPassedToMpv;
+                    MainWindow.Log.Write(ResourceHelper.LAspectRatio + aspectRatio + ResourceHelper.LPassedToMpv);
                 }
             }
-            else if (FullscreenMenuItem.Items[0] is MenuItem m)
+            else if (AspectRatioMenuItem.Items[0] is MenuItem m)
             {
-                placeholderText = m.Header.ToString();
-                if (placeholderText.IsNullOrEmpty())
-                    placeholderText = ResourceHelper.LAuto;
-                mpvPlayer.AspectRatio = placeholderText;
-                UpdateAspectRatioChecks(placeholderText);
-                NotificationMessage = ResourceHelper.LAspectRatio + placeholderText + ResourceHelper.LPasMpv;
-                MainWindow.Log.Write(ResourceHelper.LAspectR + placeholderText + ResourceHelper.LPasMpv);
+                aspectRatio = m.Header.ToString();
+                if (aspectRatio.IsNullOrEmpty())
+                    aspectRatio = ResourceHelper.LAuto;
+                mpvPlayer.AspectRatio = aspectRatio;
+                UpdateAspectRatioChecks(aspectRatio);
+                NotificationMessage = ResourceHelper.LAspectRatio + aspectRatio + ResourceHelper.LPassedToMpv;
+                MainWindow.Log.Write(ResourceHelper.LAspectRatio + aspectRatio + ResourceHelper.LPassedToMpv);
             }
         }
 
@@ -397,9 +397,9 @@ namespace PlayerPages
 
         private void UpdateAspectRatioChecks(string e)
         {
-            for (int i = 0; i < FullscreenMenuItem.Items.Count; i++)
+            for (int i = 0; i < AspectRatioMenuItem.Items.Count; i++)
             {
-                if (FullscreenMenuItem.Items[i] is MenuItem mi)
+                if (AspectRatioMenuItem.Items[i] is MenuItem mi)
                 {
                     string h = mi.Header.ToString();
                     // Matched by exact header text, so at most the items with this header stay
@@ -412,12 +412,12 @@ namespace PlayerPages
         private void ResetPlaybackState()
         {
             // Timers are null-checked because this can run before they are created.
-            if (clockTimer is not null && clockTimer.IsEnabled)
+            if (infoTimer is not null && infoTimer.IsEnabled)
             {
-                clockTimer.Stop();
+                infoTimer.Stop();
                 mpvPlayer.ShowText(StringExtensions.Empty, ResourceHelper.LOffline);
             }
-            ReloadMenuItem.IsEnabled = false;
+            FullscreenMenuItem.IsEnabled = false;
             IsBuffering = false;
             EpgNotification = null;
             PosterImage.Visibility = Visibility.Hidden;
@@ -428,7 +428,7 @@ namespace PlayerPages
                 MainWindow.Log.Write(ResourceHelper.LStopping);
             }
             mpvPlayer.Stop();
-            NameText.Visibility = Visibility.Hidden;
+            ScheduleText.Visibility = Visibility.Hidden;
             ClearTrackMenusAsync();
             ToggleIsPlaying = false;
             PositionSlider.Value = 0;
@@ -439,7 +439,7 @@ namespace PlayerPages
             MuteMenuItem.IsEnabled = false;
             RecordMenuItem.IsChecked = false;
             // A failed brush lookup is swallowed so the remaining reset steps still run.
-            try { FullscreenIcon.Fill = GetResource<Brush>("JPl_Dark"); } catch { }
+            try { RecordIcon.Fill = GetResource<Brush>("JPl_Dark"); } catch { }
             DurationTime = PositionTime = ResourceHelper.LMediaTime;
         }
 
@@ -448,22 +448,22 @@ namespace PlayerPages
             // All timers are stopped first, so none of them ticks while the page is being torn
             // down. The config is saved before any teardown step that might throw.
             isInitialized = true;
-            seriesLoadCancel?.Dispose();
-            seriesLoadCancel = null;
-            vodLoadCancel?.Dispose();
-            vodLoadCancel = null;
-            liveLoadCancel?.Dispose();
-            liveLoadCancel = null;
-            controlsTimer?.Stop();
-            idleTimer?.Stop();
-            progressTimer?.Stop();
-            seekTimer?.Stop();
+            playCancel?.Dispose();
+            playCancel = null;
+            listLoadCancel?.Dispose();
+            listLoadCancel = null;
+            logoLoadCancel?.Dispose();
+            logoLoadCancel = null;
             clockTimer?.Stop();
-            notificationTimer?.Stop();
+            seekTimer?.Stop();
+            progressTimer?.Stop();
+            pointerTimer?.Stop();
+            infoTimer?.Stop();
+            scheduleTimer?.Stop();
             SetNavigationState(NavigationState.None);
             SetSelectedEntry(null);
             MainWindow.ConfigMng.SaveConfig();
-            MainWindow.Log.Write(ResourceHelper.LDMO);
+            MainWindow.Log.Write(ResourceHelper.LPlayerClosed);
             // Player teardown and handler removal each have their own catch. This way a failure in
             // one still lets the other run, and the navigation steps after them always execute.
             try
@@ -472,12 +472,12 @@ namespace PlayerPages
                 {
                     IsBuffering = false;
                     mpvPlayer.Stop();
-                    if (GetIsVodBusy())
+                    if (GetIsPlayerSubscribed())
                     {
                         mpvPlayer.MediaPaused -= OnPlaybackPaused;
                         mpvPlayer.MediaResumed -= OnPlaybackResumed;
-                        mpvPlayer.MediaLoaded -= OnPlayerEnded;
-                        mpvPlayer.MediaFinished -= OnPlaybackTickAsync;
+                        mpvPlayer.MediaLoaded -= OnMediaLoadedAsync;
+                        mpvPlayer.MediaFinished -= OnMediaFinishedAsync;
                         mpvPlayer.MediaError -= OnPlayerErrorAsync;
                     }
                 }
@@ -527,31 +527,31 @@ namespace PlayerPages
         {
             // Toggles the info overlay. It only turns on while media is loaded, and when the
             // overlay is off and nothing is loaded the click does nothing.
-            if (mpvPlayer.IsMediaLoaded && !clockTimer.IsEnabled)
+            if (mpvPlayer.IsMediaLoaded && !infoTimer.IsEnabled)
             {
-                clockTimer.Start();
+                infoTimer.Start();
                 mpvPlayer.ShowInfo();
             }
-            else if (clockTimer.IsEnabled)
+            else if (infoTimer.IsEnabled)
             {
-                clockTimer.Stop();
+                infoTimer.Stop();
                 mpvPlayer.ShowText(StringExtensions.Empty, ResourceHelper.LOffline);
             }
         }
 
         private void OnSnapshotClicked(object e, RoutedEventArgs s)
         {
-            if (!GetIsLiveBusy() && mpvPlayer.IsPlaying)
+            if (!GetIsSnapshotBusy() && mpvPlayer.IsPlaying)
             {
                 // The busy flag stops overlapping snapshots, and the finally block releases it
                 // even when saving fails.
-                SetIsLiveBusy(true);
+                SetIsSnapshotBusy(true);
                 try
                 {
                     // If no folder is configured, a default under the user's documents folder is
                     // written into the config and kept.
                     if (MainWindow.ConfigMng.Instance.SnapshotsLocation.IsNullOrEmpty())
-                        MainWindow.ConfigMng.Instance.SnapshotsLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ResourceHelper.LNt, ResourceHelper.LSbl);
+                        MainWindow.ConfigMng.Instance.SnapshotsLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ResourceHelper.LAppFolder, ResourceHelper.LSnapshotsFolder);
                     mpvPlayer.TakeSnapshot(PathExtensions.GetTimestampedFilePath(MainWindow.ConfigMng.Instance.SnapshotsLocation, ResourceHelper.LSnapshotPrefix, ResourceHelper.LSnapshotExt));
                     NotificationMessage = ResourceHelper.LScreenSaved;
                 }
@@ -562,7 +562,7 @@ namespace PlayerPages
                 }
                 finally
                 {
-                    SetIsLiveBusy(false);
+                    SetIsSnapshotBusy(false);
                 }
             }
         }
@@ -572,9 +572,9 @@ namespace PlayerPages
             if (mpvPlayer is not null && mpvPlayer.IsMediaLoaded)
             {
                 var fd = new VistaOpenFileDialog { Multiselect = false };
-                fd.Title = ResourceHelper.LAS;
+                fd.Title = ResourceHelper.LAddSubtitle;
                 fd.RestoreDirectory = true;
-                fd.Filter = ResourceHelper.LSubF;
+                fd.Filter = ResourceHelper.LSubtitleFilter;
                 var fd1 = fd;
                 if (fd1.ShowDialog(MainWindow.Instance).Value)
                 {
@@ -589,12 +589,12 @@ namespace PlayerPages
 
         private void OnSchedulerTick(object e, EventArgs s)
         {
-            // Once no tasks remain, the timer is stopped and OnRecordingRequested runs once. Later
+            // Once no tasks remain, the timer is stopped and OnSchedulesDone runs once. Later
             // ticks cannot happen until the timer is started again.
             if (!SchedulerService.HasScheduledTasks())
             {
-                notificationTimer.Stop();
-                DispatcherHelper.CheckInvokeOnUI(OnRecordingRequested);
+                scheduleTimer.Stop();
+                DispatcherHelper.CheckInvokeOnUI(OnSchedulesDone);
                 return;
             }
             var action = SchedulerService.CheckSchedules();
@@ -626,23 +626,23 @@ namespace PlayerPages
                     case 0:
                         SetNavigationState(NavigationState.RepeatPlaylist);
                         MainWindow.ConfigMng.Instance.RepeatMode = 1;
-                        PauseIcon.Data = GetResource<Geometry>(ResourceHelper.LPd16);
+                        RepeatModeIcon.Data = GetResource<Geometry>(ResourceHelper.LRepeatOne);
                         NotificationMessage = ResourceHelper.LFlowPlayMode;
-                        MainWindow.Log.Write(ResourceHelper.LAFlow);
+                        MainWindow.Log.Write(ResourceHelper.LLogFlowMode);
                         break;
                     case 1:
                         SetNavigationState(NavigationState.RepeatCurrent);
                         MainWindow.ConfigMng.Instance.RepeatMode = 2;
-                        PauseIcon.Data = GetResource<Geometry>(ResourceHelper.LG);
+                        RepeatModeIcon.Data = GetResource<Geometry>(ResourceHelper.LRepeatAll);
                         NotificationMessage = ResourceHelper.LSingleRepeatMode;
-                        MainWindow.Log.Write(ResourceHelper.LARc);
+                        MainWindow.Log.Write(ResourceHelper.LLogRepeatCurrent);
                         break;
                     default:
                         SetNavigationState(NavigationState.None);
                         MainWindow.ConfigMng.Instance.RepeatMode = 0;
-                        PauseIcon.Data = GetResource<Geometry>(ResourceHelper.LG16);
+                        RepeatModeIcon.Data = GetResource<Geometry>(ResourceHelper.LRepeatOff);
                         NotificationMessage = ResourceHelper.LSequentialPlayMode;
-                        MainWindow.Log.Write(ResourceHelper.LARs);
+                        MainWindow.Log.Write(ResourceHelper.LLogSequential);
                         break;
                 }
             }
@@ -661,13 +661,13 @@ namespace PlayerPages
 
         private void OnScheduleResetClicked(object e, RoutedEventArgs s)
         {
-            GetResource<Storyboard>(ResourceHelper.LJSb).Clone().Begin(RecordingSchedule);
+            GetResource<Storyboard>(ResourceHelper.LHidePanel).Clone().Begin(RecordingSchedule);
             // With start unchecked, every schedule is dropped. With only end unchecked, the stop
             // action is removed and the start is kept.
             if (!RecordingSchedule.IsStart)
             {
-                notificationTimer.Stop();
-                NameText.Visibility = Visibility.Hidden;
+                scheduleTimer.Stop();
+                ScheduleText.Visibility = Visibility.Hidden;
                 SchedulerService.ClearSchedules();
             }
             if (!RecordingSchedule.IsEnd)
@@ -676,15 +676,15 @@ namespace PlayerPages
 
         private void OnScheduleConfirmClicked(object e, RoutedEventArgs s)
         {
-            GetResource<Storyboard>(ResourceHelper.LJSb).Clone().Begin(RecordingSchedule);
+            GetResource<Storyboard>(ResourceHelper.LHidePanel).Clone().Begin(RecordingSchedule);
             var sD = RecordingSchedule.StartDate;
             var eD = RecordingSchedule.EndDate;
-            // A running notification timer means a schedule is pending. That schedule is replaced,
+            // A running schedule timer means a schedule is pending. That schedule is replaced,
             // not added to.
-            if (notificationTimer.IsEnabled)
+            if (scheduleTimer.IsEnabled)
             {
-                notificationTimer.Stop();
-                NameText.Visibility = Visibility.Hidden;
+                scheduleTimer.Stop();
+                ScheduleText.Visibility = Visibility.Hidden;
                 SchedulerService.ClearSchedules();
             }
             var ct = DateTime.Now;
@@ -705,15 +705,15 @@ namespace PlayerPages
                 if (arr.AddMinutes(1) > ct)
                 {
                     SchedulerService.ScheduleRecording(arr, endSchedule);
-                    NameText.Text = ResourceHelper.LScheduledTime + arr.ToString(CultureInfo.InvariantCulture);
-                    notificationTimer.Start();
-                    NameText.Visibility = Visibility.Visible;
+                    ScheduleText.Text = ResourceHelper.LScheduledTime + arr.ToString(CultureInfo.InvariantCulture);
+                    scheduleTimer.Start();
+                    ScheduleText.Visibility = Visibility.Visible;
                 }
                 else if (endSchedule.HasValue)
                 {
                     SchedulerService.ScheduleRecording(ct, endSchedule);
-                    NameText.Visibility = Visibility.Visible;
-                    notificationTimer.Start();
+                    ScheduleText.Visibility = Visibility.Visible;
+                    scheduleTimer.Start();
                 }
             }
         }
@@ -724,22 +724,22 @@ namespace PlayerPages
             {
                 // A pending schedule, shown by the running timer, is kept when the panel is
                 // reopened. Otherwise the form and the scheduler are reset.
-                if (!notificationTimer.IsEnabled)
+                if (!scheduleTimer.IsEnabled)
                 {
                     RecordingSchedule.SetNewSchedule();
                     SchedulerService.ClearSchedules();
                 }
-                GetResource<Storyboard>(ResourceHelper.LRSb).Clone().Begin(RecordingSchedule);
+                GetResource<Storyboard>(ResourceHelper.LShowPanel).Clone().Begin(RecordingSchedule);
             }
         }
 
-        private void OnScheduleHideClicked(object e, RoutedEventArgs s)
+        private void OnShowSubtitleOverlayClicked(object e, RoutedEventArgs s)
         {
             if (mpvPlayer.IsMediaLoaded)
-                GetResource<Storyboard>(ResourceHelper.LRSb).Clone().Begin(StatusOverlay);
+                GetResource<Storyboard>(ResourceHelper.LShowPanel).Clone().Begin(SubtitleOverlay);
         }
 
-        private void OnScheduleShowClicked(object e, RoutedEventArgs s) => GetResource<Storyboard>(ResourceHelper.LJSb).Clone().Begin(StatusOverlay);
+        private void OnHideSubtitleOverlayClicked(object e, RoutedEventArgs s) => GetResource<Storyboard>(ResourceHelper.LHidePanel).Clone().Begin(SubtitleOverlay);
 
         private void OnSubtitleDownloaded(object e, DownloadedSubEventArgs s)
         {

@@ -18,11 +18,11 @@ using System.Windows.Threading;
 namespace PlayerPages {
     public sealed partial class PlayerPage: Page, INotifyPropertyChanged
     {
-        private async void OnPlaybackTickAsync(object sender, EventArgs e)
+        private async void OnMediaFinishedAsync(object sender, EventArgs e)
         {
-            // When the filter is not busy, the timer is stopped before error handling, so the tick
-            // does not fire again meanwhile. OnPlayerEnded starts it again.
-            if (!GetIsFilterBusy())
+            // When no play is starting, the timer is stopped before error handling, so the tick
+            // does not fire again meanwhile. OnMediaLoadedAsync starts it again.
+            if (!GetIsPlayBusy())
             {
                 progressTimer?.Stop();
                 await DispatcherHelper.RunAsyncOnUI(HandlePlaybackError);
@@ -36,11 +36,11 @@ namespace PlayerPages {
                         break;
                     // Next and Repeat wait 500 ms before reloading.
                     await Task.Delay(500);
-                    await DispatcherHelper.RunAsyncOnUI(OnLoadingStarted);
+                    await DispatcherHelper.RunAsyncOnUI(ReplaySelectedEntry);
                     break;
                 case NavigationState.RepeatPlaylist:
                     await Task.Delay(500);
-                    await DispatcherHelper.RunAsyncOnUI(OnPlaybackRestarting);
+                    await DispatcherHelper.RunAsyncOnUI(PlayFollowingEntry);
                     break;
             }
         }
@@ -49,12 +49,12 @@ namespace PlayerPages {
             PlaylistLoadContext loadContext = new PlaylistLoadContext();
             loadContext.Page = this;
             loadContext.Credentials = message;
-            // Any live load still running from the previous open is stopped before a new one is
+            // Any logo load still running from the previous open is stopped before a new one is
             // prepared.
-            if (liveLoadCancel != null && !liveLoadCancel.IsCancellationRequested)
+            if (logoLoadCancel != null && !logoLoadCancel.IsCancellationRequested)
             {
-                liveLoadCancel.Cancel();
-                liveLoadCancel = null;
+                logoLoadCancel.Cancel();
+                logoLoadCancel = null;
             }
             if (loadContext.Credentials.IsNullOrEmpty())
                 loadContext.Credentials = ResourceStringLoader.LookupString(1152005098);
@@ -82,25 +82,25 @@ namespace PlayerPages {
             }
             if (title.Any())
                 NotificationMessage = ResourceStringLoader.LookupString(1152006090) + title;
-            if (vodLoadCancel != null && !vodLoadCancel.IsCancellationRequested)
+            if (listLoadCancel != null && !listLoadCancel.IsCancellationRequested)
             {
-                vodLoadCancel.Cancel();
-                vodLoadCancel = null;
+                listLoadCancel.Cancel();
+                listLoadCancel = null;
             }
             // Fresh sources are created on every call. Handlers read them through the page fields,
             // not captured tokens.
-            vodLoadCancel = new CancellationTokenSource();
-            liveLoadCancel = new CancellationTokenSource();
+            listLoadCancel = new CancellationTokenSource();
+            logoLoadCancel = new CancellationTokenSource();
             loadContext.Dialog = new PleaseWait();
             // The dialog's Cancel cancels both sources and pops the wait page.
             loadContext.Dialog.CancelClick += loadContext.OnCancelClick;
             PushPage(loadContext.Dialog);
             VodColumn.Visibility = Visibility.Collapsed;
-            // The task is started with the vod token. If Cancel was clicked before it was
+            // The task is started with the list token. If Cancel was clicked before it was
             // scheduled, the load never runs.
-            await Task.Run(new Func<Task>(loadContext.LoadPlaylistAsync), vodLoadCancel.Token);
+            await Task.Run(new Func<Task>(loadContext.LoadPlaylistAsync), listLoadCancel.Token);
         }
-        private async void OnPlayerEnded(object sender, EventArgs e)
+        private async void OnMediaLoadedAsync(object sender, EventArgs e)
         {
             // The media reload finishes on the UI thread before the progress timer restarts.
             await DispatcherHelper.RunAsyncOnUI(OnMediaLoaded);
@@ -160,12 +160,12 @@ namespace PlayerPages {
         {
             public int Index;
             public XtreamCategory Category;
-            public CategoryLoader Owner;
+            public VodCategoryLoader Owner;
             internal void AddEntry()
             {
                 // Xtream categories map name and id from category_name and category_id into a VOD
                 // entry.
-                Owner.CategoryRegistry.Owner.vodItems.Add(new M3UEntry(Index, Category.category_name, null, null, Owner.StartOffset, Category.category_id.ToString(), null, null, 0, UrlTypeEnum.Vod));
+                Owner.SourceLoader.Owner.vodItems.Add(new M3UEntry(Index, Category.category_name, null, null, Owner.LogoSize, Category.category_id.ToString(), null, null, 0, UrlTypeEnum.Vod));
             }
         }
         private sealed class DeviceContext
@@ -183,11 +183,11 @@ namespace PlayerPages {
                     if (SelectedName.EqualsFast(device.name))
                         item.IsChecked = true;
                     item.Click += Owner.OnAudioDeviceMenuClick;
-                    Owner.CopyUrlMenuItem.Items.Add(item);
+                    Owner.AudioDeviceMenuItem.Items.Add(item);
                 }
             }
         }
-        private sealed class PlaylistRefreshContext2
+        private sealed class LivePlaylistRefreshContext
         {
             public PlaylistData Playlist;
             public LoadEntryContext Owner;
@@ -197,8 +197,8 @@ namespace PlayerPages {
                 await Task.Delay(5);
                 if (Playlist?.Entry != null && Playlist.Entry.Count > 0)
                 {
-                    Owner.Owner.LiveColumn.Visibility = !Owner.Owner.GetIsPlaylistBusy() ? Visibility.Collapsed : Visibility.Visible;
-                    Owner.Owner.liveItems.ReplaceRange(Playlist.Entry, Owner.Owner.vodLoadCancel.Token);
+                    Owner.Owner.LiveColumn.Visibility = !Owner.Owner.GetShowLogos() ? Visibility.Collapsed : Visibility.Visible;
+                    Owner.Owner.liveItems.ReplaceRange(Playlist.Entry, Owner.Owner.listLoadCancel.Token);
                 }
                 // The wait view is dismissed whether or not any entries arrived, unless a cancel
                 // has already popped it.
@@ -208,11 +208,11 @@ namespace PlayerPages {
                     Owner.Owner.PopPage();
                 }
                 // The playlist panel is slid in only when the header is not visible.
-                if (Owner.Owner.HeaderGrid.Visibility != Visibility.Visible)
+                if (Owner.Owner.PlaylistGrid.Visibility != Visibility.Visible)
                     Owner.Owner.SlidePlaylistPanel();
             }
         }
-        private sealed class KeyValueMenuContext
+        private sealed class AudioTrackItemContext
         {
             public string SelectedValue;
             public PlayerPage Page;
@@ -224,8 +224,8 @@ namespace PlayerPages {
                     // The menu shows the key, but the checked state compares the value.
                     if (SelectedValue == pair.Value)
                         item.IsChecked = true;
-                    item.Click += Page.OnCategoryMenuClick;
-                    Page.FavoriteMenuItem.Items.Add(item);
+                    item.Click += Page.OnAudioTrackMenuClick;
+                    Page.AudioTrackMenuItem.Items.Add(item);
                 }
             }
         }
@@ -258,9 +258,9 @@ namespace PlayerPages {
             public IList Categories;
             internal async Task LoadCategoriesAsync()
             {
-                CategoryLoader2 loader = new CategoryLoader2();
-                loader.Genres = this;
-                loader.Progress = belreren.MainWindow.ConfigMng.Instance.LogoSize;
+                LiveCategoryLoader loader = new LiveCategoryLoader();
+                loader.SourceLoader = this;
+                loader.LogoSize = belreren.MainWindow.ConfigMng.Instance.LogoSize;
                 if (Page.GetPortalType() == PortalType.UserPass)
                     await AsyncEnumerableExtensions.ForEachAsync<XtreamCategory>(Categories, new Func<XtreamCategory, int, Task>(loader.ShowCategoryAsync), 1, default(CancellationToken));
                 else
@@ -278,11 +278,11 @@ namespace PlayerPages {
         {
             public int Index;
             public MagCategory Category;
-            public CategoryLoader Owner;
+            public VodCategoryLoader Owner;
             internal void AddEntry()
             {
                 // Mag categories use title and id, with the same entry layout as the Xtream case.
-                Owner.CategoryRegistry.Owner.vodItems.Add(new M3UEntry(Index, Category.title, null, null, Owner.StartOffset, Category.id.ToString(), null, null, 0, UrlTypeEnum.Vod));
+                Owner.SourceLoader.Owner.vodItems.Add(new M3UEntry(Index, Category.title, null, null, Owner.LogoSize, Category.id.ToString(), null, null, 0, UrlTypeEnum.Vod));
             }
         }
         private sealed class FrameTransitionContext
@@ -301,10 +301,10 @@ namespace PlayerPages {
             public string Credentials;
             internal void OnCancelClick(object sender, RoutedEventArgs e)
             {
-                if (Page.vodLoadCancel != null && !Page.vodLoadCancel.IsCancellationRequested)
-                    Page.vodLoadCancel.Cancel();
-                if (Page.liveLoadCancel != null && !Page.liveLoadCancel.IsCancellationRequested)
-                    Page.liveLoadCancel.Cancel();
+                if (Page.listLoadCancel != null && !Page.listLoadCancel.IsCancellationRequested)
+                    Page.listLoadCancel.Cancel();
+                if (Page.logoLoadCancel != null && !Page.logoLoadCancel.IsCancellationRequested)
+                    Page.logoLoadCancel.Cancel();
                 DispatcherHelper.CheckBeginInvokeOnUI(CancelLoading);
             }
             internal void CancelLoading()
@@ -316,38 +316,38 @@ namespace PlayerPages {
             {
                 PlaylistFetchContext fetchContext = new PlaylistFetchContext();
                 fetchContext.Owner = this;
-                var vodCancel = Page.vodLoadCancel;
+                var listCancel = Page.listLoadCancel;
                 if (Page.GetPortalType() == PortalType.UserPass)
-                    fetchContext.PlaylistData = await ServiceLocator.GetXtreamClient().GetXtreamPlaylistAsync(Credentials, Page.vodLoadCancel.Token);
+                    fetchContext.PlaylistData = await ServiceLocator.GetXtreamClient().GetXtreamPlaylistAsync(Credentials, Page.listLoadCancel.Token);
                 else
-                    fetchContext.PlaylistData = await ServiceLocator.GetMagClient().GetMagPlaylistAsync(Credentials, Page.vodLoadCancel.Token);
+                    fetchContext.PlaylistData = await ServiceLocator.GetMagClient().GetMagPlaylistAsync(Credentials, Page.listLoadCancel.Token);
                 // The refresh runs on the UI thread at Send priority, and its returned task is
                 // awaited, so the list is filled before the tokens are reset.
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(fetchContext.RefreshAsync, DispatcherPriority.Send);
-                // The vod source only guards the first fetch and the list refresh, so it is
+                // The list source only guards the first fetch and the list refresh, so it is
                 // cancelled and cleared here, unless a later open has replaced it. A later OpenUrl
                 // then finds it null.
-                if (Page.vodLoadCancel == vodCancel && Page.vodLoadCancel != null && !Page.vodLoadCancel.IsCancellationRequested)
+                if (Page.listLoadCancel == listCancel && Page.listLoadCancel != null && !Page.listLoadCancel.IsCancellationRequested)
                 {
-                    Page.vodLoadCancel.Cancel();
-                    Page.vodLoadCancel = null;
+                    Page.listLoadCancel.Cancel();
+                    Page.listLoadCancel = null;
                 }
-                // The second stage loads VOD categories under the live token, and only while that
-                // token is still live. Otherwise the live source is cancelled and cleared, so no
+                // The second stage loads the list's logos under the logo token, and only while that
+                // token is still live. Otherwise the logo source is cancelled and cleared, so no
                 // stale source remains.
-                if (Page.GetIsPlaylistBusy() && Page.liveLoadCancel != null && !Page.liveLoadCancel.IsCancellationRequested)
+                if (Page.GetShowLogos() && Page.logoLoadCancel != null && !Page.logoLoadCancel.IsCancellationRequested)
                 {
-                    await Page.LoadPlaylistAsync(UrlTypeEnum.Vod, Page.liveLoadCancel.Token);
+                    await Page.LoadLogosAsync(UrlTypeEnum.Vod, Page.logoLoadCancel.Token);
                 }
-                else if (Page.liveLoadCancel != null)
+                else if (Page.logoLoadCancel != null)
                 {
-                    if (!Page.liveLoadCancel.IsCancellationRequested)
-                        Page.liveLoadCancel.Cancel();
-                    Page.liveLoadCancel = null;
+                    if (!Page.logoLoadCancel.IsCancellationRequested)
+                        Page.logoLoadCancel.Cancel();
+                    Page.logoLoadCancel = null;
                 }
             }
         }
-        private sealed class TrackMenuContext
+        private sealed class SubtitleTrackItemContext
         {
             public string SelectedValue;
             public PlayerPage Page;
@@ -358,8 +358,8 @@ namespace PlayerPages {
                     MenuItem item = new MenuItem { Header = pair.Key };
                     if (SelectedValue == pair.Value)
                         item.IsChecked = true;
-                    item.Click += Page.OnSourceMenuClick;
-                    Page.NextMenuItem.Items.Add(item);
+                    item.Click += Page.OnSubtitleTrackMenuClick;
+                    Page.SubtitleTrackMenuItem.Items.Add(item);
                 }
             }
         }

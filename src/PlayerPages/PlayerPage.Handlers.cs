@@ -31,14 +31,6 @@ namespace PlayerPages
         RepeatCurrent = 2
     }
 
-    /// <summary>
-    /// The screen mode the page starts in (MainWindow.ScreenMode.Browser).
-    /// </summary>
-    internal static class BufferState
-    {
-        public const int Waitting = 2;
-    }
-
     public sealed partial class PlayerPage
     {
         private sealed class VodSourceLoader
@@ -48,9 +40,9 @@ namespace PlayerPages
 
             internal async Task RunAsync()
             {
-                CategoryLoader loader = new CategoryLoader();
-                loader.CategoryRegistry = this;
-                loader.StartOffset = ConfigMng.Instance.LogoSize;
+                VodCategoryLoader loader = new VodCategoryLoader();
+                loader.SourceLoader = this;
+                loader.LogoSize = ConfigMng.Instance.LogoSize;
                 if (Owner.GetPortalType() == PortalType.UserPass)
                     await AsyncEnumerableExtensions.ForEachAsync<XtreamCategory>(Source, loader.AddXtreamCategoryAsync, 1, default(CancellationToken));
                 else
@@ -65,10 +57,10 @@ namespace PlayerPages
             }
         }
 
-        private sealed class CategoryLoader
+        private sealed class VodCategoryLoader
         {
-            public double StartOffset;
-            public VodSourceLoader CategoryRegistry;
+            public double LogoSize;
+            public VodSourceLoader SourceLoader;
 
             internal async Task AddXtreamCategoryAsync(XtreamCategory category, int index)
             {
@@ -87,15 +79,15 @@ namespace PlayerPages
         {
             public int Index;
             public MagCategory Category;
-            public CategoryLoadContext Context;
+            public SeriesCategoryLoader Loader;
 
             internal void AddEntry()
             {
-                Context.Context.Owner.seriesItems.Add(new M3UEntry(Index, Category.title, null, null, Context.Delay, Category.id.ToString(), null, null, 0, UrlTypeEnum.Series));
+                Loader.SourceLoader.Owner.seriesItems.Add(new M3UEntry(Index, Category.title, null, null, Loader.LogoSize, Category.id.ToString(), null, null, 0, UrlTypeEnum.Series));
             }
         }
 
-        private sealed class SubtitleMenuContext
+        private sealed class SubtitleTrackMenuContext
         {
             public string TrackName;
             public PlayerPage Page;
@@ -126,10 +118,10 @@ namespace PlayerPages
 
             internal void OnCancelClick(object sender, RoutedEventArgs e)
             {
-                if (Owner.vodLoadCancel != null && !Owner.vodLoadCancel.IsCancellationRequested)
-                    Owner.vodLoadCancel.Cancel();
-                if (Owner.liveLoadCancel != null && !Owner.liveLoadCancel.IsCancellationRequested)
-                    Owner.liveLoadCancel.Cancel();
+                if (Owner.listLoadCancel != null && !Owner.listLoadCancel.IsCancellationRequested)
+                    Owner.listLoadCancel.Cancel();
+                if (Owner.logoLoadCancel != null && !Owner.logoLoadCancel.IsCancellationRequested)
+                    Owner.logoLoadCancel.Cancel();
                 DispatcherHelper.CheckBeginInvokeOnUI(CancelLoading);
             }
 
@@ -141,29 +133,29 @@ namespace PlayerPages
 
             internal async Task LoadAsync()
             {
-                PlaylistRefreshContext2 refresh = new PlaylistRefreshContext2();
+                LivePlaylistRefreshContext refresh = new LivePlaylistRefreshContext();
                 refresh.Owner = this;
-                var vodCancel = Owner.vodLoadCancel;
+                var listCancel = Owner.listLoadCancel;
                 if (Owner.GetPortalType() == PortalType.UserPass)
-                    refresh.Playlist = await ServiceLocator.GetXtreamClient().GetLivePlaylistAsync(Input, Owner.vodLoadCancel.Token);
+                    refresh.Playlist = await ServiceLocator.GetXtreamClient().GetLivePlaylistAsync(Input, Owner.listLoadCancel.Token);
                 else
-                    refresh.Playlist = await ServiceLocator.GetMagClient().GetLivePlaylistAsync(Input, Owner.vodLoadCancel.Token);
+                    refresh.Playlist = await ServiceLocator.GetMagClient().GetLivePlaylistAsync(Input, Owner.listLoadCancel.Token);
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(refresh.RefreshAsync, DispatcherPriority.Send);
                 // A source that a later open has put in its place is left to that load.
-                if (Owner.vodLoadCancel == vodCancel && Owner.vodLoadCancel != null && !Owner.vodLoadCancel.IsCancellationRequested)
+                if (Owner.listLoadCancel == listCancel && Owner.listLoadCancel != null && !Owner.listLoadCancel.IsCancellationRequested)
                 {
-                    Owner.vodLoadCancel.Cancel();
-                    Owner.vodLoadCancel = null;
+                    Owner.listLoadCancel.Cancel();
+                    Owner.listLoadCancel = null;
                 }
-                if (Owner.GetIsPlaylistBusy() && Owner.liveLoadCancel != null && !Owner.liveLoadCancel.IsCancellationRequested)
+                if (Owner.GetShowLogos() && Owner.logoLoadCancel != null && !Owner.logoLoadCancel.IsCancellationRequested)
                 {
-                    await Owner.LoadPlaylistAsync(UrlTypeEnum.Live, Owner.liveLoadCancel.Token);
+                    await Owner.LoadLogosAsync(UrlTypeEnum.Live, Owner.logoLoadCancel.Token);
                 }
-                else if (Owner.liveLoadCancel != null)
+                else if (Owner.logoLoadCancel != null)
                 {
-                    if (!Owner.liveLoadCancel.IsCancellationRequested)
-                        Owner.liveLoadCancel.Cancel();
-                    Owner.liveLoadCancel = null;
+                    if (!Owner.logoLoadCancel.IsCancellationRequested)
+                        Owner.logoLoadCancel.Cancel();
+                    Owner.logoLoadCancel = null;
                 }
             }
         }
@@ -175,7 +167,7 @@ namespace PlayerPages
 
             internal void AddEntries()
             {
-                Parent.Owner.liveItems.ReplaceRange(Entries, Parent.Owner.vodLoadCancel.Token);
+                Parent.Owner.liveItems.ReplaceRange(Entries, Parent.Owner.listLoadCancel.Token);
                 Parent.Owner.VodTab.IsEnabled = false;
                 Parent.Owner.LiveMoreButton.Visibility = Visibility.Collapsed;
             }
@@ -208,7 +200,7 @@ namespace PlayerPages
         /// The second stage of a list load while logos are on: each entry of the list gets its
         /// logo, fetched with the page's user agent.
         /// </summary>
-        private async Task LoadPlaylistAsync(UrlTypeEnum urlType, CancellationToken token)
+        private async Task LoadLogosAsync(UrlTypeEnum urlType, CancellationToken token)
         {
             var items = urlType == UrlTypeEnum.Live ? liveItems : urlType == UrlTypeEnum.Vod ? vodItems : seriesItems;
             var entries = DispatcherHelper.InvokeSynchronouslyOnUI(() => items.ToList(), DispatcherPriority.Send);
@@ -230,24 +222,24 @@ namespace PlayerPages
         /// <summary>
         /// An opened account shows its list at start; the page without an account has none.
         /// </summary>
-        private void loaders_LoadListM3U()
+        private void ShowPlaylistAtStart()
         {
             if (GetPortalType() != PortalType.None)
                 SlidePlaylistPanel();
         }
 
-        private void TimerHideConsoleMouse_Tick(object sender, EventArgs e)
+        private void OnPointerTimerTick(object sender, EventArgs e)
         {
             // After 3 s without pointer activity during playback the cursor and the controls hide.
             if (mpvPlayer != null && mpvPlayer.IsPlaying && Cursor != Cursors.None && !BottomGrid.IsMouseOver &&
-                HeaderGrid.Visibility != Visibility.Visible && (DateTime.UtcNow - lastPointerTime).TotalSeconds >= 3)
+                PlaylistGrid.Visibility != Visibility.Visible && (DateTime.UtcNow - lastPointerTime).TotalSeconds >= 3)
             {
                 Cursor = Cursors.None;
                 BottomGrid.Opacity = 0;
             }
         }
 
-        private void TimerClockmer_Tick(object sender, EventArgs e)
+        private void OnClockTimerTick(object sender, EventArgs e)
         {
             var now = DateTime.Now;
             DigitalClock.Hours = now.Hour;
@@ -307,8 +299,8 @@ namespace PlayerPages
 
         private void PleaseWaitCancelClick(object sender, RoutedEventArgs e)
         {
-            if (vodLoadCancel != null && !vodLoadCancel.IsCancellationRequested)
-                vodLoadCancel.Cancel();
+            if (listLoadCancel != null && !listLoadCancel.IsCancellationRequested)
+                listLoadCancel.Cancel();
             ((PleaseWait)sender).IsArcsActive = false;
             PopPage();
         }

@@ -50,7 +50,7 @@ namespace PlayerPages
 				switch (e.Key)
 				{
 					case Key.A:
-						if (PreviousMenuItem.IsEnabled)
+						if (VideoTrackMenuItem.IsEnabled)
 						{
 							OnCycleAspectRatioClicked(null, new RoutedEventArgs());
 						}
@@ -84,7 +84,7 @@ namespace PlayerPages
 						e.Handled = true;
 						break;
 					case Key.D:
-						OnScheduleHideClicked(null, new RoutedEventArgs());
+						OnShowSubtitleOverlayClicked(null, new RoutedEventArgs());
 						e.Handled = true;
 						break;
 					case Key.Add:
@@ -150,9 +150,9 @@ namespace PlayerPages
 				case Key.A:
 					// The busy flag makes a second press ignored while the account lookup below is
 					// still awaiting.
-					if (!GetIsSeriesBusy())
+					if (!GetIsAccountInfoBusy())
 					{
-						SetIsSeriesBusy(true);
+						SetIsAccountInfoBusy(true);
 						// With no current URL, or one containing this marker, the portal is not
 						// queried and only cached account info is shown.
 						if (!mpvPlayer.CurrentUrl.Any() || mpvPlayer.CurrentUrl.FastIndexOfString(ResourceStringLoader.LookupString(1152005688)) != -1)
@@ -189,7 +189,7 @@ namespace PlayerPages
 								NotificationMessage = ((PortalSwitchButton.Visibility != Visibility.Visible) ? (ResourceStringLoader.LookupString(1152005677) + GetAccountInfo().status + ResourceStringLoader.LookupString(1152005662) + GetAccountInfo().exp_date + ResourceStringLoader.LookupString(1152005641) + GetAccountInfo().max_connections + ResourceStringLoader.LookupString(1152005728) + GetAccountInfo().active_cons) : (ResourceStringLoader.LookupString(1152005700) + GetAccountInfo().exp_date));
 							}
 						}
-						SetIsSeriesBusy(false);
+						SetIsAccountInfoBusy(false);
 					}
 					e.Handled = true;
 					break;
@@ -219,9 +219,9 @@ namespace PlayerPages
 					e.Handled = true;
 					break;
 				case Key.S:
-					// Stop leaves fullscreen first unless the page is in the waiting state, then
-					// stops playback.
-					if (activeTab != BufferState.Waitting)
+					// Stop leaves fullscreen first unless the page is in browser mode, then stops
+					// playback.
+					if (screenMode != ScreenMode.Browser)
 					{
 						ToggleFullscreen();
 					}
@@ -368,7 +368,7 @@ namespace PlayerPages
 					e.Handled = true;
 					break;
 				case Key.Escape:
-					if (activeTab != BufferState.Waitting)
+					if (screenMode != ScreenMode.Browser)
 					{
 						ToggleFullscreen();
 					}
@@ -384,9 +384,9 @@ namespace PlayerPages
 					break;
 				case Key.T:
 					// The busy flag keeps snapshots from overlapping while one is being written.
-					if (!GetIsLiveBusy() && mpvPlayer.IsMediaLoaded)
+					if (!GetIsSnapshotBusy() && mpvPlayer.IsMediaLoaded)
 					{
-						SetIsLiveBusy(true);
+						SetIsSnapshotBusy(true);
 						try
 						{
 							// With no snapshot folder configured, a default under the user's
@@ -407,7 +407,7 @@ namespace PlayerPages
 						}
 						finally
 						{
-							SetIsLiveBusy(false);
+							SetIsSnapshotBusy(false);
 						}
 					}
 					e.Handled = true;
@@ -442,15 +442,15 @@ namespace PlayerPages
 
 		private sealed class CategoryLoadState
 		{
-			public int State;
+			public int Index;
 
 			public XtreamCategory Category;
 
-			public CategoryLoader2 Context;
+			public LiveCategoryLoader Loader;
 
 			internal void ShowCategory()
 			{
-				Context.Genres.Page.liveItems.Add(new M3UEntry(State, Category.category_name, null, null, Context.Progress, Category.category_id.ToString(), null, null, 0, UrlTypeEnum.Live));
+				Loader.SourceLoader.Page.liveItems.Add(new M3UEntry(Index, Category.category_name, null, null, Loader.LogoSize, Category.category_id.ToString(), null, null, 0, UrlTypeEnum.Live));
 			}
 		}
 
@@ -459,11 +459,11 @@ namespace PlayerPages
 		/// Send priority, the highest dispatcher priority, so it runs ahead of other queued UI
 		/// work.
 		/// </summary>
-		private sealed class CategoryLoadContext
+		private sealed class SeriesCategoryLoader
 		{
-			public double Delay;
+			public double LogoSize;
 
-			public SeriesSourceLoader Context;
+			public SeriesSourceLoader SourceLoader;
 
 			internal async Task StartXtreamCategoryAsync(XtreamCategory category, int index)
 			{
@@ -483,7 +483,7 @@ namespace PlayerPages
 			{
 				CategoryItemContext itemContext = new CategoryItemContext
 				{
-					Context = this,
+					Loader = this,
 					Index = index,
 					Category = category
 				};
@@ -504,9 +504,9 @@ namespace PlayerPages
 			internal void OnCancelClicked(object sender, RoutedEventArgs e)
 			{
 				// Cancel is requested only once. Repeated clicks after that only close the dialog.
-				if (Owner.Owner.vodLoadCancel != null && !Owner.Owner.vodLoadCancel.IsCancellationRequested)
+				if (Owner.Owner.listLoadCancel != null && !Owner.Owner.listLoadCancel.IsCancellationRequested)
 				{
-					Owner.Owner.vodLoadCancel.Cancel();
+					Owner.Owner.listLoadCancel.Cancel();
 				}
 				DispatcherHelper.CheckBeginInvokeOnUI(CloseWaitDialog);
 			}
@@ -523,7 +523,7 @@ namespace PlayerPages
 				replaceAction.Owner = this;
 				// The load uses the same cancellation source that the dialog's Cancel button
 				// cancels.
-				replaceAction.Entries = await M3UFile.Instance.LoadFromFileAsync(Owner.SearchText, Owner.Owner.vodLoadCancel.Token);
+				replaceAction.Entries = await M3UFile.Instance.LoadFromFileAsync(Owner.SearchText, Owner.Owner.listLoadCancel.Token);
 				// A null or empty result leaves the current entries untouched.
 				if (replaceAction.Entries != null && replaceAction.Entries.Count > 0)
 				{
@@ -543,19 +543,19 @@ namespace PlayerPages
 			}
 		}
 
-		private sealed partial class PortalLoader
+		private sealed partial class SeriesLoader
 		{
 			public PlayerPage Owner;
 
 			public PleaseWait WaitDialog;
 
-			public int Progress;
+			public int Level;
+
+			public string Id;
+
+			public string SeriesId;
 
 			public string Title;
-
-			public string Message;
-
-			public string Caption;
 		}
 	}
 }

@@ -17,20 +17,20 @@ namespace PlayerPages
 {
     public sealed partial class PlayerPage
     {
-        private sealed partial class PortalLoader
+        private sealed partial class SeriesLoader
         {
             internal void OnCancelClick(object sender, RoutedEventArgs e)
             {
-                // Cancelling puts retryCount back to the level that was asked for, since the list
+                // Cancelling puts seriesLevel back to the level that was asked for, since the list
                 // shown is still that level's.
-                Owner.retryCount = Progress;
-                if (Owner.vodLoadCancel != null && !Owner.vodLoadCancel.IsCancellationRequested)
+                Owner.seriesLevel = Level;
+                if (Owner.listLoadCancel != null && !Owner.listLoadCancel.IsCancellationRequested)
                 {
-                    Owner.vodLoadCancel.Cancel();
+                    Owner.listLoadCancel.Cancel();
                 }
-                if (Owner.liveLoadCancel != null && !Owner.liveLoadCancel.IsCancellationRequested)
+                if (Owner.logoLoadCancel != null && !Owner.logoLoadCancel.IsCancellationRequested)
                 {
-                    Owner.liveLoadCancel.Cancel();
+                    Owner.logoLoadCancel.Cancel();
                 }
                 DispatcherHelper.CheckBeginInvokeOnUI(CompleteCancel);
             }
@@ -43,55 +43,55 @@ namespace PlayerPages
 
             internal async Task LoadAsync()
             {
-                PlaylistRefreshContext context = new PlaylistRefreshContext();
+                SeriesPlaylistRefreshContext context = new SeriesPlaylistRefreshContext();
                 context.Owner = this;
-                var vodCancel = Owner.vodLoadCancel;
+                var listCancel = Owner.listLoadCancel;
                 bool shouldLoadSeries;
                 if (Owner.GetPortalType() == PortalType.UserPass)
                 {
                     // The step that triggers the series load differs by portal type: exactly 2
                     // here, 3 or more for the other portal.
-                    shouldLoadSeries = Progress == 2;
-                    context.Data = await ServiceLocator.GetXtreamClient().LoadCategoryPlaylistAsync(Title, Progress, Owner.vodLoadCancel.Token);
+                    shouldLoadSeries = Level == 2;
+                    context.Data = await ServiceLocator.GetXtreamClient().LoadCategoryPlaylistAsync(Id, Level, Owner.listLoadCancel.Token);
                 }
                 else
                 {
-                    shouldLoadSeries = Progress >= 3;
-                    context.Data = await ServiceLocator.GetMagClient().LoadCategoryPlaylistAsync(Message, Caption, Title, Progress, Owner.vodLoadCancel.Token);
+                    shouldLoadSeries = Level >= 3;
+                    context.Data = await ServiceLocator.GetMagClient().LoadCategoryPlaylistAsync(SeriesId, Title, Id, Level, Owner.listLoadCancel.Token);
                 }
 
-                // The returned task is awaited, so the VOD list is filled and the wait dialog
+                // The returned task is awaited, so the series list is filled and the wait dialog
                 // closed before the cancellation sources below are touched.
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(context.RefreshAsync, DispatcherPriority.Send);
 
-                // The VOD load is done, so its source is cancelled and cleared. A later Cancel
-                // click then has nothing VOD-related left to stop. A source that a later open has
+                // The list load is done, so its source is cancelled and cleared. A later Cancel
+                // click then has nothing list-related left to stop. A source that a later open has
                 // put in its place is left to that load.
-                if (Owner.vodLoadCancel == vodCancel && Owner.vodLoadCancel != null && !Owner.vodLoadCancel.IsCancellationRequested)
+                if (Owner.listLoadCancel == listCancel && Owner.listLoadCancel != null && !Owner.listLoadCancel.IsCancellationRequested)
                 {
-                    Owner.vodLoadCancel.Cancel();
-                    Owner.vodLoadCancel = null;
+                    Owner.listLoadCancel.Cancel();
+                    Owner.listLoadCancel = null;
                 }
 
-                // A series load follows only if the step asks for it, the playlist is busy and the
-                // live source is still open. Otherwise the live source is cancelled and cleared,
+                // A series load follows only if the step asks for it, logos are shown and the
+                // logo source is still open. Otherwise the logo source is cancelled and cleared,
                 // so no load is left holding its token.
-                if (shouldLoadSeries && Owner.GetIsPlaylistBusy() && Owner.liveLoadCancel != null && !Owner.liveLoadCancel.IsCancellationRequested)
+                if (shouldLoadSeries && Owner.GetShowLogos() && Owner.logoLoadCancel != null && !Owner.logoLoadCancel.IsCancellationRequested)
                 {
-                    await Owner.LoadPlaylistAsync(UrlTypeEnum.Series, Owner.liveLoadCancel.Token);
+                    await Owner.LoadLogosAsync(UrlTypeEnum.Series, Owner.logoLoadCancel.Token);
                 }
-                else if (Owner.liveLoadCancel != null)
+                else if (Owner.logoLoadCancel != null)
                 {
-                    if (!Owner.liveLoadCancel.IsCancellationRequested)
+                    if (!Owner.logoLoadCancel.IsCancellationRequested)
                     {
-                        Owner.liveLoadCancel.Cancel();
+                        Owner.logoLoadCancel.Cancel();
                     }
-                    Owner.liveLoadCancel = null;
+                    Owner.logoLoadCancel = null;
                 }
             }
         }
 
-        private sealed class CategoryMenuContext
+        private sealed class AudioTrackMenuContext
         {
             public string TrackName;
             public PlayerPage Page;
@@ -121,7 +121,7 @@ namespace PlayerPages
 
             internal void ReplaceEntries()
             {
-                Owner.Owner.Page.liveItems.ReplaceRange(Entries, Owner.Owner.Page.vodLoadCancel.Token);
+                Owner.Owner.Page.liveItems.ReplaceRange(Entries, Owner.Owner.Page.listLoadCancel.Token);
                 // A file playlist fills only the live list, and the VOD tab and the More button
                 // are turned off with it.
                 Owner.Owner.Page.VodTab.IsEnabled = false;
@@ -137,42 +137,42 @@ namespace PlayerPages
             await DispatcherHelper.RunAsyncOnUI(LoadTrackMenus);
         }
 
-        private async void PlaySeriesAsync(string title, string message, string caption, int progress)
+        private async void PlaySeriesAsync(string id, string seriesId, string title, int level)
         {
-            PortalLoader loader = new PortalLoader();
+            SeriesLoader loader = new SeriesLoader();
             loader.Owner = this;
-            loader.Progress = progress;
+            loader.Level = level;
+            loader.Id = id;
+            loader.SeriesId = seriesId;
             loader.Title = title;
-            loader.Message = message;
-            loader.Caption = caption;
 
-            // Any live load still running is stopped before the fresh sources are created below.
-            if (liveLoadCancel != null && !liveLoadCancel.IsCancellationRequested)
+            // Any logo load still running is stopped before the fresh sources are created below.
+            if (logoLoadCancel != null && !logoLoadCancel.IsCancellationRequested)
             {
-                liveLoadCancel.Cancel();
-                liveLoadCancel = null;
+                logoLoadCancel.Cancel();
+                logoLoadCancel = null;
             }
             if (FilterText.Any())
             {
                 ClearFilter();
             }
 
-            // With an empty title nothing is loaded and no wait dialog is pushed.
-            if (loader.Title.IsNullOrEmpty())
+            // With an empty id nothing is loaded and no wait dialog is pushed.
+            if (loader.Id.IsNullOrEmpty())
             {
-                retryCount = 1;
+                seriesLevel = 1;
                 return;
             }
 
-            if (!loader.Message.IsNullOrEmpty())
+            if (!loader.SeriesId.IsNullOrEmpty())
             {
-                NotificationMessage = "! RTMP : " + loader.Message;
+                NotificationMessage = "! RTMP : " + loader.SeriesId;
             }
 
             // Both sources exist before the dialog is pushed, so its Cancel handler always finds
             // them set.
-            vodLoadCancel = new CancellationTokenSource();
-            liveLoadCancel = new CancellationTokenSource();
+            listLoadCancel = new CancellationTokenSource();
+            logoLoadCancel = new CancellationTokenSource();
             loader.WaitDialog = new PleaseWait();
             loader.WaitDialog.CancelClick += loader.OnCancelClick;
             PushPage(loader.WaitDialog);
@@ -180,23 +180,23 @@ namespace PlayerPages
 
             // The token passed to Task.Run only keeps the work from starting if it is already
             // cancelled. Once running, LoadAsync relies on the tokens it reads itself.
-            await Task.Run(() => loader.LoadAsync(), vodLoadCancel.Token);
+            await Task.Run(() => loader.LoadAsync(), listLoadCancel.Token);
         }
 
-        private sealed class CategoryLoader2
+        private sealed class LiveCategoryLoader
         {
-            public double Progress;
-            public LiveSourceLoader Genres;
+            public double LogoSize;
+            public LiveSourceLoader SourceLoader;
 
             internal async Task ShowCategoryAsync(XtreamCategory category, int categoryIndex)
             {
-                CategoryLoadState state = new CategoryLoadState { Context = this, State = categoryIndex, Category = category };
+                CategoryLoadState state = new CategoryLoadState { Loader = this, Index = categoryIndex, Category = category };
                 await DispatcherHelper.RunAsyncOnUI(state.ShowCategory, DispatcherPriority.Send);
             }
 
             internal async Task ShowGenreAsync(MagGenre genre, int genreIndex)
             {
-                GenreCaptureContext state = new GenreCaptureContext { Context = this, State = genreIndex, Genre = genre };
+                GenreCaptureContext state = new GenreCaptureContext { Loader = this, Index = genreIndex, Genre = genre };
                 await DispatcherHelper.RunAsyncOnUI(state.ShowGenre, DispatcherPriority.Send);
             }
         }
@@ -208,9 +208,9 @@ namespace PlayerPages
 
             internal async Task LoadCategoriesAsync()
             {
-                CategoryLoadContext context = new CategoryLoadContext();
-                context.Context = this;
-                context.Delay = belreren.MainWindow.ConfigMng.Instance.LogoSize;
+                SeriesCategoryLoader context = new SeriesCategoryLoader();
+                context.SourceLoader = this;
+                context.LogoSize = belreren.MainWindow.ConfigMng.Instance.LogoSize;
                 if (Owner.GetPortalType() == PortalType.UserPass)
                 {
                     await AsyncEnumerableExtensions.ForEachAsync<XtreamCategory>(Categories, context.StartXtreamCategoryAsync, 1, default(CancellationToken));
@@ -259,10 +259,10 @@ namespace PlayerPages
                 // either way.
                 if (PlaylistData?.Entry != null && PlaylistData.Entry.Count > 0)
                 {
-                    // The VOD column is visible only while the playlist is busy.
-                    Owner.Page.VodColumn.Visibility = !Owner.Page.GetIsPlaylistBusy() ? Visibility.Collapsed : Visibility.Visible;
+                    // The VOD logo column is visible only while logos are shown.
+                    Owner.Page.VodColumn.Visibility = !Owner.Page.GetShowLogos() ? Visibility.Collapsed : Visibility.Visible;
                     Owner.Page.vodItems.Clear();
-                    Owner.Page.vodItems.ReplaceRange((IEnumerable<M3UEntry>)PlaylistData.Entry, Owner.Page.vodLoadCancel.Token);
+                    Owner.Page.vodItems.ReplaceRange((IEnumerable<M3UEntry>)PlaylistData.Entry, Owner.Page.listLoadCancel.Token);
                 }
                 // A cancel has already popped the wait dialog, so the page under it is left.
                 if (Owner.Dialog.IsArcsActive)
@@ -271,14 +271,14 @@ namespace PlayerPages
                     Owner.Page.PopPage();
                 }
                 // The playlist panel slides in only while the header grid is not visible.
-                if (Owner.Page.HeaderGrid.Visibility != Visibility.Visible)
+                if (Owner.Page.PlaylistGrid.Visibility != Visibility.Visible)
                 {
                     Owner.Page.SlidePlaylistPanel();
                 }
             }
         }
 
-        private sealed class GroupMenuContext
+        private sealed class VideoTrackMenuContext
         {
             public string TrackName;
             public PlayerPage Page;
@@ -305,11 +305,11 @@ namespace PlayerPages
 
             internal void OnCancelClick(object sender, RoutedEventArgs e)
             {
-                // Cancelling a file load stops only the VOD source and leaves retryCount
+                // Cancelling a file load stops only the list source and leaves seriesLevel
                 // unchanged.
-                if (Owner.Page.vodLoadCancel != null && !Owner.Page.vodLoadCancel.IsCancellationRequested)
+                if (Owner.Page.listLoadCancel != null && !Owner.Page.listLoadCancel.IsCancellationRequested)
                 {
-                    Owner.Page.vodLoadCancel.Cancel();
+                    Owner.Page.listLoadCancel.Cancel();
                 }
                 DispatcherHelper.CheckBeginInvokeOnUI(CompleteCancel);
             }
@@ -324,7 +324,7 @@ namespace PlayerPages
             {
                 EntryReplacer replacer = new EntryReplacer();
                 replacer.Owner = this;
-                replacer.Entries = await M3UFile.Instance.LoadFromFileAsync(Owner.Value, Owner.Page.vodLoadCancel.Token);
+                replacer.Entries = await M3UFile.Instance.LoadFromFileAsync(Owner.Value, Owner.Page.listLoadCancel.Token);
                 // A null or empty file result leaves the live list as it is. FinishLoad still
                 // closes the dialog.
                 if (replacer.Entries != null && replacer.Entries.Count > 0)

@@ -40,7 +40,7 @@ namespace PlayerPages
             mpvPlayer.LoadScripts(scripts);
             Video.Player = mpvPlayer;
             var audioDevices = mpvPlayer.AudioDeviceList();
-            CopyUrlMenuItem.IsEnabled = false;
+            AudioDeviceMenuItem.IsEnabled = false;
             // When mpv reports no audio devices, the saved device is left untouched, no device
             // items are added and the device menu stays disabled.
             if(audioDevices != null && audioDevices.Count > 0)
@@ -62,14 +62,14 @@ namespace PlayerPages
                 // Each device item is built against mpvHostDevice so the active device can be
                 // shown checked.
                 audioDevices.ForEachEnumerable(new DeviceContext { SelectedName = mpvHostDevice, Owner = this }.AddAudioDevice);
-                CopyUrlMenuItem.IsEnabled = true;
+                AudioDeviceMenuItem.IsEnabled = true;
             }
             var playlistWidth = MainWindow.ConfigMng.Instance.PlaylistWidth;
-            HeaderGrid.Width = playlistWidth;
+            PlaylistGrid.Width = playlistWidth;
             // Equals -playlistWidth; a negative right margin the same size as the width pushes the
             // header outside its column, e.g. width 300 gives a right margin of -300.
             var negativeWidth = playlistWidth - (playlistWidth * 2);
-            HeaderGrid.Margin = new Thickness(0, 0, negativeWidth, 0);
+            PlaylistGrid.Margin = new Thickness(0, 0, negativeWidth, 0);
             // A missing geometry resource throws inside GetResource; the empty catch lets loading
             // go on with the default icon.
             try
@@ -80,15 +80,15 @@ namespace PlayerPages
                 {
                     case 0:
                         SetNavigationState(NavigationState.None);
-                        PauseIcon.Data = GetResource<Geometry>(ResourceStringLoader.LookupString(1152004465));
+                        RepeatModeIcon.Data = GetResource<Geometry>(ResourceStringLoader.LookupString(1152004465));
                         break;
                     case 1:
                         SetNavigationState(NavigationState.RepeatPlaylist);
-                        PauseIcon.Data = GetResource<Geometry>(ResourceStringLoader.LookupString(1152004458));
+                        RepeatModeIcon.Data = GetResource<Geometry>(ResourceStringLoader.LookupString(1152004458));
                         break;
                     default:
                         SetNavigationState(NavigationState.RepeatCurrent);
-                        PauseIcon.Data = GetResource<Geometry>(ResourceStringLoader.LookupString(1152004419));
+                        RepeatModeIcon.Data = GetResource<Geometry>(ResourceStringLoader.LookupString(1152004419));
                         break;
                 }
             }
@@ -99,29 +99,29 @@ namespace PlayerPages
             lastPointerPosition = new Point(0, 0);
             Video.VideoMouseDown += Player_VideoMouseDown;
             Video.VideoMouseUp += Player_VideoMouseUp;
-            // Taken as the starting point for the idle check that the 500 ms timer runs.
+            // Taken as the starting point for the pointer check that the 500 ms timer runs.
             lastPointerTime = DateTime.UtcNow;
             Video.VideoMouseMove += Player_VideoMouseMove;
             Video.VideoMouseLeave += Player_VideoMouseLeave;
             
             // Background priority keeps these ticks behind input and rendering work on the
             // dispatcher.
-            seekTimer = new System.Windows.Threading.DispatcherTimer(DispatcherPriority.Background)
+            pointerTimer = new System.Windows.Threading.DispatcherTimer(DispatcherPriority.Background)
             {
                 Interval = TimeSpan.FromMilliseconds(500),
                 IsEnabled = true
             };
-            seekTimer.Tick += TimerHideConsoleMouse_Tick;
-            seekTimer.Start();
+            pointerTimer.Tick += OnPointerTimerTick;
+            pointerTimer.Start();
             
             // Created disabled and started only when the digital clock is on, so the clock ticks
             // once a second only while it is shown.
-            controlsTimer = new System.Windows.Threading.DispatcherTimer(DispatcherPriority.Background)
+            clockTimer = new System.Windows.Threading.DispatcherTimer(DispatcherPriority.Background)
             {
                 Interval = TimeSpan.FromSeconds(1),
                 IsEnabled = false
             };
-            controlsTimer.Tick += TimerClockmer_Tick;
+            clockTimer.Tick += OnClockTimerTick;
             if(MainWindow.ConfigMng.Instance.IsDigitalClock)
             {
                 // The clock is seeded before its storyboard starts so it never shows zeros for the
@@ -134,7 +134,7 @@ namespace PlayerPages
                 // The storyboard is cloned so the shared resource instance is never started on
                 // more than one element.
                 sb.Clone().Begin(DigitalClock);
-                controlsTimer.Start();
+                clockTimer.Start();
             }         
             var alignClock = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
             // Values 0 to 3 map to the four corners; any other value leaves the clock at its XAML
@@ -172,8 +172,8 @@ namespace PlayerPages
             // The video host is hidden at the start of loading and shown only after the player and
             // its settings are attached.
             Video.Visibility = Visibility.Visible;
-            HeaderGrid.Visibility = Visibility.Collapsed;
-            loaders_LoadListM3U();
+            PlaylistGrid.Visibility = Visibility.Collapsed;
+            ShowPlaylistAtStart();
             Notifications.Visibility = Visibility.Visible;
             LiveGrid.MouseDoubleClick += OnLiveDoubleClick;
             VodGrid.MouseDoubleClick += OnVodDoubleClick;
@@ -200,7 +200,7 @@ namespace PlayerPages
             // An empty fullscreen menu throws on Items[0]; the catch leaves every item unchecked.
             try
             {
-                ((MenuItem)FullscreenMenuItem.Items[0]).IsChecked = true;
+                ((MenuItem)AspectRatioMenuItem.Items[0]).IsChecked = true;
             }
             catch
             {
@@ -216,7 +216,7 @@ namespace PlayerPages
         {
             // Wheel events over the header, status overlay, on-screen keyboard or guide panel are
             // left to those panels to scroll.
-            if(!HeaderGrid.IsMouseOver && !StatusOverlay.IsMouseOver && !KeyboardControl.IsMouseOver && !GuideChannelView.IsMouseOver)
+            if(!PlaylistGrid.IsMouseOver && !SubtitleOverlay.IsMouseOver && !KeyboardControl.IsMouseOver && !GuideChannelView.IsMouseOver)
             {
                 // Each notch changes volume by 5 in the direction of the delta; VolumePlayer's
                 // setter decides any clamping.
@@ -225,7 +225,7 @@ namespace PlayerPages
         }
         /// <summary>
         /// Adds a page as an overlay frame on top of BufferGrid; the frame starts transparent and
-        /// closeStoryboard animates it in.
+        /// fadeInStoryboard animates it in.
         /// </summary>
         public void PushPage(Page p)
         {
@@ -233,7 +233,7 @@ namespace PlayerPages
             Grid.SetRowSpan(f, 2);
             f.Opacity = 0;
             f.Content = p;
-            var sb = closeStoryboard.Clone();
+            var sb = fadeInStoryboard.Clone();
             BufferGrid.Visibility = Visibility.Visible;
             BufferGrid.Children.Add(f);
             sb.Begin(f);
@@ -252,7 +252,7 @@ namespace PlayerPages
                     var f = ui as FrameworkElement;
                     if(f != null)
                     {
-                        var sb = openStoryboard.Clone();
+                        var sb = fadeOutStoryboard.Clone();
                         // The frame is captured by the lambda so the element removed is the one
                         // animated even if more pages are pushed meanwhile.
                         sb.Completed += (_, __) => RemoveOverlay(f);
@@ -300,10 +300,10 @@ namespace PlayerPages
         {
             // Stops any earlier fill of a list before another tab starts its own, so two loads
             // never write into the lists at once.
-            if (vodLoadCancel != null && !vodLoadCancel.IsCancellationRequested)
+            if (listLoadCancel != null && !listLoadCancel.IsCancellationRequested)
             {
-                vodLoadCancel.Cancel();
-                vodLoadCancel = null;
+                listLoadCancel.Cancel();
+                listLoadCancel = null;
             }
 
             if (StringExtensions.Any(FilterText)) ClearFilter();
@@ -315,9 +315,9 @@ namespace PlayerPages
                 if (liveEntries != null && liveEntries.Count > 0)
                 {
                     LiveColumn.Visibility = Visibility.Collapsed;
-                    vodLoadCancel = new CancellationTokenSource();
+                    listLoadCancel = new CancellationTokenSource();
                     liveItems.Clear();
-                    liveItems.ReplaceRange(liveEntries, vodLoadCancel.Token);
+                    liveItems.ReplaceRange(liveEntries, listLoadCancel.Token);
                 }
             }
             else if (VodTab.IsSelected)
@@ -325,9 +325,9 @@ namespace PlayerPages
                 if (vodEntries != null && vodEntries.Count > 0)
                 {
                     VodColumn.Visibility = Visibility.Collapsed;
-                    vodLoadCancel = new CancellationTokenSource();
+                    listLoadCancel = new CancellationTokenSource();
                     vodItems.Clear();
-                    vodItems.ReplaceRange(vodEntries, vodLoadCancel.Token);
+                    vodItems.ReplaceRange(vodEntries, listLoadCancel.Token);
                 }
             }
             else if (SeriesTab.IsSelected)
@@ -335,33 +335,33 @@ namespace PlayerPages
                 if (seriesEntries != null && seriesEntries.Count > 0)
                 {
                     SeriesColumn.Visibility = Visibility.Collapsed;
-                    // Switching to series resets the retry counter used by the series double-click
+                    // Switching to series resets the series level used by the series double-click
                     // and play paths.
-                    retryCount = 1;
-                    vodLoadCancel = new CancellationTokenSource();
+                    seriesLevel = 1;
+                    listLoadCancel = new CancellationTokenSource();
                     seriesItems.Clear();
-                    seriesItems.ReplaceRange(seriesEntries, vodLoadCancel.Token);
+                    seriesItems.ReplaceRange(seriesEntries, listLoadCancel.Token);
                 }
             }
         }
-        private void OnGroupMenuClick(object sender, RoutedEventArgs e)
+        private void OnVideoTrackMenuClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem)sender;
             // Clicking the item that is already checked does nothing, so the group is not
             // reapplied.
             if(menuItem == null || menuItem.IsChecked) return;
-            var group = new GroupMenuContext { Page = this, TrackName = (string)menuItem.Header };
-            AsyncEnumerableExtensions.ForEachEnumerable(PreviousMenuItem.Items, group.SelectMenuItem);
+            var group = new VideoTrackMenuContext { Page = this, TrackName = (string)menuItem.Header };
+            AsyncEnumerableExtensions.ForEachEnumerable(VideoTrackMenuItem.Items, group.SelectMenuItem);
             // Applying is queued on the dispatcher so the menu can close and redraw its checks
             // first.
             DispatcherHelper.CheckBeginInvokeOnUI(group.ApplyVideoTrack);
         }
-        private void OnCategoryMenuClick(object sender, RoutedEventArgs e)
+        private void OnAudioTrackMenuClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem)sender;
             if(menuItem == null || menuItem.IsChecked) return;
-            var category = new CategoryMenuContext { Page = this, TrackName = (string)menuItem.Header };
-            AsyncEnumerableExtensions.ForEachEnumerable(FavoriteMenuItem.Items, category.SelectMenuItem);
+            var category = new AudioTrackMenuContext { Page = this, TrackName = (string)menuItem.Header };
+            AsyncEnumerableExtensions.ForEachEnumerable(AudioTrackMenuItem.Items, category.SelectMenuItem);
             DispatcherHelper.CheckBeginInvokeOnUI(category.ApplyAudioTrack);
         }
         private void OnAudioDeviceMenuClick(object sender, RoutedEventArgs e)
@@ -369,24 +369,24 @@ namespace PlayerPages
             var menuItem = (MenuItem)sender;
             if(menuItem == null || menuItem.IsChecked) return;
             var device = new AudioDeviceContext { Owner = this, DeviceId = menuItem.Uid };
-            AsyncEnumerableExtensions.ForEachEnumerable(CopyUrlMenuItem.Items, device.UpdateMenuCheck);
+            AsyncEnumerableExtensions.ForEachEnumerable(AudioDeviceMenuItem.Items, device.UpdateMenuCheck);
             // The choice is saved before it is applied, so it is kept even if applying it fails.
             MainWindow.ConfigMng.Instance.AudioDevice = device.DeviceId;
             DispatcherHelper.CheckBeginInvokeOnUI(device.ApplyAudioDevice);
         }
-        private void OnSourceMenuClick(object sender, RoutedEventArgs e)
+        private void OnSubtitleTrackMenuClick(object sender, RoutedEventArgs e)
         {
             var menuItem = (MenuItem)sender;
             if(menuItem == null || menuItem.IsChecked) return;
-            var source = new SubtitleMenuContext { Page = this, TrackName = (string)menuItem.Header };
-            AsyncEnumerableExtensions.ForEachEnumerable(NextMenuItem.Items, source.SelectMenuItem);
+            var source = new SubtitleTrackMenuContext { Page = this, TrackName = (string)menuItem.Header };
+            AsyncEnumerableExtensions.ForEachEnumerable(SubtitleTrackMenuItem.Items, source.SelectMenuItem);
             DispatcherHelper.CheckBeginInvokeOnUI(source.ApplySubtitleTrack);
         }
-        private void OnMediaOpened(object sender, EventArgs e)
+        private void OnProgressTimerTick(object sender, EventArgs e)
         {
             DispatcherHelper.CheckInvokeOnUI(UpdatePlaybackState);
         }
-        private void OnMediaStopped(object sender, EventArgs e)
+        private void OnInfoTimerTick(object sender, EventArgs e)
         {
             DispatcherHelper.CheckInvokeOnUI(ShowMediaInfo);
         }
@@ -406,10 +406,10 @@ namespace PlayerPages
         {
             InfoGrid.Visibility = Visibility.Collapsed;
             // The message is picked from the state before switching; ToggleFullscreenState is then
-            // set from the mode SwitchState returns, 1 meaning fullscreen.
+            // set from the mode SwitchState returns.
             NotificationMessage = !ToggleFullscreenState ? ResourceStringLoader.LookupString(1152010778) : ResourceStringLoader.LookupString(1152010784);
-            activeTab = (int)MainWindow.SwitchState(MainWindow.ScreenMode.Fullscreen);
-            ToggleFullscreenState = activeTab == 1;
+            screenMode = MainWindow.SwitchState(MainWindow.ScreenMode.Fullscreen);
+            ToggleFullscreenState = screenMode == MainWindow.ScreenMode.Fullscreen;
             // Focus is taken back after the switch, since changing window state can move it away
             // from the page.
             FocusManager.SetIsFocusScope(this, true);
@@ -508,16 +508,16 @@ namespace PlayerPages
                         // empty or fewer than 4 tries were made; otherwise the entry plays
                         // directly.
                         if(GetPortalType() == PortalType.UserPass && 
-                        StringExtensions.IsNullOrEmpty(entry.Url) && retryCount < 3)
+                        StringExtensions.IsNullOrEmpty(entry.Url) && seriesLevel < 3)
                         {
-                            PlaySeriesAsync(entry.Id, entry.Id, entry.Title, retryCount);
-                            retryCount++;
+                            PlaySeriesAsync(entry.Id, entry.Id, entry.Title, seriesLevel);
+                            seriesLevel++;
                         }
                         else if(GetPortalType() == PortalType.Mac &&
-                        (StringExtensions.IsNullOrEmpty(entry.Url) || retryCount < 4))
+                        (StringExtensions.IsNullOrEmpty(entry.Url) || seriesLevel < 4))
                         {
-                            PlaySeriesAsync(entry.Id, entry.StreamType, entry.Title, retryCount);
-                            retryCount++;
+                            PlaySeriesAsync(entry.Id, entry.StreamType, entry.Title, seriesLevel);
+                            seriesLevel++;
                         }
                         else PlayEntryAsync(entry);
                     }
@@ -532,26 +532,26 @@ namespace PlayerPages
             // Progress updates stop while dragging so the timer cannot move the thumb under the
             // pointer.
             progressTimer.Stop();
-            if(idleTimer == null)
+            if(seekTimer == null)
             {
-                // The idle timer is created on first use and then reused; restarting it begins its
+                // The seek timer is created on first use and then reused; restarting it begins its
                 // 500 ms interval again.
-                idleTimer = new DispatcherTimer()
+                seekTimer = new DispatcherTimer()
                 {
                     Interval = new TimeSpan(0, 0, 0, 0, 500),
                     IsEnabled = false
                 };
-                idleTimer.Tick += OnSeekTimerTick;
+                seekTimer.Tick += OnSeekTimerTick;
             }
-            else idleTimer.Stop();
+            else seekTimer.Stop();
             mpvPlayer.Pause();
-            idleTimer.Start();
+            seekTimer.Start();
         }
         private void OnProgressSliderUp(object sender, MouseButtonEventArgs e)
         {
             // The seek target is taken from the slider before playback resumes.
             mpvPlayer.Position = PositionPlayer;
-            idleTimer?.Stop();
+            seekTimer?.Stop();
             mpvPlayer.Resume();
             progressTimer.Start();
         }
@@ -615,18 +615,18 @@ namespace PlayerPages
                         if(GetSelectedEntry() == null || _entryM3U != GetSelectedEntry() ||
                         _entryM3U == GetSelectedEntry() && !mpvPlayer.IsPlaying)
                         {
-                            if(GetPortalType() == PortalType.UserPass && retryCount < 3 && 
+                            if(GetPortalType() == PortalType.UserPass && seriesLevel < 3 && 
                             StringExtensions.IsNullOrEmpty(_entryM3U.Url))
                             {
-                                PlaySeriesAsync(_entryM3U.Id, _entryM3U.Id, _entryM3U.Title, retryCount);
-                                retryCount++;
+                                PlaySeriesAsync(_entryM3U.Id, _entryM3U.Id, _entryM3U.Title, seriesLevel);
+                                seriesLevel++;
                             }
                             else if(GetPortalType() == PortalType.Mac &&
-                            (StringExtensions.IsNullOrEmpty(_entryM3U.Url) || retryCount < 4))
+                            (StringExtensions.IsNullOrEmpty(_entryM3U.Url) || seriesLevel < 4))
                             {
                                 PlaySeriesAsync(_entryM3U.Id, _entryM3U.StreamType, 
-                                _entryM3U.Title, retryCount);
-                                retryCount++;
+                                _entryM3U.Title, seriesLevel);
+                                seriesLevel++;
                             }
                             else PlayEntryAsync(_entryM3U);
                         }

@@ -5,18 +5,18 @@ namespace PlayerPages {
     public sealed partial class PlayerPage : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
         private async void PlayEntryAsync(belreren.M3U.Models.M3UEntry entry)
         {
-            if (GetIsFilterBusy()) {
+            if (GetIsPlayBusy()) {
                 return;
             }
             IsBuffering = false;
-            SetIsFilterBusy(true);
-            ReloadMenuItem.IsEnabled = false;
-            if (!GetIsVodBusy()) {
+            SetIsPlayBusy(true);
+            FullscreenMenuItem.IsEnabled = false;
+            if (!GetIsPlayerSubscribed()) {
                 mpvPlayer.MediaPaused += new System.EventHandler(OnPlaybackPaused);
                 mpvPlayer.MediaResumed += new System.EventHandler(OnPlaybackResumed);
-                mpvPlayer.MediaLoaded += new System.EventHandler(OnPlayerEnded);
+                mpvPlayer.MediaLoaded += new System.EventHandler(OnMediaLoadedAsync);
                 mpvPlayer.MediaError += new System.EventHandler<libmpv.Player.MpvErrorEventArgs>(OnPlayerErrorAsync);
-                mpvPlayer.MediaFinished += new System.EventHandler(OnPlaybackTickAsync);
+                mpvPlayer.MediaFinished += new System.EventHandler(OnMediaFinishedAsync);
                 string headerFields = belreren.MainWindow.ConfigMng.Instance.HeaderFields.TrimFast(',', ' ');
                 if (headerFields.Any()) {
                     mpvPlayer.HeaderFields = headerFields;
@@ -42,7 +42,7 @@ namespace PlayerPages {
                 if (proxy.IsHttp()) {
                     mpvPlayer.HttpProxy = proxy;
                 }
-                SetIsVodBusy(true);
+                SetIsPlayerSubscribed(true);
             }
             PosterImage.Visibility = System.Windows.Visibility.Collapsed;
             GuideView.LogoImage.Visibility = System.Windows.Visibility.Collapsed;
@@ -76,11 +76,11 @@ namespace PlayerPages {
                         return;
                     }
                     SetSelectedEntry(entry);
-                    if (seriesLoadCancel != null) {
-                        seriesLoadCancel.Dispose();
-                        seriesLoadCancel = null;
+                    if (playCancel != null) {
+                        playCancel.Dispose();
+                        playCancel = null;
                     }
-                    seriesLoadCancel = new System.Threading.CancellationTokenSource();
+                    playCancel = new System.Threading.CancellationTokenSource();
                     belreren.M3U.Models.PlayEntry playEntry = null;
                     string streamUrl = null;
                     if (GetPortalType() != belreren.M3U.Models.PortalType.Mac) {
@@ -102,41 +102,41 @@ namespace PlayerPages {
                             useTmpLink = entry.Url.IndexOfAnyArray(new[] { ".ts", ".m3u8", ".m3u" }) != -1;
                         }
                         if (useTmpLink) {
-                            playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Live, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
+                            playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Live, entry.Url, "null", entry.Id, playCancel.Token);
                             if (playEntry == null) {
-                                if (seriesLoadCancel != null) {
-                                    seriesLoadCancel.Dispose();
-                                    seriesLoadCancel = null;
+                                if (playCancel != null) {
+                                    playCancel.Dispose();
+                                    playCancel = null;
                                 }
-                                seriesLoadCancel = new System.Threading.CancellationTokenSource();
-                                await belreren.M3U.ServiceLocator.GetMagClient().RefreshTokenAsync(seriesLoadCancel.Token);
-                                playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Live, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
+                                playCancel = new System.Threading.CancellationTokenSource();
+                                await belreren.M3U.ServiceLocator.GetMagClient().RefreshTokenAsync(playCancel.Token);
+                                playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Live, entry.Url, "null", entry.Id, playCancel.Token);
                             }
                             streamUrl = playEntry != null ? playEntry.Link : SkipFirstWord(entry.Url);
                         }
                         else {
                             streamUrl = SkipFirstWord(entry.Url);
-                            var epg = await belreren.M3U.ServiceLocator.GetMagClient().GetEpgAsync(entry.Id, seriesLoadCancel.Token);
+                            var epg = await belreren.M3U.ServiceLocator.GetMagClient().GetEpgAsync(entry.Id, playCancel.Token);
                             if (epg != null && epg.Count > 0) {
                                 playEntry = new belreren.M3U.Models.PlayEntry(streamUrl, epg);
                             }
                         }
                     }
                     else if (entry.UrlType == belreren.M3U.UrlTypeEnum.Vod && !entry.Url.IsHttp()) {
-                        playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Vod, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
+                        playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Vod, entry.Url, "null", entry.Id, playCancel.Token);
                         if (playEntry == null) {
-                            await belreren.M3U.ServiceLocator.GetMagClient().RefreshTokenAsync(seriesLoadCancel.Token);
-                            playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Vod, entry.Url, "null", entry.Id, seriesLoadCancel.Token);
+                            await belreren.M3U.ServiceLocator.GetMagClient().RefreshTokenAsync(playCancel.Token);
+                            playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Vod, entry.Url, "null", entry.Id, playCancel.Token);
                         }
                         if (playEntry != null) {
                             streamUrl = playEntry.Link;
                         }
                     }
                     else if (entry.UrlType == belreren.M3U.UrlTypeEnum.Series && !entry.Url.IsHttp()) {
-                        playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, seriesLoadCancel.Token);
+                        playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, playCancel.Token);
                         if (playEntry == null) {
-                            await belreren.M3U.ServiceLocator.GetMagClient().RefreshTokenAsync(seriesLoadCancel.Token);
-                            playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, seriesLoadCancel.Token);
+                            await belreren.M3U.ServiceLocator.GetMagClient().RefreshTokenAsync(playCancel.Token);
+                            playEntry = await belreren.M3U.ServiceLocator.GetMagClient().GetPlayEntryAsync(belreren.M3U.UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, playCancel.Token);
                         }
                         if (playEntry != null) {
                             streamUrl = playEntry.Link;
@@ -162,15 +162,15 @@ namespace PlayerPages {
                             switch (belreren.MainWindow.ConfigMng.Instance.RepeatMode) {
                                 case 0:
                                     SetNavigationState(NavigationState.None);
-                                    PauseIcon.Data = GetResource<System.Windows.Media.Geometry>("RepeatOff");
+                                    RepeatModeIcon.Data = GetResource<System.Windows.Media.Geometry>(ResourceHelper.LRepeatOff);
                                     break;
                                 case 1:
                                     SetNavigationState(NavigationState.RepeatPlaylist);
-                                    PauseIcon.Data = GetResource<System.Windows.Media.Geometry>("RepeatOne");
+                                    RepeatModeIcon.Data = GetResource<System.Windows.Media.Geometry>(ResourceHelper.LRepeatOne);
                                     break;
                                 default:
                                     SetNavigationState(NavigationState.RepeatCurrent);
-                                    PauseIcon.Data = GetResource<System.Windows.Media.Geometry>("RepeatAll");
+                                    RepeatModeIcon.Data = GetResource<System.Windows.Media.Geometry>(ResourceHelper.LRepeatAll);
                                     break;
                             }
                         }
@@ -184,9 +184,9 @@ namespace PlayerPages {
                         MediaLoadedVisibility = System.Windows.Visibility.Visible;
                         ToggleIsPlaying = true;
                         IsBuffering = true;
-                        if (GetIsPlaylistBusy()) {
+                        if (GetShowLogos()) {
                             PosterImage.Visibility = System.Windows.Visibility.Visible;
-                            PosterImage.Source = await RemoteImageLoader.LoadImageAsync(entry.LogoUrl, userAgent, seriesLoadCancel.Token);
+                            PosterImage.Source = await RemoteImageLoader.LoadImageAsync(entry.LogoUrl, userAgent, playCancel.Token);
                             GuideView.LogoImage.Source = PosterImage.Source;
                             GuideView.LogoImage.Visibility = System.Windows.Visibility.Visible;
                             GuideChannelView.LogoChannelView.Source = PosterImage.Source;
@@ -203,10 +203,10 @@ namespace PlayerPages {
                                 EpgListItems = new System.Collections.ObjectModel.ObservableCollection<belreren.M3U.Xtream.Entities.MagEpgItem>(playEntry.Epg);
                             }
                             else if (GetPortalType() == belreren.M3U.Models.PortalType.UserPass) {
-                                belreren.M3U.Xtream.Entities.XtreamEpgListings listings = await belreren.M3U.ServiceLocator.GetXtreamClient().GetShortEpgAsync(entry.Url, seriesLoadCancel.Token);
+                                belreren.M3U.Xtream.Entities.XtreamEpgListings listings = await belreren.M3U.ServiceLocator.GetXtreamClient().GetShortEpgAsync(entry.Url, playCancel.Token);
                                 if (listings != null) {
                                     EpgListItems = new System.Collections.ObjectModel.ObservableCollection<belreren.M3U.Xtream.Entities.MagEpgItem>();
-                                    listings.epg_listings.ForEachEnumerable<belreren.M3U.Xtream.Entities.XtreamEpgItems>(AddEpgItem, seriesLoadCancel.Token);
+                                    listings.epg_listings.ForEachEnumerable<belreren.M3U.Xtream.Entities.XtreamEpgItems>(AddEpgItem, playCancel.Token);
                                     if (EpgListItems != null && EpgListItems.Count > 0) {
                                         currentEpgItem = EpgListItems[0];
                                     }
@@ -218,9 +218,9 @@ namespace PlayerPages {
                             EpgListItems = new System.Collections.ObjectModel.ObservableCollection<belreren.M3U.Xtream.Entities.MagEpgItem>(new[] { currentEpgItem });
                         }
                     }
-                    if (seriesLoadCancel != null) {
-                        seriesLoadCancel.Dispose();
-                        seriesLoadCancel = null;
+                    if (playCancel != null) {
+                        playCancel.Dispose();
+                        playCancel = null;
                     }
                 }
                 catch (System.Exception ex) {
@@ -238,7 +238,7 @@ namespace PlayerPages {
                 }
             }
             finally {
-                SetIsFilterBusy(false);
+                SetIsPlayBusy(false);
             }
         }
 

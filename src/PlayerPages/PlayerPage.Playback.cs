@@ -48,11 +48,11 @@ namespace PlayerPages
                             var cmi = new MenuItem {Header = item.Key};
                             if (selectedValue == item.Value)
                                 cmi.IsChecked = true;
-                            cmi.Click += OnGroupMenuClick;
-                            PreviousMenuItem.Items.Add(cmi);
+                            cmi.Click += OnVideoTrackMenuClick;
+                            VideoTrackMenuItem.Items.Add(cmi);
                         }
                     });
-                    PreviousMenuItem.IsEnabled = true;
+                    VideoTrackMenuItem.IsEnabled = true;
                 }
 
                 if (list.TryGetValue(TrackType.Audio, out var numA) && numA?.Count > 1)
@@ -65,11 +65,11 @@ namespace PlayerPages
                             var cmi = new MenuItem {Header = item.Key};
                             if (selectedValue == item.Value)
                                 cmi.IsChecked = true;
-                            cmi.Click += OnCategoryMenuClick;
-                            FavoriteMenuItem.Items.Add(cmi);
+                            cmi.Click += OnAudioTrackMenuClick;
+                            AudioTrackMenuItem.Items.Add(cmi);
                         }
                     });
-                    FavoriteMenuItem.IsEnabled = true;
+                    AudioTrackMenuItem.IsEnabled = true;
                 }
 
                 if (list.TryGetValue(TrackType.Sub, out var numS) && numS?.Count > 1)
@@ -82,11 +82,11 @@ namespace PlayerPages
                             var cmi = new MenuItem {Header = item.Key};
                             if (selectedValue == item.Value)
                                 cmi.IsChecked = true;
-                            cmi.Click += OnSourceMenuClick;
-                            NextMenuItem.Items.Add(cmi);
+                            cmi.Click += OnSubtitleTrackMenuClick;
+                            SubtitleTrackMenuItem.Items.Add(cmi);
                         }
                     });
-                    NextMenuItem.IsEnabled = true;
+                    SubtitleTrackMenuItem.IsEnabled = true;
                 }
             }
         }
@@ -99,43 +99,43 @@ namespace PlayerPages
         {
             int i, count;
 
-            count = PreviousMenuItem.Items.Count;
+            count = VideoTrackMenuItem.Items.Count;
             if (count > 0)
             {
                 for (i = 0; i < count; i++)
                 {
-                    if (PreviousMenuItem.Items[i] is MenuItem item)
-                        item.Click -= OnGroupMenuClick;
+                    if (VideoTrackMenuItem.Items[i] is MenuItem item)
+                        item.Click -= OnVideoTrackMenuClick;
                 }
 
-                PreviousMenuItem.Items.Clear();
-                PreviousMenuItem.IsEnabled = false;
+                VideoTrackMenuItem.Items.Clear();
+                VideoTrackMenuItem.IsEnabled = false;
             }
 
-            count = FavoriteMenuItem.Items.Count;
+            count = AudioTrackMenuItem.Items.Count;
             if (count > 0)
             {
                 for (i = 0; i < count; i++)
                 {
-                    if (FavoriteMenuItem.Items[i] is MenuItem item)
-                        item.Click -= OnCategoryMenuClick;
+                    if (AudioTrackMenuItem.Items[i] is MenuItem item)
+                        item.Click -= OnAudioTrackMenuClick;
                 }
 
-                FavoriteMenuItem.Items.Clear();
-                FavoriteMenuItem.IsEnabled = false;
+                AudioTrackMenuItem.Items.Clear();
+                AudioTrackMenuItem.IsEnabled = false;
             }
 
-            count = NextMenuItem.Items.Count;
+            count = SubtitleTrackMenuItem.Items.Count;
             if (count > 0)
             {
                 for (i = 0; i < count; i++)
                 {
-                    if (NextMenuItem.Items[i] is MenuItem item)
-                        item.Click -= OnSourceMenuClick;
+                    if (SubtitleTrackMenuItem.Items[i] is MenuItem item)
+                        item.Click -= OnSubtitleTrackMenuClick;
                 }
 
-                NextMenuItem.Items.Clear();
-                NextMenuItem.IsEnabled = false;
+                SubtitleTrackMenuItem.Items.Clear();
+                SubtitleTrackMenuItem.IsEnabled = false;
             }
         }
 
@@ -147,17 +147,17 @@ namespace PlayerPages
             ResetPlaybackState();
         }
 
-        private void OnLoadingStarted()
+        private void ReplaySelectedEntry()
         {
             // Reload stays disabled until OnMediaLoaded turns it back on.
-            ReloadMenuItem.IsEnabled = false;
+            FullscreenMenuItem.IsEnabled = false;
             PlayEntryAsync(GetSelectedEntry());
             NotificationMessage = "FailedToDownload";
         }
 
-        private void OnPlaybackRestarting()
+        private void PlayFollowingEntry()
         {
-            ReloadMenuItem.IsEnabled = false;
+            FullscreenMenuItem.IsEnabled = false;
             PlayNextEntry(true);
             NotificationMessage = "FailedToLoad";
         }
@@ -172,7 +172,7 @@ namespace PlayerPages
             }
 
             NotificationMessage = "PlayingPlaylist" + mpvPlayer.MediaTitle;
-            ReloadMenuItem.IsEnabled = true;
+            FullscreenMenuItem.IsEnabled = true;
             Log.Write("PlayingPlaylist" + mpvPlayer.MediaTitle + "WithUrl" +
                     mpvPlayer.CurrentUrl + ".");
         }
@@ -205,8 +205,8 @@ namespace PlayerPages
             }
             else
             {
-                // With no media loaded the clock timer stops and only a placeholder text is shown.
-                clockTimer.Stop();
+                // With no media loaded the info timer stops and only a placeholder text is shown.
+                infoTimer.Stop();
                 mpvPlayer.ShowText(StringExtensions.Empty, "FileNotLoaded");
             }
         }
@@ -266,7 +266,7 @@ namespace PlayerPages
             });
         }
 
-        private void OnSeekTimerTick(object ajg, EventArgs ajf)
+        private void OnSeekTimerTick(object sender, EventArgs e)
         {
             // Sends the seek to the UI dispatcher instead of writing the player position from the
             // tick itself.
@@ -278,7 +278,7 @@ namespace PlayerPages
             mpvPlayer.Position = PositionPlayer;
         }
 
-        private void OnRecordingRequested()
+        private void OnSchedulesDone()
         {
             Log.Write("Recording has stopped!");
             StopPlaybackAndClearSchedules(null, new RoutedEventArgs());
@@ -299,13 +299,13 @@ namespace PlayerPages
             // 160 instead of 55 and 120).
             if (ConfigMng.Instance.IsDigitalClock)
             {
-                LoadingIndicator.Margin = new Thickness(0, 95, 30, 0);
-                NameText.Margin = new Thickness(0, 160, 30, 0);
+                RecordingIndicator.Margin = new Thickness(0, 95, 30, 0);
+                ScheduleText.Margin = new Thickness(0, 160, 30, 0);
             }
             else
             {
-                LoadingIndicator.Margin = new Thickness(0, 55, 30, 0);
-                NameText.Margin = new Thickness(0, 120, 30, 0);
+                RecordingIndicator.Margin = new Thickness(0, 55, 30, 0);
+                ScheduleText.Margin = new Thickness(0, 120, 30, 0);
             }
 
             RecordMenuItem.IsChecked = true;
@@ -318,26 +318,26 @@ namespace PlayerPages
             // recording still goes on.
             try
             {
-                FullscreenIcon.Fill = this.GetResource<Brush>("earth_icon_recording");
+                RecordIcon.Fill = this.GetResource<Brush>("earth_icon_recording");
             }
             catch
             {
                 // ignored
             }
 
-            LoadingIndicator.IsActive = true;
+            RecordingIndicator.IsActive = true;
             var nextItem = SchedulerService.GetNextEntry();
             // The next scheduled entry is shown only when the schedule is at its end and another
-            // entry exists. Otherwise the name is hidden and the notification timer stopped.
+            // entry exists. Otherwise the name is hidden and the schedule timer stopped.
             if (RecordingSchedule.IsEnd && nextItem != null)
             {
-                NameText.Text = nextItem.ToString();
+                ScheduleText.Text = nextItem.ToString();
             }
             else
             {
-                NameText.Text = StringExtensions.Empty;
-                NameText.Visibility = Visibility.Hidden;
-                notificationTimer.Stop();
+                ScheduleText.Text = StringExtensions.Empty;
+                ScheduleText.Visibility = Visibility.Hidden;
+                scheduleTimer.Stop();
             }
         }
 
@@ -353,23 +353,23 @@ namespace PlayerPages
             // playback is stopped.
             if (!RecordingSchedule.IsStart)
             {
-                notificationTimer.Stop();
+                scheduleTimer.Stop();
                 SchedulerService.ClearSchedules();
                 StopPlaybackAndClearSchedules(null, new RoutedEventArgs());
                 Log.Write("Recording has stopped!");
             }
         }
 
-        private void OnControlsHidden(object ajg, EventArgs ajf)
+        private void OnPlaylistHandleHidden(object sender, EventArgs e)
         {
-            ProgressBorder.Visibility = Visibility.Hidden;
+            PlaylistHandle.Visibility = Visibility.Hidden;
             // Focus goes back to the page root once the controls are hidden.
             PageRoot.Focus();
         }
 
-        private void OnPlaylistHidden(object ajg, EventArgs ajf)
+        private void OnPlaylistHidden(object sender, EventArgs e)
         {
-            HeaderGrid.Visibility = Visibility.Hidden;
+            PlaylistGrid.Visibility = Visibility.Hidden;
             TogglePlaylist = false;
             // The progress bar animates in only when the bottom grid is at least partly visible.
             if (BottomGrid.Opacity > 0)
@@ -377,11 +377,11 @@ namespace PlayerPages
                 // A clone is used so the storyboard taken from resources is not itself started on
                 // this element.
                 var marginAnimation = this.GetResource<Storyboard>("InfoStackFrontAnimation").Clone();
-                ProgressBorder.Visibility = Visibility.Visible;
-                marginAnimation.Begin(ProgressBorder);
+                PlaylistHandle.Visibility = Visibility.Visible;
+                marginAnimation.Begin(PlaylistHandle);
                 // The margin animates to zero over fadeDuration.
                 var aniMargin = new ThicknessAnimation(new Thickness(0), fadeDuration);
-                ProgressBorder.BeginAnimation(MarginProperty, aniMargin);
+                PlaylistHandle.BeginAnimation(MarginProperty, aniMargin);
             }
         }
     }

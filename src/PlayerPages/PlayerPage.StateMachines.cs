@@ -70,12 +70,12 @@ namespace PlayerPages
 							this.context = new LoadEntryContext();
 							this.context.Owner = this.Owner;
 							this.context.Input = this.UserInput;
-							// Any live load still running is cancelled before a new entry starts,
+							// Any logo load still running is cancelled before a new entry starts,
 							// so two loads never fill the live list at once.
-							if (owner.liveLoadCancel != null && !owner.liveLoadCancel.IsCancellationRequested)
+							if (owner.logoLoadCancel != null && !owner.logoLoadCancel.IsCancellationRequested)
 							{
-								owner.liveLoadCancel.Cancel();
-								owner.liveLoadCancel = null;
+								owner.logoLoadCancel.Cancel();
+								owner.logoLoadCancel = null;
 							}
 							// An empty input falls back to a fixed resource string, and that same
 							// string also forces the PIN check below.
@@ -144,16 +144,16 @@ namespace PlayerPages
 							{
 								owner.NotificationMessage = ResourceStringLoader.LookupString(1152004344) + this.SourceName;
 							}
-							// The previous VOD token is cancelled before it is replaced, so work
+							// The previous list token is cancelled before it is replaced, so work
 							// still holding the old token stops rather than writing into the lists
 							// that are cleared below.
-							if (owner.vodLoadCancel != null && !owner.vodLoadCancel.IsCancellationRequested)
+							if (owner.listLoadCancel != null && !owner.listLoadCancel.IsCancellationRequested)
 							{
-								owner.vodLoadCancel.Cancel();
-								owner.vodLoadCancel = null;
+								owner.listLoadCancel.Cancel();
+								owner.listLoadCancel = null;
 							}
-							owner.vodLoadCancel = new CancellationTokenSource();
-							owner.liveLoadCancel = new CancellationTokenSource();
+							owner.listLoadCancel = new CancellationTokenSource();
+							owner.logoLoadCancel = new CancellationTokenSource();
 							// The wait overlay's cancel button is wired to the context before the
 							// page is pushed, so a click can reach the load as soon as the overlay
 							// is visible.
@@ -164,10 +164,10 @@ namespace PlayerPages
 							// Live items are cleared before the background load starts, so entries
 							// from the old source never mix with the new ones.
 							owner.liveItems.Clear();
-							// The load runs on the thread pool under the new VOD token; a cancel
+							// The load runs on the thread pool under the new list token; a cancel
 							// before it starts leaves the task cancelled, and GetResult below
 							// rethrows that.
-							loadWaiter = Task.Run(new Func<Task>(this.context.LoadAsync), owner.vodLoadCancel.Token).GetAwaiter();
+							loadWaiter = Task.Run(new Func<Task>(this.context.LoadAsync), owner.listLoadCancel.Token).GetAwaiter();
 							if (!loadWaiter.IsCompleted)
 							{
 								int num4 = 1;
@@ -240,7 +240,7 @@ namespace PlayerPages
 						Storyboard storyboard = owner.GetResource<Storyboard>(ResourceStringLoader.LookupString(1152006087));
 						if (storyboard != null)
 						{
-							storyboard.Clone().Begin(owner.SortIcon);
+							storyboard.Clone().Begin(owner.ReloadIcon);
 						}
 						// An empty token is passed, so this reload cannot be cancelled, which
 						// matches the hidden cancel button.
@@ -291,15 +291,15 @@ namespace PlayerPages
 
 		private sealed class GenreCaptureContext
 		{
-			public int State;
+			public int Index;
 
 			public MagGenre Genre;
 
-			public PlayerPage.CategoryLoader2 Context;
+			public PlayerPage.LiveCategoryLoader Loader;
 
 			internal void ShowGenre()
 			{
-				this.Context.Genres.Page.liveItems.Add(new M3UEntry(this.State, this.Genre.title, null, null, this.Context.Progress, this.Genre.id.ToString(), null, null, 0, UrlTypeEnum.Live));
+				this.Loader.SourceLoader.Page.liveItems.Add(new M3UEntry(this.Index, this.Genre.title, null, null, this.Loader.LogoSize, this.Genre.id.ToString(), null, null, 0, UrlTypeEnum.Live));
 			}
 		}
 
@@ -309,11 +309,11 @@ namespace PlayerPages
 
 			public XtreamCategory Category;
 
-			public PlayerPage.CategoryLoadContext Owner;
+			public PlayerPage.SeriesCategoryLoader Owner;
 
 			internal void AddSeriesEntry()
 			{
-				this.Owner.Context.Owner.seriesItems.Add(new M3UEntry(this.Index, this.Category.category_name, null, null, this.Owner.Delay, this.Category.category_id.ToString(), null, null, 0, UrlTypeEnum.Series));
+				this.Owner.SourceLoader.Owner.seriesItems.Add(new M3UEntry(this.Index, this.Category.category_name, null, null, this.Owner.LogoSize, this.Category.category_id.ToString(), null, null, 0, UrlTypeEnum.Series));
 			}
 		}
 
@@ -324,31 +324,31 @@ namespace PlayerPages
 			public PlayerPage.FileOpenState Owner;
 
 			/// <summary>
-			/// Replaces live items with the loaded list under the page's current VOD token, then
+			/// Replaces live items with the loaded list under the page's current list token, then
 			/// disables the VOD tab and hides the live "more" button.
 			/// </summary>
 			internal void ReplaceEntries()
 			{
-				this.Owner.Owner.Owner.liveItems.ReplaceRange(this.Entries, this.Owner.Owner.Owner.vodLoadCancel.Token);
+				this.Owner.Owner.Owner.liveItems.ReplaceRange(this.Entries, this.Owner.Owner.Owner.listLoadCancel.Token);
 				this.Owner.Owner.Owner.VodTab.IsEnabled = false;
 				this.Owner.Owner.Owner.LiveMoreButton.Visibility = Visibility.Hidden;
 			}
 		}
 
-		private sealed class PlaylistRefreshContext
+		private sealed class SeriesPlaylistRefreshContext
 		{
 			public PlaylistData Data;
 
-			public PlayerPage.PortalLoader Owner;
+			public PlayerPage.SeriesLoader Owner;
 
-			[AsyncStateMachine(typeof(PlayerPage.PlaylistRefreshContext.RefreshStateMachine))]
+			[AsyncStateMachine(typeof(PlayerPage.SeriesPlaylistRefreshContext.RefreshStateMachine))]
 			internal Task RefreshAsync()
 			{
-				PlayerPage.PlaylistRefreshContext.RefreshStateMachine stateMachine = default(PlayerPage.PlaylistRefreshContext.RefreshStateMachine);
+				PlayerPage.SeriesPlaylistRefreshContext.RefreshStateMachine stateMachine = default(PlayerPage.SeriesPlaylistRefreshContext.RefreshStateMachine);
 				stateMachine.Builder = AsyncTaskMethodBuilder.Create();
 				stateMachine.Owner = this;
 				stateMachine.State = -1;
-				stateMachine.Builder.Start<PlayerPage.PlaylistRefreshContext.RefreshStateMachine>(ref stateMachine);
+				stateMachine.Builder.Start<PlayerPage.SeriesPlaylistRefreshContext.RefreshStateMachine>(ref stateMachine);
 				return stateMachine.Builder.Task;
 			}
 
@@ -359,14 +359,14 @@ namespace PlayerPages
 
 				public AsyncTaskMethodBuilder Builder;
 
-				public PlayerPage.PlaylistRefreshContext Owner;
+				public PlayerPage.SeriesPlaylistRefreshContext Owner;
 
 				private TaskAwaiter awaiter;
 
 				void IAsyncStateMachine.MoveNext()
 				{
 					int num = this.State;
-					PlayerPage.PlaylistRefreshContext refresh = this.Owner;
+					PlayerPage.SeriesPlaylistRefreshContext refresh = this.Owner;
 					try
 					{
 						TaskAwaiter awaiter;
@@ -381,7 +381,7 @@ namespace PlayerPages
 								this.State = num2;
 								num = num2;
 								this.awaiter = awaiter;
-								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, PlayerPage.PlaylistRefreshContext.RefreshStateMachine>(ref awaiter, ref this);
+								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, PlayerPage.SeriesPlaylistRefreshContext.RefreshStateMachine>(ref awaiter, ref this);
 								return;
 							}
 						}
@@ -396,17 +396,17 @@ namespace PlayerPages
 						awaiter.GetResult();
 						if (refresh.Data != null && refresh.Data.Entry != null && refresh.Data.Entry.Count > 0)
 						{
-							// The series column is shown only while the playlist is busy and
-							// retryCount is at least 4; otherwise it is collapsed.
-							refresh.Owner.Owner.SeriesColumn.Visibility = ((!refresh.Owner.Owner.GetIsPlaylistBusy() || refresh.Owner.Owner.retryCount < 4) ? Visibility.Collapsed : Visibility.Visible);
+							// The series column is shown only while logos are shown and
+							// seriesLevel is at least 4; otherwise it is collapsed.
+							refresh.Owner.Owner.SeriesColumn.Visibility = ((!refresh.Owner.Owner.GetShowLogos() || refresh.Owner.Owner.seriesLevel < 4) ? Visibility.Collapsed : Visibility.Visible);
 							refresh.Owner.Owner.seriesItems.Clear();
-							refresh.Owner.Owner.seriesItems.ReplaceRange(refresh.Data.Entry, refresh.Owner.Owner.vodLoadCancel.Token);
+							refresh.Owner.Owner.seriesItems.ReplaceRange(refresh.Data.Entry, refresh.Owner.Owner.listLoadCancel.Token);
 						}
 						else
 						{
-							// An empty or missing result puts retryCount back to the level that
+							// An empty or missing result puts seriesLevel back to the level that
 							// was asked for, since the list shown is still that level's.
-							refresh.Owner.Owner.retryCount = refresh.Owner.Progress;
+							refresh.Owner.Owner.seriesLevel = refresh.Owner.Level;
 						}
 						// A cancel has already popped the wait dialog, so the page under it is left.
 						if (refresh.Owner.WaitDialog.IsArcsActive)
@@ -414,7 +414,7 @@ namespace PlayerPages
 							refresh.Owner.WaitDialog.IsArcsActive = false;
 							refresh.Owner.Owner.PopPage();
 						}
-						if (refresh.Owner.Owner.HeaderGrid.Visibility != Visibility.Visible)
+						if (refresh.Owner.Owner.PlaylistGrid.Visibility != Visibility.Visible)
 						{
 							refresh.Owner.Owner.SlidePlaylistPanel();
 						}
@@ -475,17 +475,17 @@ namespace PlayerPages
 
 			public string ChannelName;
 
-			public double Score;
+			public double LogoSize;
 
 			/// <summary>
-			/// Cancel marks the VOD token and closes the overlay on the UI thread; a load that ends
+			/// Cancel marks the list token and closes the overlay on the UI thread; a load that ends
 			/// later calls CompleteLoading, which then finds the overlay closed.
 			/// </summary>
 			internal void OnCancelClick(object e, RoutedEventArgs s)
 			{
-				if (this.Owner.vodLoadCancel != null && !this.Owner.vodLoadCancel.IsCancellationRequested)
+				if (this.Owner.listLoadCancel != null && !this.Owner.listLoadCancel.IsCancellationRequested)
 				{
-					this.Owner.vodLoadCancel.Cancel();
+					this.Owner.listLoadCancel.Cancel();
 				}
 				DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.FinishLoading));
 			}
@@ -520,7 +520,7 @@ namespace PlayerPages
 			{
 				// Numbers start at 1 and follow the current count, so each new entry is placed
 				// after the existing live items.
-				this.Owner.liveItems.Add(new M3UEntry(this.Owner.liveItems.Count + 1, this.ChannelName, this.Url, null, this.Score, null, null, null, 0, UrlTypeEnum.Clipboard));
+				this.Owner.liveItems.Add(new M3UEntry(this.Owner.liveItems.Count + 1, this.ChannelName, this.Url, null, this.LogoSize, null, null, null, 0, UrlTypeEnum.Clipboard));
 			}
 
 			[StructLayout(LayoutKind.Auto)]
@@ -575,16 +575,16 @@ namespace PlayerPages
 								this.context.Parent = owner;
 								int num2;
 								// SourceKind 1 reads a local file; any other value fetches a URL
-								// with the page's user agent. Both use the VOD token, so a cancel
+								// with the page's user agent. Both use the list token, so a cancel
 								// from the overlay stops them.
 								if (owner.SourceKind == 1)
 								{
-									awaiter = M3UFile.Instance.LoadFromFileAsync(owner.Url, owner.Owner.vodLoadCancel.Token).GetAwaiter();
+									awaiter = M3UFile.Instance.LoadFromFileAsync(owner.Url, owner.Owner.listLoadCancel.Token).GetAwaiter();
 									num2 = 0;
 								}
 								else
 								{
-									awaiter = M3UFile.Instance.LoadFromUrlAsync(owner.Url, owner.Owner.userAgent, owner.Owner.vodLoadCancel.Token).GetAwaiter();
+									awaiter = M3UFile.Instance.LoadFromUrlAsync(owner.Url, owner.Owner.userAgent, owner.Owner.listLoadCancel.Token).GetAwaiter();
 									num2 = 1;
 								}
 								if (!awaiter.IsCompleted)

@@ -25,45 +25,45 @@ namespace PlayerPages {
     public sealed partial class PlayerPage : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector {
         private IMpvPlayer mpvPlayer;
         private Duration fadeDuration = new System.Windows.Duration(TimeSpan.FromMilliseconds(300d));
-        private DispatcherTimer idleTimer;
+        private DispatcherTimer seekTimer;
         private DispatcherTimer progressTimer;
+        private DispatcherTimer infoTimer;
         private DispatcherTimer clockTimer;
-        private DispatcherTimer controlsTimer;
         private DateTime lastPointerTime;
         private Point lastPointerPosition;
-        private DispatcherTimer seekTimer;
-        private DispatcherTimer notificationTimer;
-        private CancellationTokenSource liveLoadCancel;
-        private CancellationTokenSource vodLoadCancel;
-        private CancellationTokenSource seriesLoadCancel;
+        private DispatcherTimer pointerTimer;
+        private DispatcherTimer scheduleTimer;
+        private CancellationTokenSource logoLoadCancel;
+        private CancellationTokenSource listLoadCancel;
+        private CancellationTokenSource playCancel;
         private MagEpgItem currentEpgItem;
-        private String placeholderText = ResourceStringLoader.LookupString(1152005177);
-        private int retryCount = 1;
+        private String aspectRatio = ResourceStringLoader.LookupString(1152005177);
+        private int seriesLevel = 1;
         private IList<belreren.M3U.Models.M3UEntry> liveEntries;
         private IList<belreren.M3U.Models.M3UEntry> vodEntries;
         private IList<belreren.M3U.Models.M3UEntry> seriesEntries;
         private ManualObservableCollection<belreren.M3U.Models.M3UEntry> liveItems;
         private ManualObservableCollection<belreren.M3U.Models.M3UEntry> vodItems;
         private ManualObservableCollection<belreren.M3U.Models.M3UEntry> seriesItems;
-        private Storyboard openStoryboard;
-        private Storyboard closeStoryboard;
-        private int activeTab;
+        private Storyboard fadeOutStoryboard;
+        private Storyboard fadeInStoryboard;
+        private ScreenMode screenMode;
         private bool isInitialized;
         private readonly String userAgent = ResourceStringLoader.LookupString(1152006484);
         private readonly bool forceUserAgent;
-        private readonly Object liveLock = new Object();
-        private readonly Object filterLock = new Object();
-        private readonly Object seriesLock = new Object();
+        private readonly Object snapshotLock = new Object();
+        private readonly Object playLock = new Object();
+        private readonly Object accountInfoLock = new Object();
         private PortalType portalType;
         private readonly IRelayCommand searchClearCommand;
         private NavigationState navigationState;
         private MagUserInfo accountInfo;
         private M3UEntry selectedEntry;
-        private Boolean isPlaylistBusy;
-        private Boolean isVodBusy;
-        private Boolean isLiveBusy;
-        private Boolean isSeriesBusy;
-        private Boolean isFilterBusy;
+        private Boolean showLogos;
+        private Boolean isPlayerSubscribed;
+        private Boolean isSnapshotBusy;
+        private Boolean isAccountInfoBusy;
+        private Boolean isPlayBusy;
         private ListCollectionView liveView;
         private ListCollectionView vodView;
         private ListCollectionView seriesView;
@@ -84,7 +84,7 @@ namespace PlayerPages {
         private MagEpgItem epgNotificationItem;
         private ObservableCollection<MagEpgItem> epgItems;
         private Boolean isBuffering;
-        private Boolean isFilterVisible;
+        private Boolean isResizing;
         private PropertyChangedEventHandler propertyChangedHandler;
         
         private bool isSeeking;
@@ -95,21 +95,21 @@ namespace PlayerPages {
         /// header, a portal switch, extra tabs or a close button, and the playlist data is never
         /// read. When the account is not null, the playlist data must not be null either.
         /// </summary>
-        public PlayerPage(Account e, PlaylistData s) {
+        public PlayerPage(Account account, PlaylistData playlist) {
             this.InitializeComponent();
             PlayerFont = ConfigMng.Instance.PlayerFontSize;
             DigitalClockFontSize = ConfigMng.Instance.DigitalClockFontSize;
-            SetIsPlaylistBusy(ConfigMng.Instance.IsLogo);
-            openStoryboard = GetResource<Storyboard>(ResourceStringLoader.LookupString(1152001370));
-            closeStoryboard = GetResource<Storyboard>(ResourceStringLoader.LookupString(1152001231));
-            if (e != null) {
-                var shareUserAgent = e.UserAgent.TrimFast();
+            SetShowLogos(ConfigMng.Instance.IsLogo);
+            fadeOutStoryboard = GetResource<Storyboard>(ResourceStringLoader.LookupString(1152001370));
+            fadeInStoryboard = GetResource<Storyboard>(ResourceStringLoader.LookupString(1152001231));
+            if (account != null) {
+                var shareUserAgent = account.UserAgent.TrimFast();
 
                 // Only a non-empty user agent replaces the default and brings in the account's
                 // ForceUserAgent flag. An empty one keeps the default agent and leaves forcing
                 // off.
                 if (shareUserAgent.Any()) {
-                    forceUserAgent = e.ForceUserAgent;
+                    forceUserAgent = account.ForceUserAgent;
                     // The readonly userAgent field can only be set here, in the constructor.
                     userAgent = shareUserAgent.Replace(ResourceStringLoader.LookupString(1151995155), ResourceStringLoader.LookupString(1151995162))
                         .Replace(ResourceStringLoader.LookupString(1151995138), ResourceStringLoader.LookupString(1151995162));
@@ -117,8 +117,8 @@ namespace PlayerPages {
                 else {
                     forceUserAgent = false;
                 }
-                SetAccountInfo(s.AccountInfo);
-                SetPortalType(s.EntryType);
+                SetAccountInfo(playlist.AccountInfo);
+                SetPortalType(playlist.EntryType);
                 
                 
                 var v = GetAccountInfo();
@@ -142,21 +142,21 @@ namespace PlayerPages {
                         // Each source loads only when its list is non-empty. An empty or null list
                         // hides that tab's "more" button, and for movies and series the tab
                         // itself. The live tab is never hidden here.
-                        if (s.Entry != null && s.Entry.Count > 0) {
-                            LoadLiveSource(s.Entry);
+                        if (playlist.Entry != null && playlist.Entry.Count > 0) {
+                            LoadLiveSource(playlist.Entry);
                         }
                         else {
                             LiveMoreButton.Visibility = System.Windows.Visibility.Collapsed;
                         }
-                        if (s.VodCategories != null && s.VodCategories.Count > 0) {
-                            LoadVodSource(s.VodCategories);
+                        if (playlist.VodCategories != null && playlist.VodCategories.Count > 0) {
+                            LoadVodSource(playlist.VodCategories);
                         }
                         else {
                             VodTab.Visibility = System.Windows.Visibility.Collapsed;
                             VodMoreButton.Visibility = System.Windows.Visibility.Collapsed;
                         }
-                        if (s.SeriesCategories != null && s.SeriesCategories.Count > 0) {
-                            LoadSeriesSource(s.SeriesCategories);
+                        if (playlist.SeriesCategories != null && playlist.SeriesCategories.Count > 0) {
+                            LoadSeriesSource(playlist.SeriesCategories);
                         }
                         else {
                             SeriesTab.Visibility = System.Windows.Visibility.Collapsed;
@@ -166,9 +166,9 @@ namespace PlayerPages {
                         break;
                     default:
                         // Other portal types wrap the playlist entries directly, with no
-                        // background loader. The list is therefore ready at once, and the busy
+                        // background loader. The list is therefore ready at once, and the logo
                         // flag is cleared straight away.
-                        liveItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>(s.Entry);
+                        liveItems = new ManualObservableCollection<belreren.M3U.Models.M3UEntry>(playlist.Entry);
                         LiveSourceCollectionView = new ListCollectionView(liveItems);
                         VodTab.Visibility = System.Windows.Visibility.Collapsed;
                         SeriesTab.Visibility = System.Windows.Visibility.Collapsed;
@@ -177,10 +177,10 @@ namespace PlayerPages {
                         SeriesMoreButton.Visibility = System.Windows.Visibility.Collapsed;
                         CloseButton.Visibility = System.Windows.Visibility.Collapsed;
                         PortalSwitchButton.Visibility = System.Windows.Visibility.Hidden;
-                        SetIsPlaylistBusy(false);
+                        SetShowLogos(false);
                         break;
                 }
-                ChannelNameText.Text = e.Name;
+                ChannelNameText.Text = account.Name;
             }
             else {
                 HeaderText.Visibility = System.Windows.Visibility.Collapsed;
@@ -192,19 +192,19 @@ namespace PlayerPages {
                 SeriesMoreButton.Visibility = System.Windows.Visibility.Collapsed;
                 CloseButton.Visibility = System.Windows.Visibility.Collapsed;
                 VodMoreButton.Visibility = System.Windows.Visibility.Collapsed;
-                SetIsPlaylistBusy(false);
+                SetShowLogos(false);
                 forceUserAgent = false;
                 SetPortalType(PortalType.None);
             }
 
-            // The active tab index starts at 2 whatever tabs were hidden above.
-            activeTab = 2;
+            // The page starts in browser mode whatever tabs were hidden above.
+            screenMode = ScreenMode.Browser;
             searchClearCommand = new RelayCommand(ClearFilter);
             // Navigation, favourite and reload actions stay disabled until an entry is selected.
-            PreviousMenuItem.IsEnabled = false;
-            FavoriteMenuItem.IsEnabled = false;
-            NextMenuItem.IsEnabled = false;
-            ReloadMenuItem.IsEnabled = false;
+            VideoTrackMenuItem.IsEnabled = false;
+            AudioTrackMenuItem.IsEnabled = false;
+            SubtitleTrackMenuItem.IsEnabled = false;
+            FullscreenMenuItem.IsEnabled = false;
 
             // These checks guarantee that every collection and its view is non-null once the
             // constructor ends. The FilterText setter and the data bindings dereference the views
@@ -235,17 +235,17 @@ namespace PlayerPages {
             progressTimer = new DispatcherTimer(DispatcherPriority.Background) {
                 Interval = TimeSpan.FromMilliseconds(500), IsEnabled = false
             };
-            progressTimer.Tick += OnMediaOpened;
+            progressTimer.Tick += OnProgressTimerTick;
             
-            notificationTimer = new DispatcherTimer(DispatcherPriority.Background) {
+            scheduleTimer = new DispatcherTimer(DispatcherPriority.Background) {
                 Interval = TimeSpan.FromSeconds(2), IsEnabled = false
             };
-            notificationTimer.Tick += OnSchedulerTick;
+            scheduleTimer.Tick += OnSchedulerTick;
             
-            clockTimer = new DispatcherTimer(DispatcherPriority.Background) {
+            infoTimer = new DispatcherTimer(DispatcherPriority.Background) {
                 Interval = TimeSpan.FromSeconds(1), IsEnabled = false
             };
-            clockTimer.Tick += OnMediaStopped;
+            infoTimer.Tick += OnInfoTimerTick;
         }
 
         private PortalType GetPortalType() {
@@ -282,60 +282,60 @@ namespace PlayerPages {
             selectedEntry = e;
         }
 
-        private Boolean GetIsPlaylistBusy() {
-            return isPlaylistBusy;
+        private Boolean GetShowLogos() {
+            return showLogos;
         }
 
-        private void SetIsPlaylistBusy(Boolean e) {
-            isPlaylistBusy = e;
+        private void SetShowLogos(Boolean e) {
+            showLogos = e;
         }
 
-        private Boolean GetIsVodBusy() {
-            return isVodBusy;
+        private Boolean GetIsPlayerSubscribed() {
+            return isPlayerSubscribed;
         }
 
-        private void SetIsVodBusy(Boolean e) {
-            isVodBusy = e;
+        private void SetIsPlayerSubscribed(Boolean e) {
+            isPlayerSubscribed = e;
         }
 
         /// <summary>
-        /// The live, series and filter busy flags are guarded by their own locks because background
-        /// loaders read and write them. The playlist and movie flags have no lock and are plain
-        /// field access.
+        /// The snapshot, account-info and play busy flags are guarded by their own locks because
+        /// background work reads and writes them. The logo and subscription flags have no lock and
+        /// are plain field access.
         /// </summary>
-        private Boolean GetIsLiveBusy() {
-            lock (liveLock) {
-                return isLiveBusy;
+        private Boolean GetIsSnapshotBusy() {
+            lock (snapshotLock) {
+                return isSnapshotBusy;
             }
         }
 
-        private void SetIsLiveBusy(Boolean e) {
-            lock (liveLock) {
-                isLiveBusy = e;
+        private void SetIsSnapshotBusy(Boolean e) {
+            lock (snapshotLock) {
+                isSnapshotBusy = e;
             }
         }
 
-        private Boolean GetIsSeriesBusy() {
-            lock (seriesLock) {
-                return isSeriesBusy;
+        private Boolean GetIsAccountInfoBusy() {
+            lock (accountInfoLock) {
+                return isAccountInfoBusy;
             }
         }
 
-        private void SetIsSeriesBusy(Boolean e) {
-            lock (seriesLock) {
-                isSeriesBusy = e;
+        private void SetIsAccountInfoBusy(Boolean e) {
+            lock (accountInfoLock) {
+                isAccountInfoBusy = e;
             }
         }
 
-        private Boolean GetIsFilterBusy() {
-            lock (filterLock) {
-                return isFilterBusy;
+        private Boolean GetIsPlayBusy() {
+            lock (playLock) {
+                return isPlayBusy;
             }
         }
 
-        private void SetIsFilterBusy(Boolean e) {
-            lock (filterLock) {
-                isFilterBusy = e;
+        private void SetIsPlayBusy(Boolean e) {
+            lock (playLock) {
+                isPlayBusy = e;
             }
         }
 
@@ -396,13 +396,13 @@ namespace PlayerPages {
                     }
                 }
                 else if (isLive) {
-                    LiveSourceCollectionView.Filter = MatchesPrimarySearch;
+                    LiveSourceCollectionView.Filter = MatchesLiveFilter;
                 }
                 else if (VodTab.IsSelected) {
-                    VodSourceCollectionView.Filter = MatchesSecondarySearch;
+                    VodSourceCollectionView.Filter = MatchesVodFilter;
                 }
                 else {
-                    SeriesSourceCollectionView.Filter = MatchesTertiarySearch;
+                    SeriesSourceCollectionView.Filter = MatchesSeriesFilter;
                 }
                 OnPropertyChanged(ResourceStringLoader.LookupString(1152005310));
             }
@@ -564,7 +564,7 @@ namespace PlayerPages {
                 notificationText = value;
                 // The text is stored at once but shown through the UI dispatcher, because
                 // background loaders and timers may set it off the UI thread.
-                DispatcherHelper.CheckBeginInvokeOnUI(RefreshSearchStatus);
+                DispatcherHelper.CheckBeginInvokeOnUI(ShowNotification);
             }
         }
 

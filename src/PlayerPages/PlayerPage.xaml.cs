@@ -26,8 +26,8 @@ namespace PlayerPages
 		{
 			RecordMenuItem.IsChecked = false;
 
-			LoadingIndicator.IsActive = false;
-			NameText.Visibility = Visibility.Collapsed;
+			RecordingIndicator.IsActive = false;
+			ScheduleText.Visibility = Visibility.Collapsed;
 
 			// Recording is stopped whenever it runs, playing or paused.
 			if (mpvPlayer.IsRecording)
@@ -39,12 +39,12 @@ namespace PlayerPages
 				try
 				{
 					// A failed brush lookup leaves the icon unchanged.
-					FullscreenIcon.Fill = GetResource<Brush>(ResourceKeys.NegativeKey);
+					RecordIcon.Fill = GetResource<Brush>(ResourceKeys.NegativeKey);
 				}
 				catch { }
 			}
 
-			notificationTimer.Stop();
+			scheduleTimer.Stop();
 
 
 			if (SchedulerService.HasScheduledTasks())
@@ -54,9 +54,9 @@ namespace PlayerPages
 		}
 
 
-		private void TogglePopupOpen(object o, RoutedEventArgs e)
+		private void TogglePicturePopup(object o, RoutedEventArgs e)
 		{
-			VolumePopup.IsOpen = !VolumePopup.IsOpen;
+			PicturePopup.IsOpen = !PicturePopup.IsOpen;
 		}
 
 		private void OnContrastChanged(object o, RoutedPropertyChangedEventArgs<double> e)
@@ -128,17 +128,17 @@ namespace PlayerPages
 		private void TogglePlaylistOnClick(object o, MouseButtonEventArgs e)
 		{
 			// A click only opens the panel; it never closes it.
-			if (HeaderGrid.Visibility != Visibility.Visible)
+			if (PlaylistGrid.Visibility != Visibility.Visible)
 				SlidePlaylistPanel();
 		}
 
 		private void SlidePlaylistPanel()
 		{
-			if (HeaderGrid.Visibility != Visibility.Visible)
+			if (PlaylistGrid.Visibility != Visibility.Visible)
 			{
-				Storyboard showPlaylist = openStoryboard.Clone();
-				showPlaylist.Completed += OnControlsHidden;
-				showPlaylist.Begin(ProgressBorder);
+				Storyboard showPlaylist = fadeOutStoryboard.Clone();
+				showPlaylist.Completed += OnPlaylistHandleHidden;
+				showPlaylist.Begin(PlaylistHandle);
 
 				var value = -40.0D;
 
@@ -150,12 +150,12 @@ namespace PlayerPages
 						0.0D),
 					fadeDuration);
 
-				ProgressBorder.BeginAnimation(MarginProperty, shiftPlaylistLeft);
+				PlaylistHandle.BeginAnimation(MarginProperty, shiftPlaylistLeft);
 
 				// The header is made visible before its fade-in starts.
-				HeaderGrid.Visibility = Visibility.Visible;
+				PlaylistGrid.Visibility = Visibility.Visible;
 
-				GetResource<Storyboard>(ResourceKeys.PlaylistFadeIn).Begin(HeaderGrid);
+				GetResource<Storyboard>(ResourceKeys.PlaylistFadeIn).Begin(PlaylistGrid);
 
 				var shiftPlaylist = new ThicknessAnimation(
 					new Thickness(
@@ -165,7 +165,7 @@ namespace PlayerPages
 						0.0D),
 					fadeDuration);
 
-				HeaderGrid.BeginAnimation(MarginProperty, shiftPlaylist);
+				PlaylistGrid.BeginAnimation(MarginProperty, shiftPlaylist);
 
 				Cursor = Cursors.Arrow;
 
@@ -198,8 +198,8 @@ namespace PlayerPages
 				// clock-off positions of 55 and 120.
 				if (RecordMenuItem.IsChecked)
 				{
-					LoadingIndicator.Margin = new Thickness(0.0D, 95.0D, 30.0D, 0.0D);
-					NameText.Margin = new Thickness(0.0D, 160.0D, 30.0D, 0.0D);
+					RecordingIndicator.Margin = new Thickness(0.0D, 95.0D, 30.0D, 0.0D);
+					ScheduleText.Margin = new Thickness(0.0D, 160.0D, 30.0D, 0.0D);
 
 				}
 
@@ -211,7 +211,7 @@ namespace PlayerPages
 				DigitalClock.Minutes = dt.Minute;
 				DigitalClock.Seconds = dt.Second;
 
-				controlsTimer.Start();
+				clockTimer.Start();
 
 				var showClock = GetResource<Storyboard>(ResourceKeys.ClockFadeIn);
 
@@ -219,7 +219,7 @@ namespace PlayerPages
 			}
 			else
 			{
-				controlsTimer.Stop();
+				clockTimer.Stop();
 
 				var hideClock = GetResource<Storyboard>(ResourceKeys.ClockFadeOut);
 
@@ -227,8 +227,8 @@ namespace PlayerPages
 
 				// Turning the clock off always restores the 55 and 120 offsets, whatever the
 				// recording state.
-				LoadingIndicator.Margin = new Thickness(0.0D, 55.0D, 30.0D, 0.0D);
-				NameText.Margin = new Thickness(0.0D, 120.0D, 30.0D, 0.0D);
+				RecordingIndicator.Margin = new Thickness(0.0D, 55.0D, 30.0D, 0.0D);
+				ScheduleText.Margin = new Thickness(0.0D, 120.0D, 30.0D, 0.0D);
 			}
 		}
 
@@ -236,9 +236,9 @@ namespace PlayerPages
 		{
 			try
 			{
-				Storyboard hidePlaylist = openStoryboard.Clone();
+				Storyboard hidePlaylist = fadeOutStoryboard.Clone();
 				hidePlaylist.Completed += OnPlaylistHidden;
-				hidePlaylist.Begin(HeaderGrid);
+				hidePlaylist.Begin(PlaylistGrid);
 
 				// The expression equals minus PlaylistWidth, so the panel slides off the right
 				// edge by its full width; a width of 300 gives a right margin of -300.
@@ -252,7 +252,7 @@ namespace PlayerPages
 						0.0D),
 					fadeDuration);
 
-				HeaderGrid.BeginAnimation(MarginProperty, shiftPlaylistRight);
+				PlaylistGrid.BeginAnimation(MarginProperty, shiftPlaylistRight);
 
 				NotificationMessage = Notification.ShowPlaylist;
 
@@ -272,10 +272,10 @@ namespace PlayerPages
 			// 395, and Schedule last, below 305.
 			PreviousButton.Visibility = width < 640.0D ? Visibility.Collapsed : Visibility.Visible;
 			FullscreenButton.Visibility = width < 555.0D ? Visibility.Collapsed : Visibility.Visible;
-			VolumeButton.Visibility = width < 475.0D ? Visibility.Collapsed : Visibility.Visible;
+			PictureButton.Visibility = width < 475.0D ? Visibility.Collapsed : Visibility.Visible;
 			GuideButton.Visibility = width < 395.0D ? Visibility.Collapsed : Visibility.Visible;
 			ScheduleButton.Visibility = width < 305.0D ? Visibility.Collapsed : Visibility.Visible;
-			ShuffleButton.Visibility = width < 580.0D ? Visibility.Collapsed : Visibility.Visible;
+			RepeatModeButton.Visibility = width < 580.0D ? Visibility.Collapsed : Visibility.Visible;
 			VolumeSlider.Visibility = width < 480.0D ? Visibility.Collapsed : Visibility.Visible;
 		}
 
@@ -290,7 +290,7 @@ namespace PlayerPages
 			if (o is Grid grid)
 			{
 				// This flag marks a drag in progress; it is set on press and cleared on release.
-				isFilterVisible = true;
+				isResizing = true;
 				grid.CaptureMouse();
 			}
 		}
@@ -299,7 +299,7 @@ namespace PlayerPages
 		{
 			if (o is Grid grid)
 			{
-				isFilterVisible = false;
+				isResizing = false;
 				grid.ReleaseMouseCapture();
 			}
 		}
@@ -310,7 +310,7 @@ namespace PlayerPages
 		/// </summary>
 		private void ResizeWindowOnDrag(object o, MouseEventArgs e)
 		{
-			if (isFilterVisible && o is Grid grid)
+			if (isResizing && o is Grid grid)
 			{
 				var position = e.GetPosition(MainWindow.Instance);
 				var width = position.X;
@@ -339,24 +339,24 @@ namespace PlayerPages
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 		}
 
-		private bool MatchesPrimarySearch(object item)
+		private bool MatchesLiveFilter(object item)
 		{
 			return StringExtensions.FastIndexOfIgnoreCase(((M3UEntry)item).Title, filter) != -1;
 		}
 
-		private bool MatchesSecondarySearch(object item)
+		private bool MatchesVodFilter(object item)
 		{
 			return StringExtensions.FastIndexOfIgnoreCase(((M3UEntry)item).Title, filter) != -1;
 		}
 
-		private bool MatchesTertiarySearch(object item)
+		private bool MatchesSeriesFilter(object item)
 		{
 			return StringExtensions.FastIndexOfIgnoreCase(((M3UEntry)item).Title, filter) != -1;
 		}
 		#endregion
 		#region Logic
 
-		private void RefreshSearchStatus()
+		private void ShowNotification()
 		{
 			// With no text, notifications are hidden at once and no property change is raised.
 			if (StringExtensions.IsNullOrEmpty(notificationText))
@@ -365,7 +365,7 @@ namespace PlayerPages
 				return;
 			}
 
-			if (GetIsVodBusy())
+			if (GetIsPlayerSubscribed())
 			{
 				GetResource<Storyboard>(ResourceKeys.ConfirmFadeIn).Begin(Notifications);
 			}
@@ -374,7 +374,7 @@ namespace PlayerPages
 				GetResource<Storyboard>(ResourceKeys.DenyFadeIn).Begin(Notifications);
 			}
 
-			OnPropertyChanged(Notification.LogoImageStatusChange);
+			OnPropertyChanged(Notification.NotificationMessageChanged);
 		}
 
 		private void OpenFileByExtension(string playlist, int row)
@@ -387,7 +387,7 @@ namespace PlayerPages
 			{
 				// The same token goes to Task.Run and to Read, so a cancel stops the read whether
 				// or not it has begun.
-				vodLoadCancel = new CancellationTokenSource();
+				listLoadCancel = new CancellationTokenSource();
 				var wait = new PleaseWait();
 				wait.CancelClick += PleaseWaitCancelClick;
 				PushPage(wait);
@@ -395,9 +395,9 @@ namespace PlayerPages
 				liveItems.Clear();
 				Task.Run(async () =>
 				{
-					await EpgPlaylistGuide.Read(playlist, row, liveItems, vodLoadCancel.Token);
+					await EpgPlaylistGuide.Read(playlist, row, liveItems, listLoadCancel.Token);
 					DispatcherHelper.InvokeOnUI(() => { if (wait.IsArcsActive) { wait.IsArcsActive = false; PopPage(); } });
-				}, vodLoadCancel.Token);
+				}, listLoadCancel.Token);
 			}
 			else if (FileFilters.SubtitleExtensions.Contains(extension))
 			{

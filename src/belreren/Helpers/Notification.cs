@@ -10,6 +10,6 @@ namespace belreren.Helpers
         public const string ShowPlaylist = "Show playlist: L";
         public const string SubtitleFile = "Subtitle file: ";
         // The property whose change shows a new notification text.
-        public const string LogoImageStatusChange = "NotificationMessage";
+        public const string NotificationMessageChanged = "NotificationMessage";
     }
 }

@@ -109,21 +109,21 @@ public class MagClient
             new M3UEntry(i, m.Str("name"), m.Str("cmd"), m.Str("screenshot_uri"), PortalHttp.LogoSize, m.Str("id"), null, m.Str("description"), 0, UrlTypeEnum.Vod));
 
     /// <summary>
-    /// Series levels: 1 = the series of category <paramref name="title"/>, 2 = the seasons of
-    /// series <paramref name="title"/>, 3 = the episodes of season <paramref name="title"/> of series
-    /// <paramref name="message"/>. Seasons keep their series id in StreamType for the next level.
+    /// Series levels: 1 = the series of category <paramref name="id"/>, 2 = the seasons of
+    /// series <paramref name="id"/>, 3 = the episodes of season <paramref name="id"/> of series
+    /// <paramref name="seriesId"/>. Seasons keep their series id in StreamType for the next level.
     /// </summary>
-    public async Task<PlaylistData> LoadCategoryPlaylistAsync(string message, string caption, string title, int progress, CancellationToken ct)
+    public async Task<PlaylistData> LoadCategoryPlaylistAsync(string seriesId, string title, string id, int level, CancellationToken ct)
     {
-        var query = progress switch
+        var query = level switch
         {
-            1 => "type=series&category=" + PortalHttp.Esc(title),
-            2 => "type=series&movie_id=" + PortalHttp.Esc(title),
-            _ => $"type=series&movie_id={PortalHttp.Esc(message)}&season_id={PortalHttp.Esc(title)}"
+            1 => "type=series&category=" + PortalHttp.Esc(id),
+            2 => "type=series&movie_id=" + PortalHttp.Esc(id),
+            _ => $"type=series&movie_id={PortalHttp.Esc(seriesId)}&season_id={PortalHttp.Esc(id)}"
         };
-        var seriesId = progress == 2 ? title : message;
+        var rowSeriesId = level == 2 ? id : seriesId;
         return ToPlaylist(await GetListAsync(query, ct), (s, i) =>
-            new M3UEntry(i, s.Str("name"), progress < 3 ? null : s.Str("cmd"), s.Str("screenshot_uri"), PortalHttp.LogoSize, s.Str("id"), progress == 1 ? s.Str("id") : seriesId, s.Str("description"), 0, UrlTypeEnum.Series));
+            new M3UEntry(i, s.Str("name"), level < 3 ? null : s.Str("cmd"), s.Str("screenshot_uri"), PortalHttp.LogoSize, s.Str("id"), level == 1 ? s.Str("id") : rowSeriesId, s.Str("description"), 0, UrlTypeEnum.Series));
     }
 
     /// <summary>

@@ -68,21 +68,21 @@ public class XtreamClient
         StreamsAsync("&action=get_vod_streams&category_id=" + PortalHttp.Esc(categoryId), UrlTypeEnum.Vod, ct);
 
     /// <summary>
-    /// Progress 1: the series of the category with id <paramref name="title"/> (rows to open);
+    /// Level 1: the series of the category with id <paramref name="id"/> (rows to open);
     /// otherwise the episodes of the series with that id, all seasons in order (playable rows).
     /// </summary>
-    public async Task<PlaylistData> LoadCategoryPlaylistAsync(string title, int progress, CancellationToken ct)
+    public async Task<PlaylistData> LoadCategoryPlaylistAsync(string id, int level, CancellationToken ct)
     {
         var index = 1;
-        if (progress == 1)
+        if (level == 1)
         {
-            var series = await ApiAsync("&action=get_series&category_id=" + PortalHttp.Esc(title), ct);
+            var series = await ApiAsync("&action=get_series&category_id=" + PortalHttp.Esc(id), ct);
             return new PlaylistData
             {
                 Entry = series.Items().Select(s => new M3UEntry(index++, s.Str("name"), null, s.Str("cover"), PortalHttp.LogoSize, s.Str("series_id"), "series", s.Str("plot"), 0, UrlTypeEnum.Series)).ToList()
             };
         }
-        var info = await ApiAsync("&action=get_series_info&series_id=" + PortalHttp.Esc(title), ct);
+        var info = await ApiAsync("&action=get_series_info&series_id=" + PortalHttp.Esc(id), ct);
         return new PlaylistData
         {
             Entry = info.Get("episodes").Items().SelectMany(season => season.Items())

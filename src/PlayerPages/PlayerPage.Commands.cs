@@ -136,7 +136,7 @@ namespace PlayerPages
             // storyboard that OnHideControlsClicked plays.
             if (KeyboardControl.Visibility != Visibility.Visible)
                 GetResource<Storyboard>(ResourceHelper.LShowPanel).Begin(KeyboardControl);
-            else if (KeyboardControl.Visibility == Visibility.Visible)
+            else
                 OnHideControlsClicked(e, new RoutedEventArgs());
         }
         private void OnRemoveLiveEntryClicked(object e, RoutedEventArgs s)
@@ -174,10 +174,9 @@ namespace PlayerPages
             fd.Title = ResourceHelper.LOpenMedia;
             fd.RestoreDirectory = true;
             fd.Filter = FileFilters.OpenFilter;
-            var fd1 = fd;
-            if (fd1.ShowDialog(MainWindow.Instance).Value)
+            if (fd.ShowDialog(MainWindow.Instance).Value)
             {
-                context.Value = fd1.FileName;
+                context.Value = fd.FileName;
                 // The extension is upper-cased so it can be matched against the constant cases
                 // below.
                 context.Expected = context.Value.SafeExtension().FastToUpper();
@@ -575,10 +574,9 @@ namespace PlayerPages
                 fd.Title = ResourceHelper.LAddSubtitle;
                 fd.RestoreDirectory = true;
                 fd.Filter = ResourceHelper.LSubtitleFilter;
-                var fd1 = fd;
-                if (fd1.ShowDialog(MainWindow.Instance).Value)
+                if (fd.ShowDialog(MainWindow.Instance).Value)
                 {
-                    var fp = fd1.FileName;
+                    var fp = fd.FileName;
                     // The current subtitle is removed before the chosen file is added.
                     mpvPlayer.RemoveSubtitle();
                     mpvPlayer.AddSubtitle(fp);

@@ -98,7 +98,7 @@ namespace PlayerPages {
             VodColumn.Visibility = Visibility.Collapsed;
             // The task is started with the list token. If Cancel was clicked before it was
             // scheduled, the load never runs.
-            await Task.Run(new Func<Task>(loadContext.LoadPlaylistAsync), listLoadCancel.Token);
+            await Task.Run(loadContext.LoadPlaylistAsync, listLoadCancel.Token);
         }
         private async void OnMediaLoadedAsync(object sender, EventArgs e)
         {

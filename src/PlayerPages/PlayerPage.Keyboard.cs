@@ -403,7 +403,7 @@ namespace PlayerPages
 							// The error is shown on the UI thread. The finally block still clears
 							// the busy flag, so one failed snapshot does not block later ones.
 							errorContext.Exception = ex;
-							DispatcherHelper.InvokeOnUI(new Action(errorContext.ShowError));
+							DispatcherHelper.InvokeOnUI(errorContext.ShowError);
 						}
 						finally
 						{
@@ -475,8 +475,7 @@ namespace PlayerPages
 					Index = index,
 					Category = category
 				};
-				Action operation = entryAdder.AddSeriesEntry;
-				await DispatcherHelper.RunAsyncOnUI(operation, DispatcherPriority.Send);
+				await DispatcherHelper.RunAsyncOnUI(entryAdder.AddSeriesEntry, DispatcherPriority.Send);
 			}
 
 			internal async Task StartMagCategoryAsync(MagCategory category, int index)
@@ -487,8 +486,7 @@ namespace PlayerPages
 					Index = index,
 					Category = category
 				};
-				Action operation = itemContext.AddEntry;
-				await DispatcherHelper.RunAsyncOnUI(operation, DispatcherPriority.Send);
+				await DispatcherHelper.RunAsyncOnUI(itemContext.AddEntry, DispatcherPriority.Send);
 			}
 		}
 

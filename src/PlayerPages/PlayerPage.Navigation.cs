@@ -66,10 +66,9 @@ namespace PlayerPages
             }
             var playlistWidth = MainWindow.ConfigMng.Instance.PlaylistWidth;
             PlaylistGrid.Width = playlistWidth;
-            // Equals -playlistWidth; a negative right margin the same size as the width pushes the
-            // header outside its column, e.g. width 300 gives a right margin of -300.
-            var negativeWidth = playlistWidth - (playlistWidth * 2);
-            PlaylistGrid.Margin = new Thickness(0, 0, negativeWidth, 0);
+            // A negative right margin the same size as the width pushes the playlist outside its
+            // column, e.g. width 300 gives a right margin of -300.
+            PlaylistGrid.Margin = new Thickness(0, 0, -playlistWidth, 0);
             // A missing geometry resource throws inside GetResource; the empty catch lets loading
             // go on with the default icon.
             try

@@ -12,11 +12,11 @@ namespace PlayerPages {
             SetIsPlayBusy(true);
             FullscreenMenuItem.IsEnabled = false;
             if (!GetIsPlayerSubscribed()) {
-                mpvPlayer.MediaPaused += new System.EventHandler(OnPlaybackPaused);
-                mpvPlayer.MediaResumed += new System.EventHandler(OnPlaybackResumed);
-                mpvPlayer.MediaLoaded += new System.EventHandler(OnMediaLoadedAsync);
-                mpvPlayer.MediaError += new System.EventHandler<libmpv.Player.MpvErrorEventArgs>(OnPlayerErrorAsync);
-                mpvPlayer.MediaFinished += new System.EventHandler(OnMediaFinishedAsync);
+                mpvPlayer.MediaPaused += OnPlaybackPaused;
+                mpvPlayer.MediaResumed += OnPlaybackResumed;
+                mpvPlayer.MediaLoaded += OnMediaLoadedAsync;
+                mpvPlayer.MediaError += OnPlayerErrorAsync;
+                mpvPlayer.MediaFinished += OnMediaFinishedAsync;
                 string headerFields = belreren.MainWindow.ConfigMng.Instance.HeaderFields.TrimFast(',', ' ');
                 if (headerFields.Any()) {
                     mpvPlayer.HeaderFields = headerFields;
@@ -196,7 +196,7 @@ namespace PlayerPages {
                             if (playEntry?.Epg != null && playEntry.Epg.Count > 0) {
                                 EpgSelectionContext epgSelection = new EpgSelectionContext();
                                 epgSelection.Time = StringExtensions.CurrentUnixTimestamp();
-                                currentEpgItem = playEntry.EpgFirstOrDefault(new System.Func<belreren.M3U.Xtream.Entities.MagEpgItem, bool>(epgSelection.IsInRange));
+                                currentEpgItem = playEntry.EpgFirstOrDefault(epgSelection.IsInRange);
                                 if (currentEpgItem == null) {
                                     currentEpgItem = playEntry.Epg[0];
                                 }
@@ -244,7 +244,7 @@ namespace PlayerPages {
 
         private async void ClearTrackMenusAsync()
         {
-            await belreren.Helpers.DispatcherHelper.RunAsyncOnUI(new System.Action(ClearTrackMenus));
+            await belreren.Helpers.DispatcherHelper.RunAsyncOnUI(ClearTrackMenus);
         }
     }
 }

@@ -57,9 +57,7 @@ namespace PlayerPages
 					{
 						loadWaiter = this.loadAwaiter;
 						this.loadAwaiter = default(TaskAwaiter);
-						int num5 = -1;
-						this.State = num5;
-						num = num5;
+						this.State = num = -1;
 					}
 					else
 					{
@@ -105,9 +103,7 @@ namespace PlayerPages
 								pinWaiter = PinDialog.Show(pin, owner).GetAwaiter();
 								if (!pinWaiter.IsCompleted)
 								{
-									int num2 = 0;
-									this.State = num2;
-									num = num2;
+									this.State = num = 0;
 									this.pinAwaiter = pinWaiter;
 									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter<MsgBoxResult>, PlayerPage.LoadEntryStateMachine>(ref pinWaiter, ref this);
 									return;
@@ -118,9 +114,7 @@ namespace PlayerPages
 						{
 							pinWaiter = this.pinAwaiter;
 							this.pinAwaiter = default(TaskAwaiter<MsgBoxResult>);
-							int num3 = -1;
-							this.State = num3;
-							num = num3;
+							this.State = num = -1;
 						}
 						// askPin is true on resume from state 0, because that state is reached
 						// only after the dialog was shown.
@@ -158,7 +152,7 @@ namespace PlayerPages
 							// page is pushed, so a click can reach the load as soon as the overlay
 							// is visible.
 							this.context.WaitPage = new PleaseWait();
-							this.context.WaitPage.CancelClick += new RoutedEventHandler(this.context.OnCancelClick);
+							this.context.WaitPage.CancelClick += this.context.OnCancelClick;
 							owner.PushPage(this.context.WaitPage);
 							owner.LiveColumn.Visibility = Visibility.Hidden;
 							// Live items are cleared before the background load starts, so entries
@@ -167,12 +161,10 @@ namespace PlayerPages
 							// The load runs on the thread pool under the new list token; a cancel
 							// before it starts leaves the task cancelled, and GetResult below
 							// rethrows that.
-							loadWaiter = Task.Run(new Func<Task>(this.context.LoadAsync), owner.listLoadCancel.Token).GetAwaiter();
+							loadWaiter = Task.Run(this.context.LoadAsync, owner.listLoadCancel.Token).GetAwaiter();
 							if (!loadWaiter.IsCompleted)
 							{
-								int num4 = 1;
-								this.State = num4;
-								num = num4;
+								this.State = num = 1;
 								this.loadAwaiter = loadWaiter;
 								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, PlayerPage.LoadEntryStateMachine>(ref loadWaiter, ref this);
 								return;
@@ -247,9 +239,7 @@ namespace PlayerPages
 						awaiter = ServiceLocator.GetDataService().ReloadAsync(default(CancellationToken)).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
-							int num2 = 0;
-							this.State = num2;
-							num = num2;
+							this.State = num = 0;
 							this.awaiter = awaiter;
 							this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, PlayerPage.ShowWaitStateMachine>(ref awaiter, ref this);
 							return;
@@ -259,9 +249,7 @@ namespace PlayerPages
 					{
 						awaiter = this.awaiter;
 						this.awaiter = default(TaskAwaiter);
-						int num3 = -1;
-						this.State = num3;
-						num = num3;
+						this.State = num = -1;
 					}
 					awaiter.GetResult();
 					// The overlay is popped after the reload; if ReloadAsync throws, it is popped
@@ -377,9 +365,7 @@ namespace PlayerPages
 							awaiter = Task.Delay(5).GetAwaiter();
 							if (!awaiter.IsCompleted)
 							{
-								int num2 = 0;
-								this.State = num2;
-								num = num2;
+								this.State = num = 0;
 								this.awaiter = awaiter;
 								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, PlayerPage.SeriesPlaylistRefreshContext.RefreshStateMachine>(ref awaiter, ref this);
 								return;
@@ -389,9 +375,7 @@ namespace PlayerPages
 						{
 							awaiter = this.awaiter;
 							this.awaiter = default(TaskAwaiter);
-							int num3 = -1;
-							this.State = num3;
-							num = num3;
+							this.State = num = -1;
 						}
 						awaiter.GetResult();
 						if (refresh.Data != null && refresh.Data.Entry != null && refresh.Data.Entry.Count > 0)
@@ -487,7 +471,7 @@ namespace PlayerPages
 				{
 					this.Owner.listLoadCancel.Cancel();
 				}
-				DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.FinishLoading));
+				DispatcherHelper.CheckBeginInvokeOnUI(this.FinishLoading);
 			}
 
 			internal void FinishLoading()
@@ -553,9 +537,7 @@ namespace PlayerPages
 						{
 							dispatchWaiter = this.dispatchAwaiter;
 							this.dispatchAwaiter = default(TaskAwaiter);
-							int num6 = -1;
-							this.State = num6;
-							num = num6;
+							this.State = num = -1;
 							dispatchWaiter.GetResult();
 						}
 						else
@@ -565,9 +547,7 @@ namespace PlayerPages
 							{
 								awaiter = this.loadAwaiter;
 								this.loadAwaiter = default(TaskAwaiter<List<M3UEntry>>);
-								int num4 = -1;
-								this.State = num4;
-								num = num4;
+								this.State = num = -1;
 							}
 							else
 							{
@@ -601,12 +581,10 @@ namespace PlayerPages
 							this.context.Entries = awaiter.GetResult();
 							if (this.context.Entries != null && this.context.Entries.Count > 0)
 							{
-								dispatchWaiter = DispatcherHelper.RunAsyncOnUI(new Action(this.context.AddEntries)).GetAwaiter();
+								dispatchWaiter = DispatcherHelper.RunAsyncOnUI(this.context.AddEntries).GetAwaiter();
 								if (!dispatchWaiter.IsCompleted)
 								{
-									int num5 = 2;
-									this.State = num5;
-									num = num5;
+									this.State = num = 2;
 									this.dispatchAwaiter = dispatchWaiter;
 									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, PlayerPage.LoadChannelsContext.LoadChannelsStateMachine>(ref dispatchWaiter, ref this);
 									return;
@@ -616,7 +594,7 @@ namespace PlayerPages
 						}
 						// Runs synchronously on the UI thread, so the overlay is popped before the
 						// task completes.
-						DispatcherHelper.InvokeOnUI(new Action(owner.CompleteLoading));
+						DispatcherHelper.InvokeOnUI(owner.CompleteLoading);
 					}
 					catch (Exception exception)
 					{

@@ -621,7 +621,7 @@ namespace PlayerPages {
             else {
                 liveItems.Clear();
             }
-            Task.Run(new Func<Task>(loader.LoadCategoriesAsync));
+            Task.Run(loader.LoadCategoriesAsync);
         }
 
         /// <summary>
@@ -639,7 +639,7 @@ namespace PlayerPages {
             else {
                 vodItems.Clear();
             }
-            Task.Run(new Func<Task>(loader.RunAsync));
+            Task.Run(loader.RunAsync);
         }
 
         /// <summary>
@@ -657,7 +657,7 @@ namespace PlayerPages {
             else {
                 seriesItems.Clear();
             }
-            Task.Run(new Func<Task>(loader.LoadCategoriesAsync));
+            Task.Run(loader.LoadCategoriesAsync);
         }
 
         /// <summary>

@@ -240,9 +240,9 @@ namespace PlayerPages
 				hidePlaylist.Completed += OnPlaylistHidden;
 				hidePlaylist.Begin(PlaylistGrid);
 
-				// The expression equals minus PlaylistWidth, so the panel slides off the right
-				// edge by its full width; a width of 300 gives a right margin of -300.
-				var value = MainWindow.ConfigMng.Instance.PlaylistWidth - MainWindow.ConfigMng.Instance.PlaylistWidth * 2.0D;
+				// The panel slides off the right edge by its full width; a width of 300 gives a
+				// right margin of -300.
+				var value = -MainWindow.ConfigMng.Instance.PlaylistWidth;
 
 				var shiftPlaylistRight = new ThicknessAnimation(
 					new Thickness(

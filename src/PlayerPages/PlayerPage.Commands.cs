@@ -74,9 +74,9 @@ namespace PlayerPages
                 }
             }
         }
-        private void OnSelectNextClicked(object e, RoutedEventArgs s) => PlayNextEntry(true);
-        private void OnSelectPreviousClicked(object e, RoutedEventArgs s) => SelectPreviousEntry(true);
-        private void OnStopClicked(object e, RoutedEventArgs s)
+        private void OnSelectNextClicked(object sender, RoutedEventArgs e) => PlayNextEntry(true);
+        private void OnSelectPreviousClicked(object sender, RoutedEventArgs e) => SelectPreviousEntry(true);
+        private void OnStopClicked(object sender, RoutedEventArgs e)
         {
             SetNavigationState(NavigationState.None);
             SetSelectedEntry(null);
@@ -112,9 +112,9 @@ namespace PlayerPages
             EpgListItems?.Clear();
         }
 
-        private void OnFullscreenClicked(object e, RoutedEventArgs s) => ToggleFullscreen();
+        private void OnFullscreenClicked(object sender, RoutedEventArgs e) => ToggleFullscreen();
 
-        private void OnToggleOverlayClicked(object e, RoutedEventArgs s)
+        private void OnToggleOverlayClicked(object sender, RoutedEventArgs e)
         {
             // The full mode that SwitchState returns shows the info grid and is reported; any other
             // mode hides it.
@@ -124,22 +124,22 @@ namespace PlayerPages
             NotificationMessage = ResourceHelper.LScreenMode + m;
         }
 
-        private void OnCloseIconClicked(object e, MouseButtonEventArgs s) => ShutdownPlayer();
+        private void OnCloseIconClicked(object sender, MouseButtonEventArgs e) => ShutdownPlayer();
 
-        private void OnExitClicked(object e, RoutedEventArgs s) => ShutdownPlayer();
+        private void OnExitClicked(object sender, RoutedEventArgs e) => ShutdownPlayer();
 
-        private void OnHideControlsClicked(object e, RoutedEventArgs s) => GetResource<Storyboard>(ResourceHelper.LHidePanel).Begin(KeyboardControl);
+        private void OnHideControlsClicked(object sender, RoutedEventArgs e) => GetResource<Storyboard>(ResourceHelper.LHidePanel).Begin(KeyboardControl);
 
-        private void OnToggleControlsClicked(object e, RoutedEventArgs s)
+        private void OnToggleControlsClicked(object sender, RoutedEventArgs e)
         {
             // A hidden panel gets the LShowPanel storyboard. A visible one gets the LHidePanel
             // storyboard that OnHideControlsClicked plays.
             if (KeyboardControl.Visibility != Visibility.Visible)
                 GetResource<Storyboard>(ResourceHelper.LShowPanel).Begin(KeyboardControl);
             else
-                OnHideControlsClicked(e, new RoutedEventArgs());
+                OnHideControlsClicked(sender, new RoutedEventArgs());
         }
-        private void OnRemoveLiveEntryClicked(object e, RoutedEventArgs s)
+        private void OnRemoveLiveEntryClicked(object sender, RoutedEventArgs e)
         {
             // CurrentItem is null when the view has no current row, and then nothing is removed.
             var m = LiveSourceCollectionView.CurrentItem as M3UEntry;
@@ -147,27 +147,27 @@ namespace PlayerPages
                 liveItems.Remove(m);
         }
 
-        private void OnClearLiveListClicked(object e, RoutedEventArgs s) => liveItems.Clear();
+        private void OnClearLiveListClicked(object sender, RoutedEventArgs e) => liveItems.Clear();
 
-        private void OnRemoveVodEntryClicked(object e, RoutedEventArgs s)
+        private void OnRemoveVodEntryClicked(object sender, RoutedEventArgs e)
         {
             var m = VodSourceCollectionView.CurrentItem as M3UEntry;
             if (m is not null)
                 vodItems.Remove(m);
         }
 
-        private void OnClearVodListClicked(object e, RoutedEventArgs s) => vodItems.Clear();
+        private void OnClearVodListClicked(object sender, RoutedEventArgs e) => vodItems.Clear();
 
-        private void OnRemoveSeriesEntryClicked(object e, RoutedEventArgs s)
+        private void OnRemoveSeriesEntryClicked(object sender, RoutedEventArgs e)
         {
             var m = SeriesSourceCollectionView.CurrentItem as M3UEntry;
             if (m is not null)
                 seriesItems.Remove(m);
         }
 
-        private void OnClearSeriesListClicked(object e, RoutedEventArgs s) => seriesItems.Clear();
+        private void OnClearSeriesListClicked(object sender, RoutedEventArgs e) => seriesItems.Clear();
 
-        private void OnOpenMediaClicked(object e, RoutedEventArgs s)
+        private void OnOpenMediaClicked(object sender, RoutedEventArgs e)
         {
             var context = new FileLoadContext { Page = this };
             var fd = new VistaOpenFileDialog { Multiselect = false };
@@ -229,7 +229,7 @@ namespace PlayerPages
             }
         }
 
-        private void OnPasteSourceClicked(object e, RoutedEventArgs s)
+        private void OnPasteSourceClicked(object sender, RoutedEventArgs e)
         {
             var context = new LoadChannelsContext { Owner = this };
             if (Clipboard.ContainsText(TextDataFormat.Text))
@@ -285,7 +285,7 @@ namespace PlayerPages
             PageRoot.Focus();
         }
 
-        private void OnCopyUrlClicked(object e, RoutedEventArgs s)
+        private void OnCopyUrlClicked(object sender, RoutedEventArgs e)
         {
             if (mpvPlayer.CurrentUrl.Any())
             {
@@ -294,9 +294,9 @@ namespace PlayerPages
             }
         }
 
-        private void OnAspectRatioMenuClicked(object e, RoutedEventArgs s)
+        private void OnAspectRatioMenuClicked(object sender, RoutedEventArgs e)
         {
-            if (e is MenuItem mi)
+            if (sender is MenuItem mi)
             {
                 aspectRatio = mi.Header.ToString();
                 // An item with an empty header stands for the automatic ratio, so the player is
@@ -310,7 +310,7 @@ namespace PlayerPages
             }
         }
 
-        private void OnCycleAspectRatioClicked(object e, RoutedEventArgs s)
+        private void OnCycleAspectRatioClicked(object sender, RoutedEventArgs e)
         {
             // Only items 0 to Count-3 take part in cycling. For example, with 8 items the checked
             // item 4 moves to 5, item 5 wraps to 0, and items 6 and 7 are never picked this way.
@@ -342,9 +342,9 @@ namespace PlayerPages
             }
         }
 
-        private void OnClockAlignmentClicked(object e, RoutedEventArgs s)
+        private void OnClockAlignmentClicked(object sender, RoutedEventArgs e)
         {
-            if (e is MenuItem mi)
+            if (sender is MenuItem mi)
             {
                 // The Uid holds the corner: 0 top right, 1 bottom right, 2 top left, 3 bottom
                 // left. Clocks at the bottom sit 110 from the edge instead of 50. Any other index
@@ -509,7 +509,7 @@ namespace PlayerPages
             ApplicationShutdown.Run();
         }
 
-        private void OnPageMouseDown(object e, MouseButtonEventArgs s)
+        private void OnPageMouseDown(object sender, MouseButtonEventArgs e)
         {
             // Clicking anywhere on the page makes it its own focus scope and moves logical focus
             // to it.
@@ -517,12 +517,12 @@ namespace PlayerPages
             FocusManager.SetFocusedElement(this, this);
         }
 
-        private void OnKeyDownAsync(object e, KeyEventArgs s)
+        private void OnKeyDownAsync(object sender, KeyEventArgs e)
         {
-            ProcessKeyDown(s, e);
+            ProcessKeyDown(e, sender);
         }
 
-        private void OnInfoToggleClicked(object e, RoutedEventArgs s)
+        private void OnInfoToggleClicked(object sender, RoutedEventArgs e)
         {
             // Toggles the info overlay. It only turns on while media is loaded, and when the
             // overlay is off and nothing is loaded the click does nothing.
@@ -538,7 +538,7 @@ namespace PlayerPages
             }
         }
 
-        private void OnSnapshotClicked(object e, RoutedEventArgs s)
+        private void OnSnapshotClicked(object sender, RoutedEventArgs e)
         {
             if (!GetIsSnapshotBusy() && mpvPlayer.IsPlaying)
             {
@@ -566,7 +566,7 @@ namespace PlayerPages
             }
         }
 
-        private void OnLoadSubtitleClicked(object e, RoutedEventArgs s)
+        private void OnLoadSubtitleClicked(object sender, RoutedEventArgs e)
         {
             if (mpvPlayer is not null && mpvPlayer.IsMediaLoaded)
             {
@@ -612,7 +612,7 @@ namespace PlayerPages
             }
         }
 
-        private void OnRepeatModeClicked(object e, RoutedEventArgs s)
+        private void OnRepeatModeClicked(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -647,7 +647,7 @@ namespace PlayerPages
             catch { }
         }
 
-        private void OnRecordToggleClicked(object e, RoutedEventArgs s)
+        private void OnRecordToggleClicked(object sender, RoutedEventArgs e)
         {
             // Acts only while playing. It opens the schedule panel when not recording and stops
             // the recording when one is running.
@@ -657,7 +657,7 @@ namespace PlayerPages
                 StopPlaybackAndClearSchedules(null, new RoutedEventArgs());
         }
 
-        private void OnScheduleResetClicked(object e, RoutedEventArgs s)
+        private void OnScheduleResetClicked(object sender, RoutedEventArgs e)
         {
             GetResource<Storyboard>(ResourceHelper.LHidePanel).Clone().Begin(RecordingSchedule);
             // With start unchecked, every schedule is dropped. With only end unchecked, the stop
@@ -672,7 +672,7 @@ namespace PlayerPages
                 SchedulerService.RemoveAction(ScheduledAction.StopRecording);
         }
 
-        private void OnScheduleConfirmClicked(object e, RoutedEventArgs s)
+        private void OnScheduleConfirmClicked(object sender, RoutedEventArgs e)
         {
             GetResource<Storyboard>(ResourceHelper.LHidePanel).Clone().Begin(RecordingSchedule);
             var sD = RecordingSchedule.StartDate;
@@ -716,7 +716,7 @@ namespace PlayerPages
             }
         }
 
-        private void OnRecordStartClicked(object e, RoutedEventArgs s)
+        private void OnRecordStartClicked(object sender, RoutedEventArgs e)
         {
             if (mpvPlayer.IsPlaying && !mpvPlayer.IsRecording)
             {
@@ -731,22 +731,22 @@ namespace PlayerPages
             }
         }
 
-        private void OnShowSubtitleOverlayClicked(object e, RoutedEventArgs s)
+        private void OnShowSubtitleOverlayClicked(object sender, RoutedEventArgs e)
         {
             if (mpvPlayer.IsMediaLoaded)
                 GetResource<Storyboard>(ResourceHelper.LShowPanel).Clone().Begin(SubtitleOverlay);
         }
 
-        private void OnHideSubtitleOverlayClicked(object e, RoutedEventArgs s) => GetResource<Storyboard>(ResourceHelper.LHidePanel).Clone().Begin(SubtitleOverlay);
+        private void OnHideSubtitleOverlayClicked(object sender, RoutedEventArgs e) => GetResource<Storyboard>(ResourceHelper.LHidePanel).Clone().Begin(SubtitleOverlay);
 
-        private void OnSubtitleDownloaded(object e, DownloadedSubEventArgs s)
+        private void OnSubtitleDownloaded(object sender, DownloadedSubEventArgs e)
         {
             // An empty path, or no loaded media, leaves the current subtitle as it is.
-            if (mpvPlayer.IsMediaLoaded && s.FilePath.Any())
+            if (mpvPlayer.IsMediaLoaded && e.FilePath.Any())
             {
                 mpvPlayer.RemoveSubtitle();
-                mpvPlayer.AddSubtitle(s.FilePath);
-                NotificationMessage = ResourceHelper.LSubLoaded + s.FilePath.SafeFileName();
+                mpvPlayer.AddSubtitle(e.FilePath);
+                NotificationMessage = ResourceHelper.LSubLoaded + e.FilePath.SafeFileName();
             }
         }
     }

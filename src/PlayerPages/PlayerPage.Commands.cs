@@ -25,23 +25,23 @@ namespace PlayerPages
     {
         /// <summary>
         /// Steps back one row in whichever of the three tabs is selected. It does nothing at the
-        /// first row (CurrentPosition 0) or on an empty grid, and never wraps to the end. When e is
+        /// first row (CurrentPosition 0) or on an empty grid, and never wraps to the end. When play is
         /// false the row is only selected and scrolled into view, not played.
         /// </summary>
-        private void SelectPreviousEntry(bool e)
+        private void SelectPreviousEntry(bool play)
         {
-            M3UEntry s;
+            M3UEntry entry;
             if (LiveTab.IsSelected)
             {
                 if (LiveGrid.Items.Count > 0 && LiveSourceCollectionView.CurrentPosition > 0)
                 {
                     LiveSourceCollectionView.MoveCurrentToPrevious();
-                    s = LiveSourceCollectionView.CurrentItem as M3UEntry;
-                    if (s != null)
+                    entry = LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry != null)
                     {
-                        LiveGrid.ScrollIntoView(s);
-                        if (e)
-                            PlayEntryAsync(s);
+                        LiveGrid.ScrollIntoView(entry);
+                        if (play)
+                            PlayEntryAsync(entry);
                     }
                 }
             }
@@ -50,12 +50,12 @@ namespace PlayerPages
                 if (VodGrid.Items.Count > 0 && VodSourceCollectionView.CurrentPosition > 0)
                 {
                     VodSourceCollectionView.MoveCurrentToPrevious();
-                    s = VodSourceCollectionView.CurrentItem as M3UEntry;
-                    if (s != null)
+                    entry = VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry != null)
                     {
-                        VodGrid.ScrollIntoView(s);
-                        if (e)
-                            PlayEntryAsync(s);
+                        VodGrid.ScrollIntoView(entry);
+                        if (play)
+                            PlayEntryAsync(entry);
                     }
                 }
             }
@@ -64,12 +64,12 @@ namespace PlayerPages
                 if (SeriesGrid.Items.Count > 0 && SeriesSourceCollectionView.CurrentPosition > 0)
                 {
                     SeriesSourceCollectionView.MoveCurrentToPrevious();
-                    s = SeriesSourceCollectionView.CurrentItem as M3UEntry;
-                    if (s != null)
+                    entry = SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry != null)
                     {
-                        SeriesGrid.ScrollIntoView(s);
-                        if (e)
-                            PlayEntryAsync(s);
+                        SeriesGrid.ScrollIntoView(entry);
+                        if (play)
+                            PlayEntryAsync(entry);
                     }
                 }
             }
@@ -394,7 +394,7 @@ namespace PlayerPages
             }
         }
 
-        private void UpdateAspectRatioChecks(string e)
+        private void UpdateAspectRatioChecks(string header)
         {
             for (int i = 0; i < AspectRatioMenuItem.Items.Count; i++)
             {
@@ -403,7 +403,7 @@ namespace PlayerPages
                     string h = mi.Header.ToString();
                     // Matched by exact header text, so at most the items with this header stay
                     // checked.
-                    mi.IsChecked = h == e;
+                    mi.IsChecked = h == header;
                 }
             }
         }
@@ -585,7 +585,7 @@ namespace PlayerPages
             }
         }
 
-        private void OnSchedulerTick(object e, EventArgs s)
+        private void OnSchedulerTick(object sender, EventArgs e)
         {
             // Once no tasks remain, the timer is stopped and OnSchedulesDone runs once. Later
             // ticks cannot happen until the timer is started again.

@@ -573,20 +573,20 @@ namespace PlayerPages
         }
         private void PlaySelected()
         {
-            M3UEntry _entryM3U;
+            M3UEntry entry;
             if (LiveTab.IsSelected)
             {
                 if(LiveGrid.Items.Count > 0)
                 {
-                    _entryM3U = LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    entry = LiveSourceCollectionView.CurrentItem as M3UEntry;
                     // The current entry starts again when nothing was selected, when a different
                     // entry is current, or when the same entry is current but stopped.
-                    if(_entryM3U != null && (GetSelectedEntry() == null || _entryM3U != GetSelectedEntry() || 
-                    _entryM3U == GetSelectedEntry() && !mpvPlayer.IsPlaying)) 
+                    if(entry != null && (GetSelectedEntry() == null || entry != GetSelectedEntry() || 
+                    entry == GetSelectedEntry() && !mpvPlayer.IsPlaying)) 
                     {
-                        if(StringExtensions.IsNullOrEmpty(_entryM3U.Url))
-                            LoadEntryAsync(_entryM3U.Id, _entryM3U.Title);
-                        else PlayEntryAsync(_entryM3U);
+                        if(StringExtensions.IsNullOrEmpty(entry.Url))
+                            LoadEntryAsync(entry.Id, entry.Title);
+                        else PlayEntryAsync(entry);
                     }
                 }
             }
@@ -594,13 +594,13 @@ namespace PlayerPages
             {
                 if(VodGrid.Items.Count > 0)
                 {
-                    _entryM3U = VodSourceCollectionView.CurrentItem as M3UEntry;
-                    if(_entryM3U != null && (GetSelectedEntry() == null || _entryM3U != GetSelectedEntry() || 
-                    _entryM3U == GetSelectedEntry() && !mpvPlayer.IsPlaying)) 
+                    entry = VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if(entry != null && (GetSelectedEntry() == null || entry != GetSelectedEntry() || 
+                    entry == GetSelectedEntry() && !mpvPlayer.IsPlaying)) 
                     {
-                        if(StringExtensions.IsNullOrEmpty(_entryM3U.Url))
-                            OpenUrl(_entryM3U.Id, _entryM3U.Title);
-                        else PlayEntryAsync(_entryM3U);
+                        if(StringExtensions.IsNullOrEmpty(entry.Url))
+                            OpenUrl(entry.Id, entry.Title);
+                        else PlayEntryAsync(entry);
                     }
                 }
             }
@@ -608,48 +608,48 @@ namespace PlayerPages
             {
                 if(SeriesGrid.Items.Count > 0)
                 {
-                    _entryM3U = SeriesSourceCollectionView.CurrentItem as M3UEntry;
-                    if(_entryM3U != null)
+                    entry = SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    if(entry != null)
                     {
-                        if(GetSelectedEntry() == null || _entryM3U != GetSelectedEntry() ||
-                        _entryM3U == GetSelectedEntry() && !mpvPlayer.IsPlaying)
+                        if(GetSelectedEntry() == null || entry != GetSelectedEntry() ||
+                        entry == GetSelectedEntry() && !mpvPlayer.IsPlaying)
                         {
                             if(GetPortalType() == PortalType.UserPass && seriesLevel < 3 && 
-                            StringExtensions.IsNullOrEmpty(_entryM3U.Url))
+                            StringExtensions.IsNullOrEmpty(entry.Url))
                             {
-                                PlaySeriesAsync(_entryM3U.Id, _entryM3U.Id, _entryM3U.Title, seriesLevel);
+                                PlaySeriesAsync(entry.Id, entry.Id, entry.Title, seriesLevel);
                                 seriesLevel++;
                             }
                             else if(GetPortalType() == PortalType.Mac &&
-                            (StringExtensions.IsNullOrEmpty(_entryM3U.Url) || seriesLevel < 4))
+                            (StringExtensions.IsNullOrEmpty(entry.Url) || seriesLevel < 4))
                             {
-                                PlaySeriesAsync(_entryM3U.Id, _entryM3U.StreamType, 
-                                _entryM3U.Title, seriesLevel);
+                                PlaySeriesAsync(entry.Id, entry.StreamType, 
+                                entry.Title, seriesLevel);
                                 seriesLevel++;
                             }
-                            else PlayEntryAsync(_entryM3U);
+                            else PlayEntryAsync(entry);
                         }
                     }
                 }
             }
         }
-        private void PlayNextEntry(bool val)
+        private void PlayNextEntry(bool play)
         {
-            M3UEntry _entryM3U;
+            M3UEntry entry;
             if(LiveTab.IsSelected)
             {
                 if(LiveGrid.Items.Count > 0)
                 {
-                    // Moving past the last row wraps to the first; val false only moves the
+                    // Moving past the last row wraps to the first; play false only moves the
                     // selection without playing.
                     if(LiveGrid.Items.Count - 1 > LiveSourceCollectionView.CurrentPosition)
                         LiveSourceCollectionView.MoveCurrentToNext();
                     else LiveSourceCollectionView.MoveCurrentToFirst();
-                    _entryM3U = LiveSourceCollectionView.CurrentItem as M3UEntry;
-                    if(_entryM3U != null)
+                    entry = LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    if(entry != null)
                     {
-                        LiveGrid.ScrollIntoView(_entryM3U);
-                        if(val) PlayEntryAsync(_entryM3U);
+                        LiveGrid.ScrollIntoView(entry);
+                        if(play) PlayEntryAsync(entry);
                     }
                 }
             }
@@ -660,11 +660,11 @@ namespace PlayerPages
                     if(VodGrid.Items.Count - 1 > VodSourceCollectionView.CurrentPosition)
                         VodSourceCollectionView.MoveCurrentToNext();
                     else VodSourceCollectionView.MoveCurrentToFirst();
-                    _entryM3U = VodSourceCollectionView.CurrentItem as M3UEntry;
-                    if(_entryM3U != null)
+                    entry = VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if(entry != null)
                     {
-                        VodGrid.ScrollIntoView(_entryM3U);
-                        if(val) PlayEntryAsync(_entryM3U);
+                        VodGrid.ScrollIntoView(entry);
+                        if(play) PlayEntryAsync(entry);
                     }
                 }
             }
@@ -675,11 +675,11 @@ namespace PlayerPages
                     if(SeriesGrid.Items.Count - 1 > SeriesSourceCollectionView.CurrentPosition)
                         SeriesSourceCollectionView.MoveCurrentToNext();
                     else SeriesSourceCollectionView.MoveCurrentToFirst();
-                    _entryM3U = SeriesSourceCollectionView.CurrentItem as M3UEntry;
-                    if(_entryM3U != null)
+                    entry = SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    if(entry != null)
                     {
-                        SeriesGrid.ScrollIntoView(_entryM3U);
-                        if(val) PlayEntryAsync(_entryM3U);
+                        SeriesGrid.ScrollIntoView(entry);
+                        if(play) PlayEntryAsync(entry);
                     }
                 }
             }

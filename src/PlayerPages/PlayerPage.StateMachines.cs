@@ -465,7 +465,7 @@ namespace PlayerPages
 			/// Cancel marks the list token and closes the overlay on the UI thread; a load that ends
 			/// later calls CompleteLoading, which then finds the overlay closed.
 			/// </summary>
-			internal void OnCancelClick(object e, RoutedEventArgs s)
+			internal void OnCancelClick(object sender, RoutedEventArgs e)
 			{
 				if (this.Owner.listLoadCancel != null && !this.Owner.listLoadCancel.IsCancellationRequested)
 				{

@@ -44,11 +44,11 @@ namespace PlayerPages {
                     break;
             }
         }
-        private async void OpenUrl(string message, string title)
+        private async void OpenVodCategory(string categoryId, string title)
         {
             PlaylistLoadContext loadContext = new PlaylistLoadContext();
             loadContext.Page = this;
-            loadContext.Credentials = message;
+            loadContext.CategoryId = categoryId;
             // Any logo load still running from the previous open is stopped before a new one is
             // prepared.
             if (logoLoadCancel != null && !logoLoadCancel.IsCancellationRequested)
@@ -56,14 +56,14 @@ namespace PlayerPages {
                 logoLoadCancel.Cancel();
                 logoLoadCancel = null;
             }
-            if (loadContext.Credentials.IsNullOrEmpty())
-                loadContext.Credentials = ResourceStringLoader.LookupString(1152005098);
+            if (loadContext.CategoryId.IsNullOrEmpty())
+                loadContext.CategoryId = ResourceStringLoader.LookupString(1152005098);
             if (FilterText.Any())
                 ClearFilter();
             string pin = belreren.MainWindow.ConfigMng.Instance.Pin;
-            // A PIN is asked only when one is configured. The credentials must also be the default
+            // A PIN is asked only when one is configured. The category id must also be the default
             // fallback, or the title must contain one of the listed strings, ignoring case.
-            if (pin.Any() && (loadContext.Credentials == ResourceStringLoader.LookupString(1152005098) ||
+            if (pin.Any() && (loadContext.CategoryId == ResourceStringLoader.LookupString(1152005098) ||
                 title.IndexOfAnyArrayInsensitive(new string[] {
                     ResourceStringLoader.LookupString(1152004169),
                     ResourceStringLoader.LookupString(1152004287),
@@ -298,7 +298,7 @@ namespace PlayerPages {
         {
             public PlayerPage Page;
             public PleaseWait Dialog;
-            public string Credentials;
+            public string CategoryId;
             internal void OnCancelClick(object sender, RoutedEventArgs e)
             {
                 if (Page.listLoadCancel != null && !Page.listLoadCancel.IsCancellationRequested)
@@ -318,14 +318,14 @@ namespace PlayerPages {
                 fetchContext.Owner = this;
                 var listCancel = Page.listLoadCancel;
                 if (Page.GetPortalType() == PortalType.UserPass)
-                    fetchContext.PlaylistData = await ServiceLocator.GetXtreamClient().GetXtreamPlaylistAsync(Credentials, Page.listLoadCancel.Token);
+                    fetchContext.PlaylistData = await ServiceLocator.GetXtreamClient().GetXtreamPlaylistAsync(CategoryId, Page.listLoadCancel.Token);
                 else
-                    fetchContext.PlaylistData = await ServiceLocator.GetMagClient().GetMagPlaylistAsync(Credentials, Page.listLoadCancel.Token);
+                    fetchContext.PlaylistData = await ServiceLocator.GetMagClient().GetMagPlaylistAsync(CategoryId, Page.listLoadCancel.Token);
                 // The refresh runs on the UI thread at Send priority, and its returned task is
                 // awaited, so the list is filled before the tokens are reset.
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(fetchContext.RefreshAsync, DispatcherPriority.Send);
                 // The list source only guards the first fetch and the list refresh, so it is
-                // cancelled and cleared here, unless a later open has replaced it. A later OpenUrl
+                // cancelled and cleared here, unless a later open has replaced it. A later OpenVodCategory
                 // then finds it null.
                 if (Page.listLoadCancel == listCancel && Page.listLoadCancel != null && !Page.listLoadCancel.IsCancellationRequested)
                 {

@@ -113,7 +113,7 @@ namespace PlayerPages
         private sealed class LoadEntryContext
         {
             public PlayerPage Owner;
-            public string Input;
+            public string CategoryId;
             public PleaseWait WaitPage;
 
             internal void OnCancelClick(object sender, RoutedEventArgs e)
@@ -137,9 +137,9 @@ namespace PlayerPages
                 refresh.Owner = this;
                 var listCancel = Owner.listLoadCancel;
                 if (Owner.GetPortalType() == PortalType.UserPass)
-                    refresh.Playlist = await ServiceLocator.GetXtreamClient().GetLivePlaylistAsync(Input, Owner.listLoadCancel.Token);
+                    refresh.Playlist = await ServiceLocator.GetXtreamClient().GetLivePlaylistAsync(CategoryId, Owner.listLoadCancel.Token);
                 else
-                    refresh.Playlist = await ServiceLocator.GetMagClient().GetLivePlaylistAsync(Input, Owner.listLoadCancel.Token);
+                    refresh.Playlist = await ServiceLocator.GetMagClient().GetLivePlaylistAsync(CategoryId, Owner.listLoadCancel.Token);
                 await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(refresh.RefreshAsync, DispatcherPriority.Send);
                 // A source that a later open has put in its place is left to that load.
                 if (Owner.listLoadCancel == listCancel && Owner.listLoadCancel != null && !Owner.listLoadCancel.IsCancellationRequested)
@@ -178,8 +178,8 @@ namespace PlayerPages
             LoadEntryStateMachine stateMachine = default;
             stateMachine.Builder = AsyncVoidMethodBuilder.Create();
             stateMachine.Owner = this;
-            stateMachine.UserInput = id;
-            stateMachine.SourceName = title;
+            stateMachine.CategoryId = id;
+            stateMachine.Title = title;
             stateMachine.State = -1;
             stateMachine.Builder.Start(ref stateMachine);
         }
@@ -189,7 +189,7 @@ namespace PlayerPages
         /// </summary>
         private void OnPortalSwitchClicked(object sender, RoutedEventArgs e)
         {
-            ShowWaitStateMachine stateMachine = default;
+            ReloadPortalStateMachine stateMachine = default;
             stateMachine.Builder = AsyncVoidMethodBuilder.Create();
             stateMachine.Owner = this;
             stateMachine.State = -1;

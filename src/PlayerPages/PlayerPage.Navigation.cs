@@ -483,7 +483,7 @@ namespace PlayerPages
                     if(entry != null)
                     {
                         if(StringExtensions.IsNullOrEmpty(entry.Url))
-                            OpenUrl(entry.Id, entry.Title);
+                            OpenVodCategory(entry.Id, entry.Title);
                         else PlayEntryAsync(entry);
                     }
                 }
@@ -599,7 +599,7 @@ namespace PlayerPages
                     entry == GetSelectedEntry() && !mpvPlayer.IsPlaying)) 
                     {
                         if(StringExtensions.IsNullOrEmpty(entry.Url))
-                            OpenUrl(entry.Id, entry.Title);
+                            OpenVodCategory(entry.Id, entry.Title);
                         else PlayEntryAsync(entry);
                     }
                 }

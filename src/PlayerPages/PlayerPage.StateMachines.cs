@@ -31,9 +31,9 @@ namespace PlayerPages
 
 			public PlayerPage Owner;
 
-			public string UserInput;
+			public string CategoryId;
 
-			public string SourceName;
+			public string Title;
 
 			private LoadEntryContext context;
 
@@ -67,7 +67,7 @@ namespace PlayerPages
 						{
 							this.context = new LoadEntryContext();
 							this.context.Owner = this.Owner;
-							this.context.Input = this.UserInput;
+							this.context.CategoryId = this.CategoryId;
 							// Any logo load still running is cancelled before a new entry starts,
 							// so two loads never fill the live list at once.
 							if (owner.logoLoadCancel != null && !owner.logoLoadCancel.IsCancellationRequested)
@@ -75,21 +75,21 @@ namespace PlayerPages
 								owner.logoLoadCancel.Cancel();
 								owner.logoLoadCancel = null;
 							}
-							// An empty input falls back to a fixed resource string, and that same
+							// An empty category id falls back to a fixed resource string, and that same
 							// string also forces the PIN check below.
-							if (this.context.Input.IsNullOrEmpty())
+							if (this.context.CategoryId.IsNullOrEmpty())
 							{
-								this.context.Input = ResourceStringLoader.LookupString(1152005098);
+								this.context.CategoryId = ResourceStringLoader.LookupString(1152005098);
 							}
 							if (owner.FilterText.Any())
 							{
 								owner.ClearFilter();
 							}
 							string pin = ConfigMng.Instance.Pin;
-							// A PIN is asked only when one is configured and either the input
-							// equals the fallback string or the source name contains one of four
+							// A PIN is asked only when one is configured and either the category id
+							// equals the fallback string or the title contains one of four
 							// resource strings, matched without regard to case.
-							askPin = pin.Any() && (this.context.Input == ResourceStringLoader.LookupString(1152005098) || this.SourceName.IndexOfAnyArrayInsensitive(new string[]
+							askPin = pin.Any() && (this.context.CategoryId == ResourceStringLoader.LookupString(1152005098) || this.Title.IndexOfAnyArrayInsensitive(new string[]
 							{
 								ResourceStringLoader.LookupString(1152004169),
 								ResourceStringLoader.LookupString(1152004287),
@@ -134,9 +134,9 @@ namespace PlayerPages
 						}
 						if (load)
 						{
-							if (!this.SourceName.IsNullOrEmpty())
+							if (!this.Title.IsNullOrEmpty())
 							{
-								owner.NotificationMessage = ResourceStringLoader.LookupString(1152004344) + this.SourceName;
+								owner.NotificationMessage = ResourceStringLoader.LookupString(1152004344) + this.Title;
 							}
 							// The previous list token is cancelled before it is replaced, so work
 							// still holding the old token stops rather than writing into the lists
@@ -199,7 +199,7 @@ namespace PlayerPages
 		}
 
 		[StructLayout(LayoutKind.Auto)]
-		private struct ShowWaitStateMachine : IAsyncStateMachine
+		private struct ReloadPortalStateMachine : IAsyncStateMachine
 		{
 			public int State;
 
@@ -241,7 +241,7 @@ namespace PlayerPages
 						{
 							this.State = num = 0;
 							this.awaiter = awaiter;
-							this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, PlayerPage.ShowWaitStateMachine>(ref awaiter, ref this);
+							this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, PlayerPage.ReloadPortalStateMachine>(ref awaiter, ref this);
 							return;
 						}
 					}
